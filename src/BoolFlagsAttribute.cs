@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Marks a field for a custom property drawer; has no settings.
+/// </summary>
+public class BoolFlagsAttribute : PropertyAttribute
+{
+	public BoolFlagsAttribute() { }
+}
