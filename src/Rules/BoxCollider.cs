@@ -1,0 +1,7 @@
+namespace Rules
+{
+	public class BoxCollider : Collider
+	{
+		public string size;
+	}
+}

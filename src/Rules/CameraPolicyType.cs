@@ -1,0 +1,8 @@
+namespace Rules
+{
+	public enum CameraPolicyType
+	{
+		FOLLOW,
+		FIXED,
+	}
+}

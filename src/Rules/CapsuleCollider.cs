@@ -1,0 +1,8 @@
+namespace Rules
+{
+	public class CapsuleCollider : Collider
+	{
+		public float radius;
+		public float height;
+	}
+}

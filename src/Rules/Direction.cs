@@ -1,0 +1,11 @@
+namespace Rules
+{
+	public enum Direction
+	{
+		CENTER,
+		FRONT,
+		BACK,
+		ABOVE,
+		BELOW,
+	}
+}

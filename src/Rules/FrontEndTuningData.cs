@@ -1,0 +1,11 @@
+namespace Rules
+{
+	/// <summary>
+	/// Results screen tuning.
+	/// </summary>
+	public class FrontEndTuningData
+	{
+		public float resultsScreenComboScoreMultiplier;
+		public int resultsScreenWoundsMultiplier;
+	}
+}

@@ -1,0 +1,23 @@
+namespace Rules
+{
+	/// <summary>
+	/// Boost and respawn prices, inventory size and gameplay scoring numbers.
+	/// </summary>
+	public class GameplayData
+	{
+		public int grenadeInGameCost;
+		public int grenadePreGameCost;
+		public int grenadePreGamePerPurchase;
+		public int rageInGameCost;
+		public int ragePreGameCost;
+		public int ragePreGamePerPurchase;
+		public int respawnInGameCost;
+		public int respawnInGameCostScalePerUse;
+		public int secondaryResourceCost;
+		public int initialInventorySize;
+		public float deliverNowTimePerPremiumUnit;
+		public float damageTakenScorePercent;
+		public float killSlowSpeed;
+		public float killSlowDuration;
+	}
+}

@@ -1,0 +1,10 @@
+namespace Rules
+{
+	/// <summary>
+	/// A localisation id.
+	/// </summary>
+	public class LocString
+	{
+		public string id;
+	}
+}

@@ -1,0 +1,8 @@
+namespace Rules
+{
+	public enum MovementType
+	{
+		CHARACTER_CONTROLLER,
+		RIGIDBODY,
+	}
+}

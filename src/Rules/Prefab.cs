@@ -1,0 +1,10 @@
+namespace Rules
+{
+	/// <summary>
+	/// A level piece, by its asset path.
+	/// </summary>
+	public class Prefab
+	{
+		public string reference;
+	}
+}

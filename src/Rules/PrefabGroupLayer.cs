@@ -1,0 +1,10 @@
+namespace Rules
+{
+	public enum PrefabGroupLayer
+	{
+		NONE,
+		BACKGROUND,
+		GAMEPLAY,
+		FOREGROUND,
+	}
+}

@@ -1,0 +1,9 @@
+namespace Rules
+{
+	public enum RelationshipType
+	{
+		NONE,
+		ALLY,
+		ENEMY,
+	}
+}

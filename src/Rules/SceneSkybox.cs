@@ -1,0 +1,10 @@
+namespace Rules
+{
+	/// <summary>
+	/// The texture a scene's sky uses.
+	/// </summary>
+	public class SceneSkybox
+	{
+		public string texture;
+	}
+}

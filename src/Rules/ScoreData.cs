@@ -1,0 +1,10 @@
+namespace Rules
+{
+	/// <summary>
+	/// Score tuning.
+	/// </summary>
+	public class ScoreData
+	{
+		public float killMultiplier;
+	}
+}

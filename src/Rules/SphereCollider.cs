@@ -1,0 +1,7 @@
+namespace Rules
+{
+	public class SphereCollider : Collider
+	{
+		public float radius;
+	}
+}

@@ -1,0 +1,16 @@
+// Stand-in for the audio toolkit's AudioItem (one playable sound, addressed by its audio ID).
+using System;
+using UnityEngine;
+
+[Serializable]
+public class AudioItem
+{
+	public enum LoopMode { DoNotLoop, LoopSubitem, LoopSequence }
+
+	public string Name;
+	public LoopMode Loop = LoopMode.DoNotLoop;
+	public float Volume = 1f;
+	public AudioClip Clip;
+
+	[NonSerialized] internal AudioCategory category;
+}

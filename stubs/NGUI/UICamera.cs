@@ -1,0 +1,30 @@
+// Stand-in for NGUI's UICamera (event dispatcher: sends press/click messages to the object tapped).
+using UnityEngine;
+
+public class UICamera : MonoBehaviour
+{
+	public static UICamera current;
+	public static RaycastHit lastHit;
+
+	public static void Notify(GameObject go, string funcName, object obj)
+	{
+		if (go != null && go.activeInHierarchy) go.SendMessage(funcName, obj, SendMessageOptions.DontRequireReceiver);
+	}
+
+	// Performs a tap on the object as the camera does: OnPress(true), OnPress(false), OnClick.
+	// An inactive object, or one whose collider or button is disabled, cannot be hit.
+	public static bool Click(GameObject go)
+	{
+		if (go == null || !go.activeInHierarchy) return false;
+		Collider col = go.GetComponent<Collider>();
+		UIButton button = go.GetComponent<UIButton>();
+		if ((col != null && !col.enabled) || (button != null && !button.isEnabled)) return false;
+		current = FindObjectOfType<UICamera>();
+		lastHit = new RaycastHit { point = go.transform.position };
+		Notify(go, "OnPress", true);
+		Notify(go, "OnPress", false);
+		Notify(go, "OnClick", null);
+		current = null;
+		return true;
+	}
+}

@@ -1,0 +1,5 @@
+// Stand-in for NGUI's UISlicedSprite (legacy nine-sliced sprite).
+public class UISlicedSprite : UISprite
+{
+	public UISlicedSprite() { type = Type.Sliced; }
+}

@@ -1,0 +1,73 @@
+// Stand-in for Unity's Animator (keeps parameters, layer weights and the state last played; has no state machine asset to run).
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public struct AnimatorStateInfo
+	{
+		internal string m_Name;
+
+		public int nameHash => Animator.StringToHash(m_Name ?? "");
+		/// <summary>No controller asset gives states tags, so a state carries none.</summary>
+		public int tagHash => 0;
+	}
+
+	public class Animator : Behaviour
+	{
+		Dictionary<string, object> m_Params = new Dictionary<string, object>();
+		Dictionary<int, AnimatorStateInfo> m_States = new Dictionary<int, AnimatorStateInfo>();
+		Dictionary<int, float> m_LayerWeights = new Dictionary<int, float>();
+
+		public float speed = 1f;
+		public bool layersAffectMassCenter;
+		public bool logWarnings = true;
+		/// <summary>One base layer; more when a scene view sets them.</summary>
+		public int layerCount = 1;
+
+		/// <summary>Unity's name hash: the CRC-32 of the name.</summary>
+		public static int StringToHash(string name)
+		{
+			uint crc = 0xFFFFFFFF;
+			foreach (byte b in System.Text.Encoding.UTF8.GetBytes(name))
+			{
+				crc ^= b;
+				for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
+			}
+			return (int)~crc;
+		}
+
+		T Get<T>(string name) => m_Params.TryGetValue(name, out object v) && v is T t ? t : default(T);
+
+		public void SetBool(string name, bool value) => m_Params[name] = value;
+		public bool GetBool(string name) => Get<bool>(name);
+		public void SetFloat(string name, float value) => m_Params[name] = value;
+		public float GetFloat(string name) => Get<float>(name);
+		public void SetInteger(string name, int value) => m_Params[name] = value;
+		public int GetInteger(string name) => Get<int>(name);
+		public void SetTrigger(string name) => m_Params[name] = true;
+
+		public void SetLayerWeight(int layer, float weight) => m_LayerWeights[layer] = weight;
+
+		public void Play(string stateName) => Play(stateName, 0, 0f);
+		public void Play(string stateName, int layer) => Play(stateName, layer, 0f);
+		public void Play(string stateName, int layer, float normalizedTime)
+		{
+			m_States[layer < 0 ? 0 : layer] = new AnimatorStateInfo { m_Name = stateName };
+		}
+		public void CrossFade(string stateName, float transitionDuration) => Play(stateName, 0, 0f);
+		public void CrossFade(string stateName, float transitionDuration, int layer) => Play(stateName, layer, 0f);
+
+		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) => m_States.TryGetValue(layer, out AnimatorStateInfo s) ? s : default(AnimatorStateInfo);
+		/// <summary>States change only by Play/CrossFade, at once: never in a transition.</summary>
+		public bool IsInTransition(int layer) => false;
+
+		internal override Object ShallowCopy()
+		{
+			var copy = (Animator)base.ShallowCopy();
+			copy.m_Params = new Dictionary<string, object>(m_Params);
+			copy.m_States = new Dictionary<int, AnimatorStateInfo>(m_States);
+			copy.m_LayerWeights = new Dictionary<int, float>(m_LayerWeights);
+			return copy;
+		}
+	}
+}

@@ -1,0 +1,105 @@
+// Stand-in for Unity's colliders (Collider, Box/Sphere/Capsule, CharacterController, Collider2D): hold their shape; bounds come from the transform; no physics world.
+namespace UnityEngine
+{
+	public class Collider : Component
+	{
+		public bool enabled = true;
+		public bool isTrigger;
+
+		public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
+
+		/// <summary>World-space box around the shape (at the transform's scale; rotation not applied).</summary>
+		public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
+
+		protected Bounds WorldBox(Vector3 center, Vector3 size)
+		{
+			Vector3 s = transform.lossyScale;
+			return new Bounds(transform.TransformPoint(center), new Vector3(Mathf.Abs(size.x * s.x), Mathf.Abs(size.y * s.y), Mathf.Abs(size.z * s.z)));
+		}
+	}
+
+	public class BoxCollider : Collider
+	{
+		public Vector3 center;
+		public Vector3 size = Vector3.one;
+		public override Bounds bounds => WorldBox(center, size);
+	}
+
+	public class SphereCollider : Collider
+	{
+		public Vector3 center;
+		public float radius = 0.5f;
+		public override Bounds bounds => WorldBox(center, Vector3.one * radius * 2f);
+	}
+
+	public class CapsuleCollider : Collider
+	{
+		public Vector3 center;
+		public float radius = 0.5f;
+		public float height = 2f;
+		/// <summary>Axis of the capsule: 0 = X, 1 = Y, 2 = Z.</summary>
+		public int direction = 1;
+
+		public override Bounds bounds
+		{
+			get
+			{
+				Vector3 size = Vector3.one * radius * 2f;
+				size[direction] = Mathf.Max(height, radius * 2f);
+				return WorldBox(center, size);
+			}
+		}
+	}
+
+	[System.Flags]
+	public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
+
+	public class ControllerColliderHit
+	{
+		public CharacterController controller { get; internal set; }
+		public Collider collider { get; internal set; }
+		public Vector3 point { get; internal set; }
+		public Vector3 normal { get; internal set; }
+		public Vector3 moveDirection { get; internal set; }
+		public float moveLength { get; internal set; }
+		public GameObject gameObject => collider != null ? collider.gameObject : null;
+		public Transform transform => collider != null ? collider.transform : null;
+		public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
+	}
+
+	/// <summary>Moves without meeting anything (there is no physics world), so it is never grounded.</summary>
+	public class CharacterController : Collider
+	{
+		public Vector3 center;
+		public float radius = 0.5f;
+		public float height = 2f;
+		public float slopeLimit = 45f;
+		public float stepOffset = 0.3f;
+		public bool detectCollisions = true;
+
+		public Vector3 velocity { get; private set; }
+		public CollisionFlags collisionFlags { get; private set; }
+		public bool isGrounded => (collisionFlags & CollisionFlags.Below) != 0;
+
+		public override Bounds bounds => WorldBox(center, new Vector3(radius * 2f, Mathf.Max(height, radius * 2f), radius * 2f));
+
+		public CollisionFlags Move(Vector3 motion)
+		{
+			transform.position += motion;
+			velocity = Time.deltaTime > 0f ? motion / Time.deltaTime : Vector3.zero;
+			return collisionFlags = CollisionFlags.None;
+		}
+
+		public bool SimpleMove(Vector3 speed)
+		{
+			Move((speed + Physics.gravity) * Time.deltaTime);
+			return isGrounded;
+		}
+	}
+
+	public class Collider2D : Component
+	{
+		public bool enabled = true;
+		public bool isTrigger;
+	}
+}
