@@ -387,10 +387,10 @@ public class CampaignScreenContext : CampaignCallbacks
                 RenderTexture playerportrait = new RenderTexture(characterPortrait.width, characterPortrait.height, 1);
                 characterPortrait.mainTexture = playerportrait;
                 m_playerPortraitCamera.targetTexture = playerportrait;
-                Object lightRigPrefab = Singleton<AssetManager>.Instance.GetAsset("wargear_LightingRig01", "LightingRigs/");
+                UnityEngine.Object lightRigPrefab = Singleton<AssetManager>.Instance.GetAsset("wargear_LightingRig01", "LightingRigs/");
                 if (lightRigPrefab != null)
                 {
-                    GameObject lightRig = Object.Instantiate(lightRigPrefab) as GameObject;
+                    GameObject lightRig = UnityEngine.Object.Instantiate(lightRigPrefab) as GameObject;
                     lightRig.name = "LightingRig_character_select";
                 }
             }
@@ -1055,7 +1055,7 @@ public class CampaignScreenContext : CampaignCallbacks
                     {
                         continue;
                     }
-                    fireteamAvailableIconObject = Object.Instantiate(fireteamAvailableIcon) as GameObject;
+                    fireteamAvailableIconObject = UnityEngine.Object.Instantiate(fireteamAvailableIcon) as GameObject;
                     fireteamAvailableIconObject.transform.parent = destNodeObject.transform;
                     // The badge sits at a fixed local offset from the node's origin.
                     fireteamAvailableIconObject.transform.localPosition = new Vector3(40f, 2f, 0f);
@@ -1074,7 +1074,7 @@ public class CampaignScreenContext : CampaignCallbacks
             {
                 // Destroy icon
                 GameObject fireteamAvailableIconObject = fireteamNodeIcons[node.id];
-                Object.Destroy(fireteamAvailableIconObject);
+                UnityEngine.Object.Destroy(fireteamAvailableIconObject);
                 fireteamNodeIcons.Remove(node.id);
             }
         }
@@ -1203,7 +1203,7 @@ public class CampaignScreenContext : CampaignCallbacks
         ZoneName.text = TalviNia.LocManager.Instance.GetLocString(mapName);
         zoneNameLocLabel.locID = mapName;
         // Turn on black fade sprite and then turn on the floor
-        BoxCollider boxCollider = m_MapTransitionSprite.gameObject.GetComponent<BoxCollider>();
+        UnityEngine.BoxCollider boxCollider = m_MapTransitionSprite.gameObject.GetComponent<UnityEngine.BoxCollider>();
         if (boxCollider != null)
         {
             boxCollider.enabled = true;
@@ -1249,7 +1249,7 @@ public class CampaignScreenContext : CampaignCallbacks
     /// </summary>
     public void SwapFloorsCompleted()
     {
-        BoxCollider boxCollider = m_MapTransitionSprite.gameObject.GetComponent<BoxCollider>();
+        UnityEngine.BoxCollider boxCollider = m_MapTransitionSprite.gameObject.GetComponent<UnityEngine.BoxCollider>();
         if (boxCollider != null)
         {
             boxCollider.enabled = false;

@@ -24,7 +24,16 @@ public class ChallengeData {
 		YouWon,
 		YouDrew,
 		YouLost,
-		YouRejected	
+		YouRejected,
+		// A challenge waiting to be accepted is available to play.
+		Available = NewChallengeWaiting
+	}
+
+	/// <summary>
+	/// Status groups: a challenge still in progress has not been accepted yet.
+	/// </summary>
+	public static class StatusType {
+		public const ChallengeState INPROGRESS = ChallengeState.NewChallengeWaiting;
 	}
 	
 	public readonly string otherSocialID;

@@ -2,7 +2,7 @@ using P31RestKit;
 using TalviNia;
 using Rules;
 using JsonFx.Json;
-using SocialWrapper;
+using static SocialWrapper;
 
 using System;
 using System.Collections.Generic;

@@ -15,7 +15,7 @@ public class CharacterManager : EntityComponent
     private GameObject m_model;
     public GameObject Model { get { return m_model; } }
 
-    private Collider m_collider;
+    private UnityEngine.Collider m_collider;
     private CombineMeshMode m_combineMeshMode;
     public CombineMeshMode CombineMesh { get { return m_combineMeshMode; } set { m_combineMeshMode = value; } }
 
@@ -54,7 +54,7 @@ public class CharacterManager : EntityComponent
     {
         if (m_collider == null)
         {
-            m_collider = GetComponent<Collider>();
+            m_collider = GetComponent<UnityEngine.Collider>();
         }
     }
 
@@ -488,15 +488,15 @@ public class CharacterManager : EntityComponent
             {
                 point += transform.up * (m_collider as CharacterController).height * .5f;
             }
-            else if (m_collider is CapsuleCollider)
+            else if (m_collider is UnityEngine.CapsuleCollider)
             {
-                point += transform.up * (m_collider as CapsuleCollider).height * .5f;
+                point += transform.up * (m_collider as UnityEngine.CapsuleCollider).height * .5f;
             }
-            else if (m_collider is SphereCollider)
+            else if (m_collider is UnityEngine.SphereCollider)
             {
                 // A sphere is lifted by half its radius, not its full radius like the capsule
                 // height.
-                point += transform.up * (m_collider as SphereCollider).radius * .5f;
+                point += transform.up * (m_collider as UnityEngine.SphereCollider).radius * .5f;
             }
         }
 

@@ -36,7 +36,7 @@ public class CodexMarker : MonoBehaviour
         }
     }
 
-    public void OnTriggerEnter(Collider other)
+    public void OnTriggerEnter(UnityEngine.Collider other)
     {
         // check whether a player entered
         if (!_triggered && LevelManager.Exists)

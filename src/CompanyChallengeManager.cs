@@ -5,7 +5,7 @@ using System.Xml.Serialization;
 using UnityEngine;
 using TalviNia;
 using Rules;
-using SocialWrapper;
+using static SocialWrapper;
 
 [System.Serializable()]
 public class CompanyChallengeManager : Singleton<CompanyChallengeManager> 

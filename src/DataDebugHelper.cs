@@ -1,7 +1,7 @@
 using UnityEngine;
 using Rules;
 using TalviNia;
-using SocialWrapper;
+using static SocialWrapper;
 
 public class DataDebugHelper : Singleton<DataDebugHelper>
 {

@@ -27,7 +27,7 @@ public class EndlessMarker : MonoBehaviour
     {
     }
 
-    public void OnTriggerEnter(Collider other)
+    public void OnTriggerEnter(UnityEngine.Collider other)
     {
 		// Only the main player moves the level on; other players and entities do not.
 		if (LevelManager.Exists && other.gameObject == LevelManager.Instance.MainPlayer)

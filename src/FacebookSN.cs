@@ -141,6 +141,7 @@ public class FacebookSN : MonoBehaviour, SocialWrapper.ISocialNetwork
 		string access = FacebookAndroid.getAccessToken();
 		
 		string url = "https://graph.facebook.com/me?fields=id,name,picture&access_token=" + access;
+		url = CarnageOnlineManager.ServerURL(url);
 		
         WWW www = new WWW(url);
 		
@@ -175,6 +176,7 @@ public class FacebookSN : MonoBehaviour, SocialWrapper.ISocialNetwork
 	{
 		string access = FacebookAndroid.getAccessToken();
 		string url = "https://graph.facebook.com/fql?q=SELECT+value+FROM+privacy_setting+WHERE+name=%27default_stream_privacy%27&access_token=" + access;
+		url = CarnageOnlineManager.ServerURL(url);
 		
 		WWW www = new WWW(url);
 		
@@ -245,7 +247,7 @@ public class FacebookSN : MonoBehaviour, SocialWrapper.ISocialNetwork
 	public void RetrieveFriends()
 	{
 		mParentCallHelper.Call(
-			"https://graph.facebook.com/me/friends?fields=name,picture,installed&access_token=" + FacebookAndroid.getAccessToken(), 
+			CarnageOnlineManager.ServerURL("https://graph.facebook.com/me/friends?fields=name,picture,installed&access_token=" + FacebookAndroid.getAccessToken()), 
 			handleFriendList);
 	}
 

@@ -1,4 +1,4 @@
-using SocialWrapper;
+using static SocialWrapper;
 using UnityEngine;
 
 /// <summary>

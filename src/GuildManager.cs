@@ -135,6 +135,32 @@ public class GuildManager : Singleton<GuildManager>
 	// Update is called once per frame
 	public void Update () 
 	{
+		// Online only: the requests flagged by the Refresh methods are sent, one of each kind at a
+		// time; the callbacks clear the waiting flags.
+		if (!Singleton<OnlineManager>.Instance.ServerConnected())
+			return;
+		
+		if (m_requestingGuilds && !m_waitingForGuilds)
+		{
+			m_requestingGuilds = false;
+			m_waitingForGuilds = true;
+			CarnageOnlineManager.FRSInstance._GetGuilds(UpdateGuildsCallback);
+		}
+		if (m_requestingMembers && !m_waitingForMembers && !string.IsNullOrEmpty(m_currentSelectedGUID))
+		{
+			m_requestingMembers = false;
+			m_waitingForMembers = true;
+			CarnageOnlineManager.FRSInstance._GetGuildMembers(m_currentSelectedGUID, UpdateMembersCallback);
+		}
+		if (m_requestingChallenge && !m_waitingForDaily && !m_waitingForWeekly && !string.IsNullOrEmpty(IPlayerData.guildGuid))
+		{
+			m_requestingChallenge = false;
+			m_waitingForDaily = true;
+			m_waitingForWeekly = true;
+			int totalDays = Singleton<GameManager>.Instance.SavedData.PersistentPlayerData.totalDays;
+			CarnageOnlineManager.FRSInstance._GetDailyChallengePlace(IPlayerData.guildGuid, totalDays, UpdateDailyChallengeCallback);
+			CarnageOnlineManager.FRSInstance._GetWeeklyChallengePlace(IPlayerData.guildGuid, totalDays / 7, UpdateWeeklyChallengeCallback);
+		}
 	}
 	
 	private void UpdateMembersCallback( object r, int error )

@@ -4093,7 +4093,7 @@ public class InventoryScreenContext : CommonInventoryCallbacks
 		InventoryComponentHandler ich = m_manager.GetCurrentInventoryComponentHandler();
 		if (m_CharacterEquipmentSlotsLeft != null)
 		{
-			BoxCollider charEquipLeftBC = m_CharacterEquipmentSlotsLeft.GetComponent<BoxCollider>();
+			UnityEngine.BoxCollider charEquipLeftBC = m_CharacterEquipmentSlotsLeft.GetComponent<UnityEngine.BoxCollider>();
 			if (charEquipLeftBC != null)
 			{
 				// A drop counts as equipping when the dragged item's collider overlaps either
@@ -4113,7 +4113,7 @@ public class InventoryScreenContext : CommonInventoryCallbacks
 		}
 		if ((indexToPlaceInventoryItem == -1) && (m_CharacterEquipmentSlotsRight != null))
 		{
-			BoxCollider charEquipRightBC = m_CharacterEquipmentSlotsRight.GetComponent<BoxCollider>();
+			UnityEngine.BoxCollider charEquipRightBC = m_CharacterEquipmentSlotsRight.GetComponent<UnityEngine.BoxCollider>();
 			if (charEquipRightBC != null)
 			{
 				if (charEquipRightBC.bounds.Intersects(itemToEquip.collider.bounds))

@@ -95,6 +95,7 @@ public class KongregateSN : SocialWrapper.ISocialNetwork
     IEnumerator GetBasicUserInfo()
 	{
 		string url = "http://www.kongregate.com/api/user_info.json?user_id=" + mUserID;
+		url = CarnageOnlineManager.ServerURL(url);
 		
 		WWW www = new WWW(url);
 		
@@ -127,7 +128,7 @@ public class KongregateSN : SocialWrapper.ISocialNetwork
 	public void RetrieveFriends()
 	{
         mParentCallHelper.Call(
-            "http://www.kongregate.com/api/user_info.json?friends=true&user_id=" + mUserID,
+            CarnageOnlineManager.ServerURL("http://www.kongregate.com/api/user_info.json?friends=true&user_id=" + mUserID),
             handleFriendList);
 	}
 

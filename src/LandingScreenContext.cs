@@ -480,7 +480,7 @@ public class LandingScreenContext : ScreenContext
 
 	private void OpenOptions()
 	{
-		Popup byName = RulesManager.Instance().GetByName<Popup>("frontEndOptions", true);
+		Rules.Popup byName = RulesManager.Instance().GetByName<Rules.Popup>("frontEndOptions", true);
 		byName.Execute(null, null, null);
 	}
 

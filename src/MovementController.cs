@@ -390,7 +390,7 @@ public class MovementController : CommonMovementController
     {
         bool isGrounded = TheCharacterController.isGrounded;
 
-        Collider hitCollider = (m_characterColliderLastHit != null) ? m_characterColliderLastHit.collider : null;
+        UnityEngine.Collider hitCollider = (m_characterColliderLastHit != null) ? m_characterColliderLastHit.collider : null;
 
         GroundHit = null;
 

@@ -150,7 +150,7 @@ public class ObjectDescription : MonoBehaviour
             Rules.CapsuleCollider def = collider as Rules.CapsuleCollider;
             // Always adds a new collider, so running this twice on one object would stack
             // colliders.
-            CapsuleCollider capsuleCollider = this.gameObject.AddComponent<CapsuleCollider>();
+            UnityEngine.CapsuleCollider capsuleCollider = this.gameObject.AddComponent<UnityEngine.CapsuleCollider>();
             capsuleCollider.isTrigger = def.isTrigger;
             capsuleCollider.center = Utilities.StringParseHelper.ParseVector3(def.center);
             capsuleCollider.radius = def.radius;
@@ -159,7 +159,7 @@ public class ObjectDescription : MonoBehaviour
         else if (collider is Rules.SphereCollider)
         {
             Rules.SphereCollider def = collider as Rules.SphereCollider;
-            SphereCollider sphereCollider = this.gameObject.AddComponent<SphereCollider>();
+            UnityEngine.SphereCollider sphereCollider = this.gameObject.AddComponent<UnityEngine.SphereCollider>();
             sphereCollider.isTrigger = def.isTrigger;
             sphereCollider.center = Utilities.StringParseHelper.ParseVector3(def.center);
             sphereCollider.radius = def.radius;
@@ -167,7 +167,7 @@ public class ObjectDescription : MonoBehaviour
         else if (collider is Rules.BoxCollider)
         {
             Rules.BoxCollider def = collider as Rules.BoxCollider;
-            BoxCollider boxCollider = this.gameObject.AddComponent<BoxCollider>();
+            UnityEngine.BoxCollider boxCollider = this.gameObject.AddComponent<UnityEngine.BoxCollider>();
             boxCollider.isTrigger = def.isTrigger;
             boxCollider.center = Utilities.StringParseHelper.ParseVector3(def.center);
             boxCollider.size = Utilities.StringParseHelper.ParseVector3(def.size);

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using SocialWrapper;
+using static SocialWrapper;
 using UnityEngine;
 
 public class OnlineManager : Singleton<OnlineManager>

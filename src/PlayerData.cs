@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using JsonFx.Json;
 
 using TalviNia;
-using TalviNia.PersistenceManager;
+using static TalviNia.PersistenceManager;
 
 /// <summary>
 /// A player's saved progress, filled either from PopulateWithDefaultData or from

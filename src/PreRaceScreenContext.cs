@@ -1,6 +1,6 @@
 using TalviNia;
 using Rules;
-using SocialWrapper;
+using static SocialWrapper;
 using UnityEngine;
 using Utilities;
 

@@ -315,7 +315,7 @@ public class RulesSystemCallbacks : IGameCallbacks
 
 	public static bool HasReceivedStarReward(String reward)
 	{
-		StarRewards.StarReward rewardObject = RulesManager.Instance ().GetByName<StarRewards.StarReward>(reward);
+		Rules.StarRewards.StarReward rewardObject = RulesManager.Instance ().GetByName<Rules.StarRewards.StarReward>(reward);
 		// The reward name must exist in the rules data, because its id is read without a null
 		// check.
 		if(IPlayerData.starRewardsCollected.Contains(rewardObject.id))
@@ -903,6 +903,14 @@ public class RulesSystemCallbacks : IGameCallbacks
         string returnString = TalviNia.LocManager.Instance.GetLocString(locID);
 
         return returnString;
+    }
+
+    /// <summary>
+    /// Queues a rules popup (its data under the PopupManager.POPUPINFO_ keys) with the popup manager.
+    /// </summary>
+    public void RequestPopup(System.Collections.Hashtable popupData)
+    {
+        TalviNia.PopupManager.Instance.RequestPopup(new TalviNia.PopupManager.PopupInfo(popupData));
     }
 
     public void OnStatusRestored(RulesMixin rm, StatusInstance si)

@@ -247,7 +247,7 @@ public class SceneController : Singleton<SceneController> {
 	}
 	
 	public void ShowIngameOptions(){
-		Popup popupToOpen = RulesManager.Instance().GetByName<Popup>("inGameOptions", true);
+		Rules.Popup popupToOpen = RulesManager.Instance().GetByName<Rules.Popup>("inGameOptions", true);
 		popupToOpen.Execute(null, null);
 	}
 

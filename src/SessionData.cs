@@ -57,6 +57,18 @@ public class SessionData
 	public int swrveLastCampaignLevelSent = 0;
 
 	public RarityFrameColors rarityColors;
+
+	/// <summary>
+	/// The experience each rank of the current character needs, from its rules definition.
+	/// </summary>
+	public LevelData playerRankCurve
+	{
+		get
+		{
+			Rules.Object character = RulesManager.Instance().GetByName<Rules.Object>(GameManager.Instance.SavedData.PersistentPlayerData.currentCharacterName, true);
+			return new LevelData(0, 0, character.expForLevel, character.expLevelModifier);
+		}
+	}
 	
 	public bool needAllCharactersLoaded = false; // used to spawn all the characters on a mission. Set to false when you want a subset of the characters
 	

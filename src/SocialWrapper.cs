@@ -69,7 +69,8 @@ public class SocialWrapper : MonoBehaviour {
 		LOGGED_OUT,
 		LOGGED_IN,
 		LOGGED_IN_WITH_ACCESS,
-		REAUTHORIZING
+		REAUTHORIZING,
+		NONE
 	};
 	
 	public delegate void BooleanEvent(ISocialNetwork me, bool success);

@@ -343,7 +343,7 @@ public class SpawnGenerator : MonoBehaviour {
 		}
 	}
 
-	public void OnTriggerEnter(Collider other)
+	public void OnTriggerEnter(UnityEngine.Collider other)
 	{
 		// The generator can be activated only once.
 		if(!beenActivated)

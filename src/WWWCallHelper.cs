@@ -15,6 +15,8 @@ public class WWWCallHelper : MonoBehaviour
 {
 	public delegate void CallResponse(object response, int error);
 
+	public const int ERR_NONE = 0;
+
 	private Queue<WWWCall> mCallQueue = new Queue<WWWCall>();
 
 	private class WWWCall
@@ -242,6 +244,14 @@ public class WWWCallHelper : MonoBehaviour
 	private string DecodeString(Regex regex, string str)
 	{
 		return Regex.Unescape(regex.Replace(str, (Match match) => char.ConvertFromUtf32(Int32.Parse(match.Groups[1].Value, System.Globalization.NumberStyles.HexNumber))));
+	}
+
+	/// <summary>
+	/// A plain GET whose reply is read as JSON.
+	/// </summary>
+	public void Call(string url, CallResponse handler)
+	{
+		Enqueue(new WWWCall(url, handler, (WWWForm)null));
 	}
 
 	public void Call(string url, CallResponse handler, WWWForm form, FileType type = FileType.json, object contextData = null)

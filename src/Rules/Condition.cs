@@ -18,6 +18,12 @@ namespace Rules
 		public LocString locName;
 		public string on = "target";
 
+		public bool Evaluate(string context, object target, object self)
+		{
+			List<StatusInstance> found = null;
+			return Evaluate(target, self, ref found, new RuleContext(context, self));
+		}
+
 		public bool Evaluate(object target, object self, ref List<StatusInstance> foundStatus, RuleContext context)
 		{
 			IConditionCallback callback = RulesManager.instance.ConditionCallbacks[type];

@@ -1,7 +1,8 @@
 namespace Rules
 {
 	/// <summary>
-	/// Boost and respawn prices, inventory size and gameplay scoring numbers.
+	/// Boost and respawn prices, inventory size, gameplay scoring numbers and the heights above and
+	/// below which a search counts a target as ABOVE or BELOW.
 	/// </summary>
 	public class GameplayData
 	{
@@ -19,5 +20,7 @@ namespace Rules
 		public float damageTakenScorePercent;
 		public float killSlowSpeed;
 		public float killSlowDuration;
+		public float AboveSearchVal = 6f;
+		public float BelowSearchVal = -6f;
 	}
 }

@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Xml;
 using System.Xml.Serialization;
 using UnityEngine;
-
 using Rules.Objects;
 
 namespace Rules
@@ -15,8 +14,8 @@ namespace Rules
 	/// <summary>
 	/// Reads data files from Resources (paths relative to it, with or without the extension).
 	/// Rules data is read by reflection into the rules classes and registered with the
-	/// RulesManager: an element names a field of its parent, or a class (a list item, or a more
-	/// specific class for the field); attributes set fields, where a field holding a rules object
+	/// RulesManager: an element names a field of its parent, or a class (a list item, or the value
+	/// of the parent's field of that class); attributes set fields, where a field holding a rules object
 	/// (or a list of them) takes names, resolved once the whole file is read; ref="name" does the
 	/// same for an element.
 	/// </summary>
@@ -97,7 +96,8 @@ namespace Rules
 				s_types = new Dictionary<string, Type>();
 				foreach (Type t in typeof(RuleObject).Assembly.GetTypes())
 				{
-					if (t.IsPublic || t.IsNestedPublic)
+					bool callback = typeof(IAffectCallback).IsAssignableFrom(t) || typeof(IConditionCallback).IsAssignableFrom(t) || typeof(ISearchCallback).IsAssignableFrom(t);
+					if ((t.IsPublic || t.IsNestedPublic) && !callback)
 						s_types[t.Name] = t;
 				}
 			}
@@ -159,13 +159,19 @@ namespace Rules
 		static void Set(object o, string fieldName, string text, XmlElement element)
 		{
 			FieldInfo field = o.GetType().GetField(fieldName, BindingFlags.Public | BindingFlags.Instance);
+			if (field == null && element != null)
+			{
+				Type named = ClassNamed(fieldName, typeof(object));
+				field = Array.Find(o.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance), f => named != typeof(object) && f.FieldType.IsAssignableFrom(named));
+			}
 			if (field == null)
 				throw new XmlException(o.GetType().Name + " has no field " + fieldName);
 			field.SetValue(o, element != null ? Read(element, field.FieldType) : Parse(text, field.FieldType));
 		}
 
 		/// <summary>
-		/// A value written as text. Lists are comma separated; rules objects are names to resolve.
+		/// A value written as text. Lists are comma separated; rules objects are names to resolve; a
+		/// LocString is its id.
 		/// </summary>
 		static object Parse(string text, Type type)
 		{
@@ -177,6 +183,8 @@ namespace Rules
 				return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
 			if (type == typeof(Tags))
 				return new Tags(text);
+			if (type == typeof(LocString))
+				return new LocString { id = text };
 			if (typeof(RuleObject).IsAssignableFrom(type))
 			{
 				RuleObject reference = (RuleObject)Activator.CreateInstance(type);

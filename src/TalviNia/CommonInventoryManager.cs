@@ -50,7 +50,24 @@ namespace TalviNia
 			Gift,
 			GuildLoot,
 			SupplyCacheItem, // virtual items
-			NumStates
+			NumStates,
+			// Older names of the states worn gear is in, still used by saves and callers.
+			Wargear = Equipped,
+			DebugWargear = Equipped,
+			Looted = Equipped,
+			Purchased = UpgradingEquipped
+		};
+
+		/// <summary>
+		/// The currency an item is bought with, kept in ItemStatus.currencyType as an int; the
+		/// values match GameConst.CurrencyEnum.
+		/// </summary>
+		public enum CurrencyTypes
+		{
+			Mission = 0, // standard currency earned in missions
+			Premium,
+			Token, // company (pvp) currency
+			Free
 		};
 
 		public class ItemStateInfo

@@ -140,7 +140,7 @@ namespace TalviNia
             public string sfxName;
             public ButtonsEnabled enabledButtons;
             public string icon;
-            public Popup popupDefinition;
+            public Rules.Popup popupDefinition;
             public float scale;
             #endregion
 
@@ -149,7 +149,7 @@ namespace TalviNia
             /// The scale default of -1 matches the value the Hashtable constructor uses when no
             /// scale key is present.
             /// </summary>
-            public PopupInfo(string name, string title, string description, string extraInfo, int width, int pageLength, bool typeText, bool trackHistory, bool isOverlay, float lifetime, float delaytime, string sfxName, string locId, ButtonsEnabled buttons, string icon = null, Popup popupDef = null, float scale = -1.0f )
+            public PopupInfo(string name, string title, string description, string extraInfo, int width, int pageLength, bool typeText, bool trackHistory, bool isOverlay, float lifetime, float delaytime, string sfxName, string locId, ButtonsEnabled buttons, string icon = null, Rules.Popup popupDef = null, float scale = -1.0f )
             {
                 this.name = name;
 
@@ -323,7 +323,7 @@ namespace TalviNia
 
                     if( data.ContainsKey( POPUPINFO_POPUP_DEF ) )
                     {
-                        popupDefinition = data[POPUPINFO_POPUP_DEF] as Popup;
+                        popupDefinition = data[POPUPINFO_POPUP_DEF] as Rules.Popup;
                     }
                     else
                     {

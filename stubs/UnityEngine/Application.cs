@@ -12,9 +12,9 @@ namespace UnityEngine
 
 	public static class Application
 	{
-		// Builds a scene by name (additive or not); set by the start. The objects it creates wake (Awake, OnEnable)
-		// once it returns, after their fields are set. Without it a load only clears the old scene.
-		public static Action<string, bool> SceneLoader;
+		// Builds a scene by name (additive or not); by default from its view in src/Resources/Scenes/. The objects it
+		// creates wake (Awake, OnEnable) once it returns, after their fields are set. Without it a load only clears the old scene.
+		public static Action<string, bool> SceneLoader = UnityEngine.SceneLoader.Load;
 
 		public static string loadedLevelName { get; private set; } = "";
 		public static bool isLoadingLevel { get; private set; }

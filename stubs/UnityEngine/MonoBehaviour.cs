@@ -9,8 +9,6 @@ namespace UnityEngine
 		internal readonly List<Coroutine> m_coroutines = new List<Coroutine>();
 		internal readonly List<EngineLoop.PendingInvoke> m_invokes = new List<EngineLoop.PendingInvoke>();
 
-		public bool useGUILayout { get; set; } = true;
-
 		public Coroutine StartCoroutine(IEnumerator routine) { return EngineLoop.StartCoroutine(this, routine, null); }
 
 		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
@@ -26,11 +24,11 @@ namespace UnityEngine
 			return EngineLoop.StartCoroutine(this, routine, methodName);
 		}
 
-		public void StopCoroutine(IEnumerator routine) { m_coroutines.ForEach(c => { if (c.m_routine == routine) c.Stop(); }); }
+		public void StopCoroutine(IEnumerator routine) { m_coroutines.FindAll(c => c.m_routine == routine).ForEach(c => c.Stop()); }
 
 		public void StopCoroutine(Coroutine routine) { routine?.Stop(); }
 
-		public void StopCoroutine(string methodName) { m_coroutines.ForEach(c => { if (c.m_methodName == methodName) c.Stop(); }); }
+		public void StopCoroutine(string methodName) { m_coroutines.FindAll(c => c.m_methodName == methodName).ForEach(c => c.Stop()); }
 
 		public void StopAllCoroutines()
 		{

@@ -12,9 +12,9 @@ namespace UnityEngine
 		static readonly Dictionary<string, Object> s_cache = new Dictionary<string, Object>();
 		static string s_root;
 
-		// Builds the prefab at a Resources path (null when there is none); set by the start. What it builds is
-		// kept as a dormant asset: Instantiate makes the live copies.
-		public static Func<string, GameObject> PrefabLoader;
+		// Builds the prefab at a Resources path (null when there is none). What it builds is kept as a dormant
+		// asset: Instantiate makes the live copies.
+		public static Func<string, GameObject> PrefabLoader = SceneLoader.LoadPrefab;
 
 		public static string Folder
 		{

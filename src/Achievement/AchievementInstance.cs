@@ -1,0 +1,6 @@
+namespace Achievement
+{
+	public class AchievementInstance
+	{
+	}
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Analytics.CarnageAnalytics under the name most files call it by.
+/// </summary>
+public class CarnageAnalytics : Analytics.CarnageAnalytics
+{
+}

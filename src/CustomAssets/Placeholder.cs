@@ -1,0 +1,7 @@
+// Lets files import the CustomAssets namespace; nothing in it is used yet.
+namespace CustomAssets
+{
+	internal static class Placeholder
+	{
+	}
+}

@@ -1,0 +1,71 @@
+using UnityEngine;
+using TalviNia;
+
+/// <summary>
+/// The game loader scene's driver. Start hands LoadingScreen the jobs (read the rules, then create
+/// the managers); when they are done the managers are initialized, the saves loaded and the online
+/// login started, and Ready turns true for GameLoaderScreen.
+/// </summary>
+public class GameLoader : MonoBehaviour
+{
+	public const string RULES_PATH = "Rules/rules";
+
+	/// <summary>
+	/// Copied into GameManager.m_debug in the editor only.
+	/// </summary>
+	public DebugSettings m_debugSettings = new DebugSettings();
+	public float m_rulesShare = 0.5f;
+	public bool m_soundAlterPoolEnabled = true;
+	public int m_prebufferedAlterPoolCount = 2;
+
+	private static bool s_ready = false;
+
+	public static bool Ready
+	{
+		get { return s_ready; }
+	}
+
+	void Start()
+	{
+		s_ready = false;
+		// An Initialize job never reports progress, so the managers are initialized in
+		// LoadingDone instead.
+		AsyncLoadingJob[] jobs = new AsyncLoadingJob[]
+		{
+			new AsyncLoadingJob(AsyncLoadingJobType.XMLReader, RULES_PATH, m_rulesShare),
+			new AsyncLoadingJob(AsyncLoadingJobType.Create, 1.0f - m_rulesShare)
+		};
+		FindObjectOfType<LoadingScreen>().StartLoading(jobs, LoadingDone, this);
+	}
+
+	private void LoadingDone()
+	{
+		PopupManager.Instance.Initialize();
+		VFXManager.Instance.Initialize();
+		Audio.AudioManager.Instance.Initialize(m_soundAlterPoolEnabled, m_prebufferedAlterPoolCount);
+		SearchManager.Instance.Initialize();
+		SceneInfoManager.Instance.Initialize();
+		CompanyChallengeManager.Instance.Initialize();
+		GuildManager.Instance.Initialize();
+		FireteamManager.Instance.Initialize();
+		CarnageAssetBundleManager.Instance.Initialize();
+
+		PelreTor.Analytics.Create();
+		PelreTor.Analytics.Instance.StartEngines();
+
+		GameManager.Instance.SavedData.Initialize();
+		// Saving the player needs the inventory player; a fresh save has already made it.
+		if (GameManager.Instance.SessionData.InventoryPlayerObject == null)
+		{
+			GameManager.Instance.SessionData.Initialize();
+		}
+		OnboardingManager.Instance.Initialize();
+
+		Singleton<NotificationManager>.Create();
+		GameManager.Instance.SessionData.InitializeGameSideNotifications();
+
+		OnlineManager.Instance.Initialize();
+
+		s_ready = true;
+	}
+}

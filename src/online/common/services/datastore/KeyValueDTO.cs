@@ -1,0 +1,8 @@
+namespace online.common.services.datastore
+{
+	public class KeyValueDTO
+	{
+		public string key;
+		public string value;
+	}
+}

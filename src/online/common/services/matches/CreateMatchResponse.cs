@@ -1,0 +1,7 @@
+namespace online.common.services.matches
+{
+	public class CreateMatchResponse
+	{
+		public string matchId;
+	}
+}

@@ -1,0 +1,7 @@
+namespace online.common.services.productkey
+{
+	public class GetProductsResponse
+	{
+		public Product[] products;
+	}
+}

@@ -1,0 +1,7 @@
+namespace online.common.services.tournaments
+{
+	public class TournamentsSummariesResponse
+	{
+		public TournamentSummary[] tournaments;
+	}
+}
