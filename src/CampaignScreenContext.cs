@@ -1333,6 +1333,38 @@ public class CampaignScreenContext : CampaignCallbacks
     }
 
     /// <summary>
+    /// Keeps a world position the camera is to centre on far enough inside the current floor's
+    /// map bounds that the camera's view stays on the map; a map smaller than the view is centred.
+    /// Without bounds the position is left as it is.
+    /// </summary>
+    private void ConstrainPositionInCameraBounds(ref Vector3 position, Camera camera)
+    {
+        UIDraggableCamera draggableCamera = camera.GetComponent<UIDraggableCamera>();
+        Transform space = camera.transform.parent;
+        if (draggableCamera == null || draggableCamera.rootForBounds == null || space == null)
+        {
+            return;
+        }
+
+        Bounds bounds = NGUIMath.CalculateRelativeWidgetBounds(space, draggableCamera.rootForBounds);
+        Vector3 local = space.InverseTransformPoint(position);
+        float halfHeight = camera.orthographicSize / space.lossyScale.y;
+        float halfWidth = camera.orthographicSize * camera.aspect / space.lossyScale.x;
+        local.x = ConstrainAxis(local.x, bounds.min.x, bounds.max.x, halfWidth);
+        local.y = ConstrainAxis(local.y, bounds.min.y, bounds.max.y, halfHeight);
+        position = space.TransformPoint(local);
+    }
+
+    private static float ConstrainAxis(float value, float min, float max, float halfView)
+    {
+        if (max - min <= halfView * 2f)
+        {
+            return (min + max) * 0.5f;
+        }
+        return Mathf.Clamp(value, min + halfView, max - halfView);
+    }
+
+    /// <summary>
     /// Only floors 0 and 1 have ambiance. Other floors leave the current ambiance playing.
     /// </summary>
     public void PlayFloorAmbiance(int currentFloor)

@@ -390,6 +390,11 @@ public class CarnageOnlineManager : OnlineManager
 	{
 		Post("getchallengewinner", handler, "g", guid, "k", "d" + day);
 	}
+
+	public void _GetWeeklyChallengeWinner(string guid, int week, WWWCallHelper.CallResponse handler)
+	{
+		Post("getchallengewinner", handler, "g", guid, "k", "w" + week);
+	}
 	#endregion
 
 	#region Friend challenges and leaderboards

@@ -799,7 +799,7 @@ public class CombatData : EntityComponent
     /// <param name="damageSource"></param>
     /// <param name="byRangedWeapon"></param>
     /// <returns></returns>
-    public float DirectDamage(float damage, GameObject damageSource, bool byRangedWeapon, HashSet<string> damageTypes, bool ignoreType)
+    public float DirectDamage(float damage, GameObject damageSource, bool byRangedWeapon, HashSet<string> damageTypes, bool ignoreType = false)
     {
         if (LevelManager.Exists)
         {

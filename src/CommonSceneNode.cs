@@ -67,10 +67,6 @@ public class CommonSceneNode : MonoBehaviour
         get { return m_cameraPolicies; }
     }
 
-    public CommonSceneNode()
-    {
-    }
-
     /// <summary>
     /// A piece without lane data takes one lane per child spline, and places each spline's child
     /// event nodes at their closest point along it.

@@ -34,6 +34,14 @@ public class EntityObjectManager : Singleton<EntityObjectManager>
 
     public void Update()
     {
+        Reset();
+    }
+
+    /// <summary>
+    /// Destroys the released entities now, e.g. before the character bundles are reloaded.
+    /// </summary>
+    public void Reset()
+    {
         for (int i = 0; i < m_released.Count; ++i)
         {
             if (m_released[i] != null)

@@ -7,7 +7,7 @@ using UnityEngine;
 public class FollowTargetComponent : MonoBehaviour
 {
     public Transform Target = null;
-    public GameObject RotationTarget = null;
+    public Transform RotationTarget = null;
     public bool OverridePitch = false;
     public bool OverrideYaw = false;
 
@@ -29,7 +29,7 @@ public class FollowTargetComponent : MonoBehaviour
         if (RotationTarget != null)
         {
             Vector3 own = transform.rotation.eulerAngles;
-            Vector3 euler = RotationTarget.transform.rotation.eulerAngles;
+            Vector3 euler = RotationTarget.rotation.eulerAngles;
             if (OverridePitch)
             {
                 euler.x = own.x;

@@ -82,6 +82,19 @@ public class LevelManagerCallbacks : CommonLevelManagerCallbacks
         }
     }
 
+    /// <summary>
+    /// Other players run on the main player's side.
+    /// </summary>
+    public override void SetupNonUserPlayer(PlayerSpawn spawn, GameObject entity)
+    {
+        CombatData mainCombat = LevelManager.Instance.MainPlayer.GetComponent<CombatData>();
+        CombatData combat = entity.GetComponent<CombatData>();
+        if (mainCombat != null && combat != null)
+        {
+            combat.SetAllegiance(mainCombat.Allegiance);
+        }
+    }
+
     public override void levelEvent_OnLevelComplete(Hashtable data)
     {
         SessionData.LevelResultsData results = Singleton<GameManager>.Instance.SessionData.levelResultsData;

@@ -126,6 +126,18 @@ public class PlayerData : IPersistentDataObject
 	public bool SavedDataExists = false;
 	public string currentCharacterName;				// Selected character
 	
+	/// <summary>
+	/// The current character's rank, counted from 0 at the starting level of 6.
+	/// </summary>
+	public int playerRank
+	{
+		get
+		{
+			CharacterData character;
+			return (currentCharacterName != null && characterDataDict.TryGetValue(currentCharacterName, out character)) ? character.cdLevel - 6 : 0;
+		}
+	}
+
 	public float ReturnBestGearRating()
 	{
 		float bestGear = 0;

@@ -498,7 +498,7 @@ public partial class PurchaseScreenContext : TalviNia.CommonInventoryCallbacks
 			itemStatus.TimeStart = DateTime.Now;
 			itemStatus.TimeEnd = DateTime.Now;
 			itemStatus.uses = -1;
-			itemStatus.state = TalviNia.CommonInventoryManager.InventoryStates.Purchaseable;
+			itemStatus.state = (int)TalviNia.CommonInventoryManager.InventoryStates.Purchaseable;
 			orderItems.Add( itemStatus );
 		}
 		
@@ -513,7 +513,7 @@ public partial class PurchaseScreenContext : TalviNia.CommonInventoryCallbacks
 		{
 			TalviNia.CommonInventoryManager.ItemStatus item = items[i];
 			{
-				if(item.state == TalviNia.CommonInventoryManager.InventoryStates.Equipped)
+				if(item.state == (int)TalviNia.CommonInventoryManager.InventoryStates.Equipped)
 				{
 					return i;
 				}

@@ -1,5 +1,77 @@
 using UnityEngine;
 
-public class StoreRewardItemModule : ModuleContext
+/// <summary>
+/// An entry of the store grid: an inventory item with a buy button showing its price and
+/// currency, or, for a mission reward, a take button; both call the screen's BuyItem. A free
+/// item shows its VFX.
+/// </summary>
+public class StoreRewardItemModule : InventoryItemModule
 {
+	public void SetItemName(string name, Color color)
+	{
+		SetItemName(name);
+		UILabel label = GetLabel("Label");
+		if (label != null)
+		{
+			label.color = color;
+		}
+	}
+
+	public void SetVFXOn(bool on)
+	{
+		SetElementActive("free_vfx", on);
+	}
+
+	public void SetBuyButtonActive(bool active, InventoryScreenContext screen)
+	{
+		SetButton("buy_button", active, screen);
+	}
+
+	public void SetRewardButtonActive(bool active, InventoryScreenContext screen)
+	{
+		SetButton("reward_button", active, screen);
+	}
+
+	public void SetBuyValue(string value)
+	{
+		GameObject element = GetElement("buy_value", true);
+		UILabel label = element != null ? element.GetComponent<UILabel>() : null;
+		if (label != null)
+		{
+			label.text = value;
+		}
+	}
+
+	public void SetBuyButtonIcon(GameConst.CurrencyEnum currencyType)
+	{
+		SetElementActive("currency_icon", currencyType == GameConst.CurrencyEnum.CURRENCY);
+		SetElementActive("premium_currency_icon", currencyType == GameConst.CurrencyEnum.PREMIUM_CURRENCY);
+		SetElementActive("pvp_currency_icon", currencyType == GameConst.CurrencyEnum.PVP_CURRENCY);
+		SetElementActive("free_label", currencyType == GameConst.CurrencyEnum.FREE);
+	}
+
+	private void SetButton(string elementName, bool active, InventoryScreenContext screen)
+	{
+		GameObject element = GetElement(elementName, true);
+		if (element == null)
+		{
+			return;
+		}
+		element.SetActive(active);
+		UIButton button = element.GetComponent<UIButton>();
+		if (button != null)
+		{
+			button.onClick.Clear();
+			button.onClick.Add(new EventDelegate(screen, "BuyItem"));
+		}
+	}
+
+	private void SetElementActive(string elementName, bool active)
+	{
+		GameObject element = GetElement(elementName, true);
+		if (element != null)
+		{
+			element.SetActive(active);
+		}
+	}
 }

@@ -143,6 +143,14 @@ namespace Audio
 			m_sfxQueue.Add(entry);
 		}
 		
+		/// <summary>
+		/// Plays a front-end sound at the manager, with no status and no local alters.
+		/// </summary>
+		public AudioObject PlaySFX(SFXTrigger sfxTrigger)
+		{
+			return PlaySFX(sfxTrigger, null, null, null);
+		}
+
 		public AudioObject PlaySFX(SFXTrigger sfxTrigger, Transform target, StatusInstance si, List<SoundAlter> localAlters)
 		{
 			// When the debug flag turns SFX off, every call returns null, queued entries included.

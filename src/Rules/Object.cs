@@ -37,7 +37,7 @@ namespace Rules
 		public MovementType movementType;
 		public bool lockPosition;
 		public Collider collider;
-		public bool combineMesh;
+		public CombineMeshMode combineMesh;
 		public int equipmentTextureAtlasSize;
 		public List<EquipmentAtlasLayout> EquipmentAtlasLayouts = new List<EquipmentAtlasLayout>();
 		public List<string> componentList = new List<string>();

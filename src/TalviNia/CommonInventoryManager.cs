@@ -70,6 +70,15 @@ namespace TalviNia
 			Free
 		};
 
+		/// <summary>
+		/// Older names of the worn states, compared with ItemStatus.state.
+		/// </summary>
+		public static class ItemState
+		{
+			public const int WEARING = (int)InventoryStates.Equipped;
+			public const int SPECIALTY = (int)InventoryStates.UpgradingEquipped;
+		}
+
 		public class ItemStateInfo
 		{
 			public delegate void ItemStateHandler();
@@ -422,7 +431,7 @@ namespace TalviNia
 		/// </summary>
 		/// <param name="item">Item.</param>
 		/// <param name="ich">Ich.</param>
-		public void SetCurrentItem(int item, InventoryComponentHandler ich, bool refreshPlayerModel) 
+		public void SetCurrentItem(int item, InventoryComponentHandler ich, bool refreshPlayerModel = true) 
 		{
 			m_previousHandler = m_activeHandler;
 			m_previousHandlerItemIndex = m_activeHandlerItemIndex;

@@ -6,6 +6,16 @@ public class UICamera : MonoBehaviour
 	public static UICamera current;
 	public static RaycastHit lastHit;
 
+	// The camera of the UI's event handler (the first UICamera in the scene).
+	public static Camera mainCamera
+	{
+		get
+		{
+			UICamera handler = FindObjectOfType<UICamera>();
+			return handler != null ? handler.GetComponent<Camera>() : null;
+		}
+	}
+
 	public static void Notify(GameObject go, string funcName, object obj)
 	{
 		if (go != null && go.activeInHierarchy) go.SendMessage(funcName, obj, SendMessageOptions.DontRequireReceiver);

@@ -9,9 +9,6 @@ public class UIPopupList : MonoBehaviour
 	public List<string> items = new List<string>();
 	public List<EventDelegate> onChange = new List<EventDelegate>();
 	string mSelectedItem;
-	bool mIsOpen;
-
-	public bool isOpen { get { return mIsOpen; } }
 
 	public string value
 	{
@@ -30,8 +27,6 @@ public class UIPopupList : MonoBehaviour
 
 	public string selection { get { return value; } set { this.value = value; } }
 
-	// A tap opens the list, a second one closes it.
-	void OnClick() { mIsOpen = !mIsOpen; }
-
-	public void Close() { mIsOpen = false; }
+	// No drop-down is drawn here, so there is nothing open to close.
+	public void Close() { }
 }

@@ -1,4 +1,4 @@
-// Stand-in for NGUI's UIWidget (base of drawn widgets: colour, alpha, size, depth, pivot).
+// Stand-in for NGUI's UIWidget (base of drawn widgets: colour, alpha, size, pivot).
 using UnityEngine;
 
 public class UIWidget : MonoBehaviour
@@ -8,7 +8,6 @@ public class UIWidget : MonoBehaviour
 	public Color color { get; set; } = Color.white;
 	public int width { get; set; } = 100;
 	public int height { get; set; } = 100;
-	public int depth { get; set; }
 	public Pivot pivot { get; set; } = Pivot.Center;
 
 	public float alpha
@@ -18,7 +17,7 @@ public class UIWidget : MonoBehaviour
 	}
 
 	// Where the pivot sits inside the rectangle: (0,0) bottom-left, (1,1) top-right.
-	public Vector2 pivotOffset
+	Vector2 pivotOffset
 	{
 		get
 		{
@@ -28,7 +27,7 @@ public class UIWidget : MonoBehaviour
 	}
 
 	// The four corners in the widget's local space: bottom-left, top-left, top-right, bottom-right.
-	public Vector3[] localCorners
+	internal Vector3[] localCorners
 	{
 		get
 		{

@@ -24,7 +24,11 @@ namespace UnityEngine
 		public static Camera mainCamera => main;
 		public static Camera[] allCameras => FindObjectsOfType<Camera>().Where(c => c.isActiveAndEnabled).OrderBy(c => c.depth).ToArray();
 
-		public Rect pixelRect => new Rect(rect.x * Screen.width, rect.y * Screen.height, rect.width * Screen.width, rect.height * Screen.height);
+		public Rect pixelRect
+		{
+			get { return new Rect(rect.x * Screen.width, rect.y * Screen.height, rect.width * Screen.width, rect.height * Screen.height); }
+			set { rect = new Rect(value.x / Screen.width, value.y / Screen.height, value.width / Screen.width, value.height / Screen.height); }
+		}
 		public int pixelWidth => (int)pixelRect.width;
 		public int pixelHeight => (int)pixelRect.height;
 		public float aspect

@@ -15,9 +15,15 @@ namespace UnityEngine
 
 		public static void Log(object message) { Write(LogType.Log, message); }
 
+		public static void Log(object message, Object context) { Write(LogType.Log, message); }
+
 		public static void LogWarning(object message) { Write(LogType.Warning, message); }
 
+		public static void LogWarning(object message, Object context) { Write(LogType.Warning, message); }
+
 		public static void LogError(object message) { Write(LogType.Error, message); }
+
+		public static void LogError(object message, Object context) { Write(LogType.Error, message); }
 
 		public static void LogException(Exception exception) { Write(LogType.Exception, exception); }
 
@@ -26,5 +32,10 @@ namespace UnityEngine
 		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
 
 		public static void Break() { }
+	}
+
+	public static class StackTraceUtility
+	{
+		public static string ExtractStackTrace() { return Environment.StackTrace; }
 	}
 }

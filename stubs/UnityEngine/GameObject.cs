@@ -43,6 +43,8 @@ namespace UnityEngine
 
 		public Transform transform { get { return m_transform; } }
 
+		public Light light { get { return GetComponent<Light>(); } }
+
 		public bool activeSelf { get { return m_activeSelf; } }
 
 		public bool activeInHierarchy

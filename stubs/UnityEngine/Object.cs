@@ -175,11 +175,17 @@ namespace UnityEngine
 				var list = new List<FieldInfo>();
 				for (Type x = t; x != null && x != typeof(MonoBehaviour) && x != typeof(Object); x = x.BaseType)
 					foreach (FieldInfo fi in x.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-						if (!fi.IsInitOnly && !fi.IsNotSerialized && (fi.IsPublic || fi.IsDefined(typeof(SerializeField), true)))
+						if (!fi.IsInitOnly && !fi.IsNotSerialized && (fi.IsPublic || fi.IsDefined(typeof(SerializeField), true) || StandInState(x, fi)))
 							list.Add(fi);
 				s_fields[t] = f = list.ToArray();
 			}
 			return f;
+		}
+
+		// The stand-ins keep in auto-properties what the real components serialize (a label's text...).
+		static bool StandInState(Type declaring, FieldInfo fi)
+		{
+			return declaring.Assembly == typeof(Object).Assembly && fi.Name.EndsWith(">k__BackingField");
 		}
 
 		// As Unity's Instantiate copies a value: references into the cloned tree point to the clones; arrays,

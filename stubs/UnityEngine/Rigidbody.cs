@@ -3,6 +3,23 @@ namespace UnityEngine
 {
 	public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
 
+	[System.Flags]
+	public enum RigidbodyConstraints
+	{
+		None = 0,
+		FreezePositionX = 2,
+		FreezePositionY = 4,
+		FreezePositionZ = 8,
+		FreezePosition = 14,
+		FreezeRotationX = 16,
+		FreezeRotationY = 32,
+		FreezeRotationZ = 64,
+		FreezeRotation = 112,
+		FreezeAll = 126
+	}
+
+	public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
+
 	public class Rigidbody : Component
 	{
 		// Unity's default fixed timestep: one physics step.
@@ -13,6 +30,8 @@ namespace UnityEngine
 		public float drag;
 		public bool useGravity = true;
 		public bool isKinematic;
+		public RigidbodyConstraints constraints;
+		public RigidbodyInterpolation interpolation;
 
 		public void AddForce(Vector3 force) => AddForce(force, ForceMode.Force);
 		public void AddForce(Vector3 force, ForceMode mode)

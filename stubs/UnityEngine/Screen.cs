@@ -5,5 +5,7 @@ namespace UnityEngine
 	{
 		public static int width { get; set; } = 1280;
 		public static int height { get; set; } = 720;
+		// Unknown, as Unity reports it where the device does not say.
+		public static float dpi { get; set; }
 	}
 }
