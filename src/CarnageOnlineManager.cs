@@ -75,17 +75,15 @@ public class CarnageOnlineManager : OnlineManager
 	}
 
 	/// <summary>
-	/// Replaces the plain OnlineManager that LoadingScreen has just created with this one, and
-	/// starts it: version check, then the analysis of the social networks, which logs in.
+	/// Replaces the plain OnlineManager that LoadingScreen has just created with this one;
+	/// GameLoader starts it once the other managers are up.
 	/// </summary>
 	public static void HijackCreate()
 	{
 		Singleton<OnlineManager>.Destroy();
 		GameObject go = new GameObject(typeof(CarnageOnlineManager).Name);
 		DontDestroyOnLoad(go);
-		CarnageOnlineManager manager = go.AddComponent<CarnageOnlineManager>();
-		manager.Initialize();
-		manager.AnalyzeSocialNetworks();
+		go.AddComponent<CarnageOnlineManager>();
 	}
 
 	public override void Initialize()

@@ -64,7 +64,9 @@ public class GameLoader : MonoBehaviour
 		Singleton<NotificationManager>.Create();
 		GameManager.Instance.SessionData.InitializeGameSideNotifications();
 
+		// Version check, then the analysis of the social networks, which logs in.
 		OnlineManager.Instance.Initialize();
+		OnlineManager.Instance.AnalyzeSocialNetworks();
 
 		s_ready = true;
 	}

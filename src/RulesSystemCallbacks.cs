@@ -62,9 +62,12 @@ public class RulesSystemCallbacks : IGameCallbacks
 		if (_instance == null)
 		{
 			_instance = new RulesSystemCallbacks ();
+		}
+		// The tables are installed once per rules manager (a fresh start makes a new one), after
+		// RulesManager.Init has received this instance.
+		if (RulesManager.Instance ().callbacks != _instance)
+		{
 			RulesManager.Init (_instance);
-			// These tables are installed only on the first Init, after RulesManager.Init has
-			// received this instance.
 			RulesManager.Instance ().RulesAffectCallbacks = new CallbackableTable<IAffectCallback> (RulesAffectCallbacks.Get());
 			RulesManager.Instance ().SearchCallbacks = new CallbackableTable<ISearchCallback> (SearchCallbacks.Get());
 			RulesManager.Instance ().ConditionCallbacks = new CallbackableTable<IConditionCallback> (ConditionCallbacks.Get ());

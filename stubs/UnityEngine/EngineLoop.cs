@@ -267,10 +267,18 @@ namespace UnityEngine
 			for (int i = 0; i < n; i++) Frame(dt);
 		}
 
+		// As on a device, the seconds pass on the wall clock too (the game times some waits with DateTime): frames
+		// are not run ahead of it.
 		public static void RunFor(float seconds, float dt = 1f / 30f)
 		{
-			float end = Time.realtimeSinceStartup + seconds;
-			while (Time.realtimeSinceStartup < end - 1e-4f) Frame(dt);
+			var wall = System.Diagnostics.Stopwatch.StartNew();
+			float start = Time.realtimeSinceStartup, end = start + seconds;
+			while (Time.realtimeSinceStartup < end - 1e-4f)
+			{
+				Frame(dt);
+				int ahead = (int)((Time.realtimeSinceStartup - start) * 1000f - wall.ElapsedMilliseconds);
+				if (ahead > 0) System.Threading.Thread.Sleep(ahead);
+			}
 		}
 
 		// Destroys everything and clears the engine's state (between tests, before a fresh start).

@@ -23,8 +23,10 @@ namespace UnityEngine
 				if (s_root == null)
 				{
 					s_root = Environment.GetEnvironmentVariable("CARNAGE_RESOURCES");
-					for (string dir = AppContext.BaseDirectory; string.IsNullOrEmpty(s_root) && dir != null; dir = Path.GetDirectoryName(dir))
-						if (Directory.Exists(Path.Combine(dir, "src", "Resources"))) s_root = Path.Combine(dir, "src", "Resources");
+					// the checkout the program was built in, else the one it is run from (a build put elsewhere)
+					foreach (string start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
+						for (string dir = start; string.IsNullOrEmpty(s_root) && dir != null; dir = Path.GetDirectoryName(dir))
+							if (Directory.Exists(Path.Combine(dir, "src", "Resources"))) s_root = Path.Combine(dir, "src", "Resources");
 				}
 				return s_root;
 			}
@@ -40,15 +42,16 @@ namespace UnityEngine
 			if (s_cache.TryGetValue(key, out Object cached) && cached) return cached;
 			Object found = null;
 			string file = Folder == null ? null : s_textExtensions.Select(e => Path.Combine(Folder, path + e)).FirstOrDefault(File.Exists);
-			if (file != null && systemTypeInstance.IsAssignableFrom(typeof(TextAsset)))
-				found = new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
-			else if (systemTypeInstance.IsAssignableFrom(typeof(GameObject)) && PrefabLoader != null)
+			// a prefab view is the asset at its path for any load a GameObject answers; other files are text
+			if (systemTypeInstance.IsAssignableFrom(typeof(GameObject)) && PrefabLoader != null)
 			{
 				GameObject prefab = null;
 				EngineLoop.Build(() => prefab = PrefabLoader(path));
 				prefab?.Dormant(true);
 				found = prefab;
 			}
+			if (found == null && file != null && systemTypeInstance.IsAssignableFrom(typeof(TextAsset)))
+				found = new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
 			else if (systemTypeInstance != typeof(Object) && systemTypeInstance != typeof(GameObject) && !systemTypeInstance.IsAbstract
 				&& !typeof(Component).IsAssignableFrom(systemTypeInstance) && systemTypeInstance != typeof(TextAsset))
 			{

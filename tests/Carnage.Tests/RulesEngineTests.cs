@@ -11,6 +11,7 @@ namespace Carnage.Tests
 	/// The rules engine on the shipped rules data, read as the loading screen reads it, with the
 	/// engine's common callback tables and a plain callback set standing for the game.
 	/// </summary>
+	[Collection("Engine")]
 	public class RulesEngineTests
 	{
 		static readonly object s_lock = new object();
