@@ -2,9 +2,9 @@ using UnityEngine;
 using TalviNia;
 
 /// <summary>
-/// The game loader scene's driver. Start hands LoadingScreen the jobs (read the rules, then create
-/// the managers); when they are done the managers are initialized, the saves loaded and the online
-/// login started, and Ready turns true for GameLoaderScreen.
+/// The game loader scene's driver. Start hands LoadingScreen the jobs (read the rules, create the
+/// managers, initialize them); when they are done the saves are loaded and the online login
+/// started, and Ready turns true for GameLoaderScreen.
 /// </summary>
 public class GameLoader : MonoBehaviour
 {
@@ -15,6 +15,7 @@ public class GameLoader : MonoBehaviour
 	/// </summary>
 	public DebugSettings m_debugSettings = new DebugSettings();
 	public float m_rulesShare = 0.5f;
+	public float m_createShare = 0.3f;
 	public bool m_soundAlterPoolEnabled = true;
 	public int m_prebufferedAlterPoolCount = 2;
 
@@ -28,28 +29,17 @@ public class GameLoader : MonoBehaviour
 	void Start()
 	{
 		s_ready = false;
-		// An Initialize job never reports progress, so the managers are initialized in
-		// LoadingDone instead.
 		AsyncLoadingJob[] jobs = new AsyncLoadingJob[]
 		{
 			new AsyncLoadingJob(AsyncLoadingJobType.XMLReader, RULES_PATH, m_rulesShare),
-			new AsyncLoadingJob(AsyncLoadingJobType.Create, 1.0f - m_rulesShare)
+			new AsyncLoadingJob(AsyncLoadingJobType.Create, m_createShare),
+			new AsyncLoadingJob(AsyncLoadingJobType.Initialize, 1.0f - m_rulesShare - m_createShare)
 		};
 		FindObjectOfType<LoadingScreen>().StartLoading(jobs, LoadingDone, this);
 	}
 
 	private void LoadingDone()
 	{
-		PopupManager.Instance.Initialize();
-		VFXManager.Instance.Initialize();
-		Audio.AudioManager.Instance.Initialize(m_soundAlterPoolEnabled, m_prebufferedAlterPoolCount);
-		SearchManager.Instance.Initialize();
-		SceneInfoManager.Instance.Initialize();
-		CompanyChallengeManager.Instance.Initialize();
-		GuildManager.Instance.Initialize();
-		FireteamManager.Instance.Initialize();
-		CarnageAssetBundleManager.Instance.Initialize();
-
 		PelreTor.Analytics.Create();
 		PelreTor.Analytics.Instance.StartEngines();
 

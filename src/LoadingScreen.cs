@@ -316,11 +316,20 @@ public class LoadingScreen : MonoBehaviour
     }
     
     /// <summary>
-    /// Finishes at once but never sets percentDone, so an Initialize job stays at 0 and never
-    /// completes.
+    /// Initializes the services Creating made, then ends on exactly 1.0.
     /// </summary>
     private IEnumerator Initializing()
     {
+        PopupManager.Instance.Initialize();
+        VFXManager.Instance.Initialize();
+        Audio.AudioManager.Instance.Initialize(m_gameloader.m_soundAlterPoolEnabled, m_gameloader.m_prebufferedAlterPoolCount);
+        SearchManager.Instance.Initialize();
+        SceneInfoManager.Instance.Initialize();
+        CompanyChallengeManager.Instance.Initialize();
+        GuildManager.Instance.Initialize();
+        FireteamManager.Instance.Initialize();
+        CarnageAssetBundleManager.Instance.Initialize();
+        percentDone = 1.0f;
         yield break;
 
     }
