@@ -15,7 +15,7 @@ public class HostCommands
 {
 	public const string FirstScene = "0. gameloader";
 	public const float FrameTime = 1f / 30f;
-	public const string Usage = "frames N | wait SECONDS | click OBJECT | send OBJECT METHOD [ARG] | type OBJECT TEXT | key KEYCODE | swipe up|down|left|right | show | quit";
+	public const string Usage = "frames N | wait SECONDS | click OBJECT | send OBJECT METHOD [ARG] | type OBJECT TEXT | key KEYCODE | swipe up|down|left|right | pause on|off | show | quit";
 
 	private readonly TextWriter m_out;
 
@@ -79,6 +79,9 @@ public class HostCommands
 					break;
 				case "key":
 					Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg, true));
+					break;
+				case "pause":
+					EngineLoop.Pause(arg == "on" ? true : arg == "off" ? false : throw new FormatException("pause on|off"));
 					break;
 				case "swipe":
 					if (EasyTouch.instance == null)

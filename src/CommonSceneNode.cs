@@ -69,7 +69,8 @@ public class CommonSceneNode : MonoBehaviour
 
     /// <summary>
     /// A piece without lane data takes one lane per child spline, and places each spline's child
-    /// event nodes at their closest point along it.
+    /// event nodes at their closest point along it. The spline is sampled here without filling its
+    /// own cache, which it builds once the piece has been placed.
     /// </summary>
     public void Awake()
     {
@@ -82,7 +83,11 @@ public class CommonSceneNode : MonoBehaviour
         {
             LaneData lane = new LaneData();
             lane.splinePath = spline;
-            List<Vector3> samples = spline.GetCachedDistancePoints();
+            List<Vector3> samples = new List<Vector3>();
+            for (int i = 0; i <= 100 && spline.m_controlPoints.Length >= 2; ++i)
+            {
+                samples.Add(iTween.PointOnPath(spline.m_controlPoints, i * 0.01f));
+            }
             foreach (EventNode eventNode in spline.GetComponentsInChildren<EventNode>(true))
             {
                 int closest = 0;

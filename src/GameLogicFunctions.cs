@@ -299,7 +299,7 @@ public static class GameLogicFunctions
 		foreach (CostFailType failure in failures)
 		{
 			string locId = "costFail" + failure.ToString();
-			PopupManager.PopupInfo info = new PopupManager.PopupInfo("cost_fail", LocManager.Instance.GetLocString(locId + "Title"), LocManager.Instance.GetLocString(locId + "Desc"), string.Empty,
+			PopupManager.PopupInfo info = new PopupManager.PopupInfo("notificationPopup", LocManager.Instance.GetLocString(locId + "Title"), LocManager.Instance.GetLocString(locId + "Desc"), string.Empty,
 				2, 2, false, false, false, -1.0f, -1.0f, string.Empty, locId + "Title", PopupManager.ButtonsEnabled.CLOSE);
 			PopupManager.Instance.RequestPopup(info);
 		}

@@ -27,6 +27,7 @@ public class GoogleStore : TalviNia.StoreCallbacks
 	
 	//Member vars
 	private GooglePurchase	mPurchaseCache;	//cache off the given values to use when the server call comes back
+	private string			m_purchasingProductId;	//the product being bought, for a failure that brings no purchase
 	private bool			m_bBillingIsSupported = false;
 	/// <summary>
 	/// Initialize only registers callbacks and starts billing when this is non-null, so
@@ -192,6 +193,7 @@ public class GoogleStore : TalviNia.StoreCallbacks
 	{
 		purchaseProductCallback = callback;
 		// Identifiers are lower-cased to match the lower-cased SKUs sent in queryInventory.
+		m_purchasingProductId = uniqueid.ToLower();
 		GoogleIAB.purchaseProduct( uniqueid.ToLower() );
 	}
 
@@ -419,13 +421,11 @@ public class GoogleStore : TalviNia.StoreCallbacks
 		//Check for already consumed state and only consume products
 		if (reason.Contains("Item Already Owned"))
 		{
-			// Uses the cached purchase, which may belong to an earlier purchase or be null if none
-			// has succeeded yet.
-			purchaseProductCallback(mPurchaseCache.productId, TalviNia.StoreManager.PurchaseState.AlreadyOwned);
+			purchaseProductCallback(m_purchasingProductId, TalviNia.StoreManager.PurchaseState.AlreadyOwned);
 		}
 		else
 		{
-			purchaseProductCallback(mPurchaseCache.productId, TalviNia.StoreManager.PurchaseState.Failed);
+			purchaseProductCallback(m_purchasingProductId, TalviNia.StoreManager.PurchaseState.Failed);
 		}
 	}
 

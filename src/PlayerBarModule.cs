@@ -12,6 +12,12 @@ public class PlayerBarModule : ModuleContext
 
 	private Coroutine m_currencyCount;
 
+	// The currencies show from the start; the screen fills the boosts, with their capacities where it knows them.
+	void Start()
+	{
+		RefreshPlayerStats();
+	}
+
 	/// <summary>
 	/// Shows everything the bar has.
 	/// </summary>

@@ -24,6 +24,14 @@ public class PlayerHUD : MonoBehaviour
         // The handlers are never removed, so LevelManager holds a reference to this object.
         Singleton<LevelManager>.Instance.GetCallbacks<CommonLevelManagerCallbacks>().OnLevelComplete += levelEvent_OnLevelComplete;
         Singleton<LevelManager>.Instance.GetCallbacks<CommonLevelManagerCallbacks>().OnLevelQuit += levelEvent_OnLevelQuit;
+        // Every object under the HUD is an element, by its name; the first of a name wins.
+        foreach (Transform child in GetComponentsInChildren<Transform>(true))
+        {
+            if (!m_elements.ContainsKey(child.name))
+            {
+                m_elements.Add(child.name, child.gameObject);
+            }
+        }
         IsReady = true;
     }
 

@@ -246,9 +246,8 @@ public class RulesAffectCallbacks
 			
  			// The loop walks up the creator chain, for example from a projectile to its shooter,
  			// until it finds an object that has a stat tracker. The loop stops at the first link
- 			// with no creator. This version reads ObjectDescription without checking it, unlike
- 			// the one in RangedDamage.
- 			while ( stats == null && s.GetComponent<ObjectDescription>().Creator != null )
+ 			// with no ObjectDescription or no creator (a spawn marker is an enemy's creator).
+ 			while ( stats == null && s.GetComponent<ObjectDescription>() != null && s.GetComponent<ObjectDescription>().Creator != null )
  			{
  				s = s.GetComponent<ObjectDescription>().Creator;
  				stats = s.GetComponent<GameplayStatTracker>();				

@@ -126,6 +126,7 @@ public class SceneController : Singleton<SceneController> {
 				Singleton<EasyTouchInputReceiver>.Instance.EnableInput();
 			
 				m_initializationState = InitializationState.Ready;
+				Singleton<LevelManager>.Instance.StartLevel();
 			
 				break;
 				

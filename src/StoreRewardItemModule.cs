@@ -3,18 +3,24 @@ using UnityEngine;
 /// <summary>
 /// An entry of the store grid: an inventory item with a buy button showing its price and
 /// currency, or, for a mission reward, a take button; both call the screen's BuyItem. A free
-/// item shows its VFX.
+/// item shows its VFX. The entry is picked with its select button, a child of the entry, as the
+/// screen's ItemSelected expects of store entries.
 /// </summary>
 public class StoreRewardItemModule : InventoryItemModule
 {
+	public new void SetItemButtonGameObject(MonoBehaviour screenContext)
+	{
+		base.SetItemButtonGameObject(screenContext);
+		UIEventTrigger trigger = GetElement<UIEventTrigger>("select_button");
+		trigger.onRelease.Clear();
+		trigger.onRelease.Add(new EventDelegate(screenContext, "ItemButtonOnRelease"));
+	}
+
 	public void SetItemName(string name, Color color)
 	{
-		SetItemName(name);
 		UILabel label = GetLabel("Label");
-		if (label != null)
-		{
-			label.color = color;
-		}
+		label.text = name;
+		label.color = color;
 	}
 
 	public void SetVFXOn(bool on)

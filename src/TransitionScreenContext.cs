@@ -69,6 +69,7 @@ public class TransitionScreenContext : ScreenContext
 				
 				online.ReportScore(levelId, levelScore, skullsAwarded);
 				FireteamManager.Instance.UpdateFireteamChallengeStats(lrd);
+				CompanyChallengeManager.Instance.UpdateChallengeStats(lrd);
                 // Drops the results reference once sent so it is not held across scenes.
                 lrd = null;
 				
@@ -124,6 +125,15 @@ public class TransitionScreenContext : ScreenContext
 		// straight away.
 		if (!GameManager.Instance.lastSceneName.Equals("0. gameloader"))
 		{
+			// Playing on offline, the landing screen never started the initial downloads: the version
+			// list the bundle lookups below need comes with them.
+			CarnageAssetBundleManager.Instance.DownloadInitialBundles();
+			while (!CarnageAssetBundleManager.Instance.DownloadsComplete)
+			{
+				HandleConnectionStatus();
+				yield return new WaitForEndOfFrame();
+			}
+
 			// get level data
             List<string> prefabLoadList = new List<string>();
 			if (!string.IsNullOrEmpty(GameManager.Instance.SessionData.sceneDefinitionName))

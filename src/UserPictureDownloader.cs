@@ -102,7 +102,7 @@ public class UserPictureDownloader : Singleton<UserPictureDownloader>
 		if (request.socialID.Contains("f:")) 
 		{				
 			string facebookId = request.socialID.Substring(2);
-			request.userWWW = new WWW("https://graph.facebook.com/"+facebookId+"/picture?width=128&height=128");
+			request.userWWW = new WWW(CarnageOnlineManager.ServerURL("https://graph.facebook.com/"+facebookId+"/picture?width=128&height=128"));
 		}
 		else 
 		{				

@@ -36,6 +36,7 @@ namespace PelreTor
 			WWWCallHelper callHelper = gameObject.AddComponent<WWWCallHelper>();
 			Localytics localytics = new Localytics(AnalyticsSettings.MakeLocalyticsEngine(), callHelper);
 			localytics.Start();
+			gameObject.AddComponent<CarnagePushNotifications>();
 
 			m_engines.Add(new HasOffersEngine(AnalyticsSettings.MakeHasOffersEngine(), callHelper));
 			m_engines.Add(new TapstreamEngine(AnalyticsSettings.MakeTapstreamEngine(), callHelper));

@@ -203,7 +203,7 @@ namespace PelreTor
 			string urlpattern = @"http://api.gameanalytics.com/{0}/{1}/{2}";
 			// The URL is built as the API version, then the game key, then the event type, e.g.
 			// ".../1/abc/design".
-			string url = string.Format (urlpattern, _settings.ApiVersion, _settings.GameKey, type );
+			string url = CarnageOnlineManager.ServerURL(string.Format (urlpattern, _settings.ApiVersion, _settings.GameKey, type ));
 			Request( url, Encoding.UTF8.GetBytes( message ), headers);
 		}
 	}

@@ -126,6 +126,10 @@ public class AudioController : SingletonMonoBehaviour<AudioController>
 	public static void SetMusicPlaylist(string[] playlist)
 	{
 		AudioController controller = Instance;
+		if (controller == null)
+		{
+			return;
+		}
 		controller.m_playlist.Clear();
 		controller.m_playlist.AddRange(playlist);
 		controller.m_playlistIndex = -1;
@@ -139,6 +143,10 @@ public class AudioController : SingletonMonoBehaviour<AudioController>
 	/// <summary>Plays the playlist from its first track; null when it is empty.</summary>
 	public static AudioObject PlayMusicPlaylist()
 	{
+		if (Instance == null)
+		{
+			return null;
+		}
 		Instance.m_playlistIndex = -1;
 		return PlayNextMusicOnPlaylist();
 	}
@@ -147,7 +155,7 @@ public class AudioController : SingletonMonoBehaviour<AudioController>
 	public static AudioObject PlayNextMusicOnPlaylist()
 	{
 		AudioController controller = Instance;
-		if (controller.m_playlist.Count == 0)
+		if (controller == null || controller.m_playlist.Count == 0)
 		{
 			return null;
 		}

@@ -14,8 +14,9 @@ namespace GameServer
 	/// <summary>
 	/// An HTTP listener on 127.0.0.1. A POST whose form holds a command field "c" goes to the
 	/// command handlers (Server.Commands.cs), a path under /api/ to the REST services
-	/// (Server.Rest.cs), and any other GET is served from Files or FileRoot (asset bundles). All
-	/// state lives in memory until Stop; every request is handled under one lock.
+	/// (Server.Rest.cs), a POST to api.gameanalytics.com/ is recorded in AnalyticsEvents, and any
+	/// other GET is served from Files, Bundles or FileRoot (asset bundles). All state lives in
+	/// memory until Stop; every request is handled under one lock.
 	/// </summary>
 	public static partial class Server
 	{
@@ -33,6 +34,18 @@ namespace GameServer
 		/// <summary>Files served by path (e.g. "bundles/12/..."); FileRoot, when set, is searched after.</summary>
 		public static readonly Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>();
 		public static string FileRoot;
+		/// <summary>
+		/// The asset bundles on offer under bundles/AssetBundleNumber/, version by name: any folder below holds
+		/// "&lt;platform&gt;-Versions.json" listing them and, for each, an empty "&lt;platform&gt;-&lt;name&gt;.manifest" and
+		/// ".unity3d" (the art they would hold is missing).
+		/// </summary>
+		public static readonly Dictionary<string, uint> Bundles = new Dictionary<string, uint>();
+		/// <summary>Events posted to the analytics endpoint, each as its path ("api.gameanalytics.com/1/&lt;game key&gt;/design"), Authorization header and body.</summary>
+		public static readonly List<string[]> AnalyticsEvents = new List<string[]>();
+		static readonly string[] s_bundleNames = { "PrefabBundle01", "Tutorial_01_Prefab_Bundle", "Tutorial_02_Prefab_Bundle",
+			"IndustrialCity_Level01_Prefab_Bundle", "IndustrialCity_Minor_001_Prefab_Bundle", "IndustrialCity_Minor_002_Prefab_Bundle",
+			"UltraMarine", "BloodAngel", "DarkAngel", "SpaceWolf", "Tutorial_01_Bundle", "Tutorial_02_Bundle",
+			"IndustrialCity_Level01_Bundle", "IndustrialCity_Minor_001_Bundle", "IndustrialCity_Minor_002_Bundle" };
 
 		/// <summary>
 		/// Starts listening on the port (0: any free one) and returns the server's base URL,
@@ -76,6 +89,9 @@ namespace GameServer
 		{
 			s_nextId = 0;
 			Files.Clear();
+			Bundles.Clear();
+			AnalyticsEvents.Clear();
+			foreach (string name in s_bundleNames) Bundles[name] = 1;
 			ResetCommands();
 			ResetRest();
 		}
@@ -106,6 +122,11 @@ namespace GameServer
 				{
 					if (path.StartsWith("api/"))
 						reply = Rest(method, path.Substring(4), Query(request.Url.Query.TrimStart('?')), request.Headers, body);
+					else if (path.StartsWith("api.gameanalytics.com/") && method == "POST")
+					{
+						AnalyticsEvents.Add(new[] { path, request.Headers["Authorization"], body });
+						reply = new Reply();
+					}
 					else if (path.StartsWith("graph.facebook.com/"))
 						reply = Graph(path, Query(request.Url.Query.TrimStart('?')));
 					else if (method == "POST" && (request.ContentType ?? "").StartsWith("application/x-www-form-urlencoded"))
@@ -135,6 +156,14 @@ namespace GameServer
 		{
 			byte[] bytes;
 			if (Files.TryGetValue(path, out bytes)) return new Reply { Bytes = bytes };
+			if (path.StartsWith("bundles/" + AssetBundleNumber + "/"))
+			{
+				string file = Path.GetFileName(path);
+				file = file.Substring(file.IndexOf('-') + 1);
+				string extension = Path.GetExtension(file);
+				if (file == "Versions.json") return new Reply { Json = Bundles };
+				if ((extension == ".manifest" || extension == ".unity3d") && Bundles.ContainsKey(Path.GetFileNameWithoutExtension(file))) return new Reply { Bytes = new byte[0] };
+			}
 			if (FileRoot != null)
 			{
 				string full = Path.GetFullPath(Path.Combine(FileRoot, path));

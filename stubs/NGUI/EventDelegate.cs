@@ -11,6 +11,8 @@ public class EventDelegate
 	public string methodName;
 	Callback mCallback;
 
+	public EventDelegate() { }
+
 	public EventDelegate(Callback call) { mCallback = call; }
 
 	public EventDelegate(MonoBehaviour target, string methodName)

@@ -21,7 +21,8 @@ public class UICamera : MonoBehaviour
 		if (go != null && go.activeInHierarchy) go.SendMessage(funcName, obj, SendMessageOptions.DontRequireReceiver);
 	}
 
-	// Performs a tap on the object as the camera does: OnPress(true), OnPress(false), OnClick.
+	// Performs a tap on the object as the camera does: OnPress(true), OnPress(false), OnClick; the
+	// tap is also the touch the engine reports as mouse button 0, down and up, in the next frame.
 	// An inactive object, or one whose collider or button is disabled, cannot be hit.
 	public static bool Click(GameObject go)
 	{
@@ -35,6 +36,8 @@ public class UICamera : MonoBehaviour
 		Notify(go, "OnPress", false);
 		Notify(go, "OnClick", null);
 		current = null;
+		Input.MouseDown(0);
+		Input.MouseUp(0);
 		return true;
 	}
 }

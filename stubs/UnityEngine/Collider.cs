@@ -1,4 +1,7 @@
-// Stand-in for Unity's colliders (Collider, Box/Sphere/Capsule, CharacterController, Collider2D): hold their shape; bounds come from the transform; no physics world.
+// Stand-in for Unity's colliders (Collider, Box/Sphere/Capsule, CharacterController, Collider2D): hold their shape; bounds come from the transform; a character controller's moves meet the scene's static colliders.
+using System.Collections.Generic;
+using System.Linq;
+
 namespace UnityEngine
 {
 	public class Collider : Component
@@ -67,7 +70,8 @@ namespace UnityEngine
 		public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
 	}
 
-	/// <summary>Moves without meeting anything (there is no physics world), so it is never grounded.</summary>
+	/// <summary>Moves by axis (up/down first), stopping at the static colliders of the scene (no rigidbody, not a trigger,
+	/// not another controller) as boxes; each contact sets the collision flags and is reported by OnControllerColliderHit.</summary>
 	public class CharacterController : Collider
 	{
 		public Vector3 center;
@@ -85,9 +89,43 @@ namespace UnityEngine
 
 		public CollisionFlags Move(Vector3 motion)
 		{
-			transform.position += motion;
-			velocity = Time.deltaTime > 0f ? motion / Time.deltaTime : Vector3.zero;
-			return collisionFlags = CollisionFlags.None;
+			Vector3 start = transform.position;
+			var hits = new List<ControllerColliderHit>();
+			CollisionFlags flags = CollisionFlags.None;
+			List<Collider> solids = Physics.Colliders().Where(c => !c.isTrigger && !(c is CharacterController) && c.attachedRigidbody == null && c.gameObject != gameObject).ToList();
+			foreach (int axis in new[] { 1, 0, 2 })
+			{
+				if (motion[axis] == 0f) continue;
+				Vector3 position = transform.position;
+				position[axis] += motion[axis];
+				transform.position = position;
+				foreach (Collider solid in solids)
+				{
+					Bounds mine = bounds, other = solid.bounds;
+					if (!Overlaps(mine, other)) continue;
+					// back out of the solid along the axis moved on
+					position[axis] += motion[axis] > 0f ? other.min[axis] - mine.max[axis] : other.max[axis] - mine.min[axis];
+					transform.position = position;
+					flags |= axis != 1 ? CollisionFlags.Sides : motion.y < 0f ? CollisionFlags.Below : CollisionFlags.Above;
+					Vector3 normal = Vector3.zero;
+					normal[axis] = motion[axis] > 0f ? -1f : 1f;
+					hits.Add(new ControllerColliderHit { controller = this, collider = solid, normal = normal, point = other.ClosestPoint(bounds.center), moveDirection = motion.normalized, moveLength = motion.magnitude });
+				}
+			}
+			velocity = Time.deltaTime > 0f ? (transform.position - start) / Time.deltaTime : Vector3.zero;
+			collisionFlags = flags;
+			foreach (ControllerColliderHit hit in hits)
+				gameObject.SendMessage("OnControllerColliderHit", hit, SendMessageOptions.DontRequireReceiver);
+			return flags;
+		}
+
+		// Overlapping by more than touching.
+		static bool Overlaps(Bounds a, Bounds b)
+		{
+			const float skin = 1e-4f;
+			for (int i = 0; i < 3; i++)
+				if (a.max[i] <= b.min[i] + skin || a.min[i] >= b.max[i] - skin) return false;
+			return true;
 		}
 
 		public bool SimpleMove(Vector3 speed)

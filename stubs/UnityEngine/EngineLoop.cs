@@ -115,6 +115,16 @@ namespace UnityEngine
 				if (ps.Length == 1 && (value == null ? !ps[0].ParameterType.IsValueType : ps[0].ParameterType.IsInstanceOfType(value))) { pick = m; break; }
 				if (ps.Length == 0 && pick == null) pick = m;
 			}
+			// a number reaches a method taking another kind of number (a tween's float value, an int parameter)
+			if ((pick == null || pick.GetParameters().Length == 0) && value != null && value.GetType().IsPrimitive && !(value is bool))
+			{
+				MethodInfo numeric = ms.FirstOrDefault(m => m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType.IsPrimitive && m.GetParameters()[0].ParameterType != typeof(bool));
+				if (numeric != null)
+				{
+					pick = numeric;
+					value = Convert.ChangeType(value, numeric.GetParameters()[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture);
+				}
+			}
 			found = pick != null;
 			if (pick == null) return null;
 			try
@@ -229,6 +239,8 @@ namespace UnityEngine
 					b.m_started = true;
 					Message(b, "Start");
 				}
+			Physics.StepBodies(Time.deltaTime);
+			Physics.StepTriggers();
 			Each("Update");
 			RunInvokes();
 			RunCoroutines(false);
@@ -256,10 +268,16 @@ namespace UnityEngine
 				if (b.m_started && !b.m_destroyed && b.isActiveAndEnabled) Message(b, message);
 		}
 
-		internal static void Broadcast(string message)
+		internal static void Broadcast(string message, object value = null)
 		{
 			foreach (MonoBehaviour b in s_behaviours.ToArray())
-				if (!b.m_destroyed) Message(b, message);
+				if (!b.m_destroyed) Invoke(b, message, value);
+		}
+
+		// What the device does when the player leaves the app (paused) and comes back: OnApplicationPause to every script.
+		public static void Pause(bool paused)
+		{
+			Broadcast("OnApplicationPause", paused);
 		}
 
 		public static void RunFrames(int n, float dt = 1f / 30f)
@@ -294,6 +312,7 @@ namespace UnityEngine
 			Input.Reset();
 			Application.Reset();
 			Resources.Reset();
+			Physics.Reset();
 			PlayerPrefs.Reset();
 		}
 	}

@@ -1,4 +1,7 @@
-// Stand-in for Unity's Physics and Physics2D queries: no physics world exists here, so every cast and overlap finds nothing.
+// Stand-in for Unity's Physics and Physics2D queries: the physics world is the scene's enabled colliders taken as boxes (their bounds); casts and overlaps meet them, the frame loop raises trigger messages between them.
+using System.Collections.Generic;
+using System.Linq;
+
 namespace UnityEngine
 {
 	public struct RaycastHit
@@ -14,29 +17,128 @@ namespace UnityEngine
 	public static class Physics
 	{
 		public const int DefaultRaycastLayers = -5;
+		public const int AllLayers = -1;
 		public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
 
-		public static bool Raycast(Vector3 origin, Vector3 direction) => false;
-		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance) => false;
-		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) => false;
-		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo) => Miss(out hitInfo);
-		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance) => Miss(out hitInfo);
-		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) => Miss(out hitInfo);
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) => Miss(out hitInfo);
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) => Miss(out hitInfo);
-		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance) => new RaycastHit[0];
-		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) => new RaycastHit[0];
-		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance) => new RaycastHit[0];
-		public static bool SphereCast(Ray ray, float radius, float maxDistance, int layerMask) => false;
-		public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance) => Miss(out hitInfo);
-		public static bool Linecast(Vector3 start, Vector3 end) => false;
-		public static bool Linecast(Vector3 start, Vector3 end, int layerMask) => false;
-		public static Collider[] OverlapSphere(Vector3 position, float radius) => new Collider[0];
-		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask) => new Collider[0];
+		public static bool Raycast(Vector3 origin, Vector3 direction) => Raycast(origin, direction, out _);
+		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance) => Raycast(origin, direction, out _, maxDistance);
+		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) => Raycast(origin, direction, out _, maxDistance, layerMask);
+		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo) => Raycast(origin, direction, out hitInfo, float.PositiveInfinity);
+		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance) => Raycast(origin, direction, out hitInfo, maxDistance, DefaultRaycastLayers);
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) => Raycast(ray.origin, ray.direction, out hitInfo, maxDistance);
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) => Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask);
+
+		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
+		{
+			hitInfo = Cast(new Ray(origin, direction), 0f, maxDistance, layerMask).OrderBy(h => h.distance).FirstOrDefault();
+			return hitInfo.collider != null;
+		}
+
+		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance) => RaycastAll(origin, direction, maxDistance, DefaultRaycastLayers);
+		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) => Cast(new Ray(origin, direction), 0f, maxDistance, layerMask).ToArray();
+		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance) => Cast(ray, 0f, maxDistance, DefaultRaycastLayers).ToArray();
+		public static bool SphereCast(Ray ray, float radius, float maxDistance, int layerMask) => Cast(ray, radius, maxDistance, layerMask).Any();
+		public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance)
+		{
+			hitInfo = Cast(ray, radius, maxDistance, DefaultRaycastLayers).OrderBy(h => h.distance).FirstOrDefault();
+			return hitInfo.collider != null;
+		}
+		public static bool Linecast(Vector3 start, Vector3 end) => Linecast(start, end, DefaultRaycastLayers);
+		public static bool Linecast(Vector3 start, Vector3 end, int layerMask) => Cast(new Ray(start, end - start), 0f, (end - start).magnitude, layerMask).Any();
+		public static Collider[] OverlapSphere(Vector3 position, float radius) => OverlapSphere(position, radius, AllLayers);
+		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask) =>
+			Colliders().Where(c => InMask(c, layerMask) && c.bounds.SqrDistance(position) <= radius * radius).ToArray();
 		public static void IgnoreCollision(Collider a, Collider b) { }
 		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore) { }
 
-		static bool Miss(out RaycastHit hit) { hit = default(RaycastHit); return false; }
+		// The colliders taking part: enabled, on live active objects of the loaded scenes.
+		internal static IEnumerable<Collider> Colliders() =>
+			Object.s_all.OfType<Collider>().Where(c => c.enabled && !c.m_destroyed && c.gameObject.activeInHierarchy).ToList();
+
+		static bool InMask(Collider c, int layerMask) => ((1 << c.gameObject.layer) & layerMask) != 0;
+
+		// Hits of a ray (a sphere of radius: the boxes grown by it) within maxDistance; a box the ray starts in is not met.
+		static IEnumerable<RaycastHit> Cast(Ray ray, float radius, float maxDistance, int layerMask)
+		{
+			foreach (Collider c in Colliders())
+			{
+				if (!InMask(c, layerMask)) continue;
+				Bounds box = c.bounds;
+				box.Expand(radius * 2f);
+				if (box.Contains(ray.origin) || !box.IntersectRay(ray, out float distance) || distance > maxDistance) continue;
+				Vector3 point = ray.GetPoint(distance);
+				yield return new RaycastHit { point = point, normal = FaceNormal(box, point), distance = distance, collider = c };
+			}
+		}
+
+		// The outward normal of the box face nearest the point.
+		internal static Vector3 FaceNormal(Bounds box, Vector3 point)
+		{
+			Vector3 d = point - box.center, e = box.extents;
+			int axis = 0;
+			float best = -1f;
+			for (int i = 0; i < 3; i++)
+			{
+				float f = e[i] > 0f ? Mathf.Abs(d[i]) / e[i] : float.PositiveInfinity;
+				if (f > best) { best = f; axis = i; }
+			}
+			Vector3 n = Vector3.zero;
+			n[axis] = d[axis] < 0f ? -1f : 1f;
+			return n;
+		}
+
+		// Each frame, as the physics step does: every awake rigidbody moves by its velocity (gravity added when it uses
+		// gravity), along the axes its constraints leave free.
+		internal static void StepBodies(float deltaTime)
+		{
+			foreach (Rigidbody body in Object.s_all.OfType<Rigidbody>().Where(b => !b.isKinematic && !b.m_destroyed && b.gameObject.activeInHierarchy).ToList())
+			{
+				if (body.useGravity) body.velocity += gravity * deltaTime;
+				Vector3 move = body.velocity * deltaTime;
+				if ((body.constraints & RigidbodyConstraints.FreezePositionX) != 0) move.x = 0f;
+				if ((body.constraints & RigidbodyConstraints.FreezePositionY) != 0) move.y = 0f;
+				if ((body.constraints & RigidbodyConstraints.FreezePositionZ) != 0) move.z = 0f;
+				body.transform.position += move;
+			}
+		}
+
+		static readonly HashSet<(Collider, Collider)> s_touching = new HashSet<(Collider, Collider)>();
+
+		// Each frame, as the physics step does: OnTriggerEnter, OnTriggerStay and OnTriggerExit to both objects of each
+		// trigger overlapping another collider, where one of the two has a rigidbody or is a character controller.
+		internal static void StepTriggers()
+		{
+			List<Collider> all = Colliders().ToList();
+			var now = new HashSet<(Collider, Collider)>();
+			foreach (Collider t in all)
+			{
+				if (!t.isTrigger) continue;
+				foreach (Collider o in all)
+				{
+					// two triggers make one pair, taken in the same order every frame
+					if (o.gameObject == t.gameObject || (o.isTrigger && o.GetInstanceID() < t.GetInstanceID())) continue;
+					if (!(Moving(t) || Moving(o)) || !t.bounds.Intersects(o.bounds)) continue;
+					now.Add((t, o));
+				}
+			}
+			foreach (var pair in now)
+				Send(pair, s_touching.Contains(pair) ? "OnTriggerStay" : "OnTriggerEnter");
+			// a pair that ended because one of them was disabled or destroyed gets no exit, as in Unity
+			foreach (var pair in s_touching.Where(p => !now.Contains(p) && all.Contains(p.Item1) && all.Contains(p.Item2)).ToList())
+				Send(pair, "OnTriggerExit");
+			s_touching.Clear();
+			s_touching.UnionWith(now);
+		}
+
+		static bool Moving(Collider c) => c is CharacterController || c.attachedRigidbody != null;
+
+		static void Send((Collider, Collider) pair, string message)
+		{
+			if (pair.Item1) pair.Item1.gameObject.SendMessage(message, pair.Item2, SendMessageOptions.DontRequireReceiver);
+			if (pair.Item1 && pair.Item2) pair.Item2.gameObject.SendMessage(message, pair.Item1, SendMessageOptions.DontRequireReceiver);
+		}
+
+		internal static void Reset() { s_touching.Clear(); }
 	}
 
 	public static class Physics2D

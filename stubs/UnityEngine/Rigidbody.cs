@@ -1,4 +1,4 @@
-// Stand-in for Unity's Rigidbody: keeps velocity and settings; a force changes the velocity as one Unity physics step would; no physics world moves it.
+// Stand-in for Unity's Rigidbody: keeps velocity and settings; a force changes the velocity as one Unity physics step would; the frame's physics step (Physics.StepBodies) moves it.
 namespace UnityEngine
 {
 	public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }

@@ -47,12 +47,13 @@ public class iTween : MonoBehaviour
 		tween.m_time = time;
 	}
 
-	// A new tween replaces one of the same kind still running on the target, as iTween's conflict check does.
+	// A new scale tween replaces one still running on the target, as iTween's conflict check does; value tweens
+	// never conflict, so several run side by side.
 	static iTween Launch(GameObject target, Kind kind)
 	{
 		foreach (iTween running in target.GetComponents<iTween>())
 		{
-			if (running.m_kind == kind)
+			if (kind == Kind.Scale && running.m_kind == kind)
 			{
 				Destroy(running);
 				running.enabled = false;

@@ -39,5 +39,44 @@ namespace Carnage.Tests
 				Server.Stop();
 			}
 		}
+
+		/// <summary>
+		/// Job 31: the Facebook friends who play become the player's friends with their server records,
+		/// their pictures are fetched through the server, and logging out and in again through the
+		/// landing screen's Facebook button drops and restores them.
+		/// </summary>
+		[Fact]
+		public void FriendsAvatarsLogoutAndLoginAgain()
+		{
+			string server = Server.Start(0);
+			try
+			{
+				Server.Accounts["f:alice"] = new Server.Account { SocialID = "f:alice", PID = "1", DateCreated = "2015-01-01 00:00:00", PlayerName = "Alice", Friends = { "f:bob" } };
+				Server.Accounts["f:bob"] = new Server.Account { SocialID = "f:bob", PID = "2", DateCreated = "2015-01-02 00:00:00", PlayerName = "Brother Bob", Level = 5, Wins = 3, Friends = { "f:alice" } };
+				using (GameStart game = new GameStart(server, "alice"))
+				{
+					string picture = System.IO.Path.Combine(Application.persistentDataPath, "bob");
+					Assert.True(game.RunUntil(() => Application.loadedLevelName == "LandingScreen" && System.IO.File.Exists(picture)));
+					CarnageOnlineUser bob = (CarnageOnlineUser)OnlineManager.Instance.Friends["f:bob"];
+					Assert.Equal(new object[] { "Brother Bob", 5, 3, OnlineUser.eFriendType.Both }, new object[] { bob.username, bob.Level, bob.Wins, bob.FriendType });
+
+					// the landing screen shows its social buttons 30 frames in
+					game.Host.Run("frames 31");
+					OnlineManager.Instance.Logout("f");
+					Assert.Equal(SocialWrapper.OnlineState.OFFLINE, OnlineManager.Instance.State);
+					Assert.Empty(OnlineManager.Instance.Friends);
+					Assert.False(FacebookAndroid.isSessionValid());
+
+					game.Host.Run("click FacebookButton");
+					Assert.True(game.RunUntil(() => OnlineManager.Instance.State == SocialWrapper.OnlineState.ONLINE && OnlineManager.Instance.Friends.ContainsKey("f:bob")));
+					Assert.Equal("f:alice", OnlineManager.Instance.User.socialID);
+					Assert.Equal(2, Server.Accounts.Count);
+				}
+			}
+			finally
+			{
+				Server.Stop();
+			}
+		}
 	}
 }

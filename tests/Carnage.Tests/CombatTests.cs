@@ -1,0 +1,130 @@
+using System;
+using GameServer;
+using Rules;
+using UnityEngine;
+using Xunit;
+
+namespace Carnage.Tests
+{
+	/// <summary>
+	/// The mission level as the host runs it: keys as the player presses them, enemies from the
+	/// level's spawn markers, rules events fired by the game's own classes.
+	/// </summary>
+	[Collection("Engine")]
+	public class CombatTests
+	{
+		// Boots, enters the first mission level with a boost of each kind in stock, and plays until
+		// the player has reached x.
+		static void PlayTo(Action<GameStart, GameObject> play)
+		{
+			string server = Server.Start(0);
+			try
+			{
+				using (GameStart game = new GameStart(server))
+				{
+					Assert.True(game.RunUntil(() => Application.loadedLevelName == "LandingScreen"));
+					GameManager.Instance.SessionData.sceneDefinitionName = "tutorialLevel01";
+					GameManager.Instance.SessionData.characterData["host"] = "marineTutorial";
+					foreach (string boost in new[] { "g", "r", "hp" })
+					{
+						GameManager.Instance.SavedData.PersistentPlayerData.boosts[boost] = 1;
+					}
+					Application.LoadLevel("1. prototype_level");
+					Assert.True(game.RunUntil(() => LevelManager.Exists && LevelManager.Instance.MainPlayer != null, 15));
+					play(game, LevelManager.Instance.MainPlayer);
+				}
+			}
+			finally
+			{
+				Server.Stop();
+			}
+		}
+
+		static void RunTo(GameStart game, GameObject player, float x)
+		{
+			Assert.True(game.RunUntil(() => player.transform.position.x >= x, 20));
+		}
+
+		// The enemy once its marker has woken it.
+		static CombatData Enemy(GameStart game, string name)
+		{
+			Assert.True(game.RunUntil(() => GameObject.Find(name) != null, 5));
+			return GameObject.Find(name).GetComponent<CombatData>();
+		}
+
+		// Job 24: an ork appears as the player nears its marker, finds the player and strikes; its
+		// attack then starts over.
+		[Fact]
+		public void EnemiesAppearFindThePlayerAndStrike()
+		{
+			PlayTo((game, player) =>
+			{
+				Assert.Null(GameObject.Find("orkBoy"));
+				CombatData ork = Enemy(game, "orkBoy");
+				Assert.Equal("Team2", ork.tag);
+
+				CombatData marine = player.GetComponent<CombatData>();
+				Assert.True(game.RunUntil(() => marine.m_healthPoints < marine.MaxHitpoints, 5));
+				Assert.True(marine.IsAlive);
+				Assert.True(ork.rulesMixin.HasStatusWithTag("ai"));
+			});
+		}
+
+		// Job 23: melee kills the ork for exp and a kill; a bolt round flies and wounds the shoota.
+		[Fact]
+		public void MeleeKillsForExpAndRangedShotsHit()
+		{
+			PlayTo((game, player) =>
+			{
+				CombatData marine = player.GetComponent<CombatData>();
+				RunTo(game, player, 21f);
+				CombatData ork = Enemy(game, "orkBoy");
+				Assert.True(game.RunUntil(() =>
+				{
+					game.Host.Run("key Q");
+					game.Host.Run("frames 2");
+					return !ork.IsAlive;
+				}, 5));
+				Assert.Equal(1, marine.kills);
+				// an ork of the mission's level 6 is worth 50 + 50 * 0.1 * 6
+				Assert.Equal(80f, marine.m_exp);
+				Assert.Contains("1", game.Host.Labels());
+
+				RunTo(game, player, 40f);
+				CombatData shoota = Enemy(game, "orkShoota");
+				game.Host.Run("key W");
+				Assert.NotNull(GameObject.Find("boltRound"));
+				Assert.True(marine.weaponHeat > 0f);
+				Assert.True(game.RunUntil(() => shoota.m_healthPoints < shoota.MaxHitpoints, 3));
+			});
+		}
+
+		// Job 26: rage and grenade spend a boost each; the grenade's blast kills for the thrower; a
+		// health pack is refused at full health.
+		[Fact]
+		public void BoostsRageGrenadeAndHealthPack()
+		{
+			PlayTo((game, player) =>
+			{
+				CombatData marine = player.GetComponent<CombatData>();
+				PlayerData saved = GameManager.Instance.SavedData.PersistentPlayerData;
+				Assert.Contains("Rage", game.Host.Labels());
+
+				game.Host.Run("key T");
+				Assert.True(marine.rulesMixin.HasStatusWithTag("raging"));
+				Assert.Equal(0, saved.boosts["r"]);
+
+				game.Host.Run("key H");
+				Assert.Equal(1, saved.boosts["hp"]);
+
+				// thrown as the ork wakes, the grenade blows up by it
+				CombatData ork = Enemy(game, "orkBoy");
+				game.Host.Run("click GrenadeButton");
+				Assert.Equal(0, marine.inventoryBoostsRemaining["g"]);
+				Assert.True(game.RunUntil(() => !ork.IsAlive, 3));
+				Assert.Equal(1, marine.kills);
+				Assert.DoesNotContain("Grenade", game.Host.Labels());
+			});
+		}
+	}
+}

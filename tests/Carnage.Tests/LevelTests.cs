@@ -1,0 +1,207 @@
+using System.Collections.Generic;
+using GameServer;
+using Rules;
+using UnityEngine;
+using Xunit;
+
+namespace Carnage.Tests
+{
+	/// <summary>
+	/// The mission level: it builds from its rules scene, the player runs, moves and reaches the level's objects,
+	/// the HUD follows the game, and the level pauses, restarts and respawns the player.
+	/// </summary>
+	[Collection("Engine")]
+	public class LevelTests
+	{
+		// Boots, then enters the first tutorial level as the landing screen sets it up, and runs until the level
+		// has started (SceneController ready, input on).
+		static GameStart StartLevel()
+		{
+			GameStart game = new GameStart(Server.Start(0));
+			Assert.True(game.RunUntil(() => Application.loadedLevelName == "LandingScreen"));
+			game.Host.Run("frames 2");
+			GameManager.Instance.SessionData.sceneDefinitionName = "tutorialLevel01";
+			GameManager.Instance.SessionData.characterData["host"] = "marineTutorial";
+			Application.LoadLevel("1. prototype_level");
+			Assert.True(game.RunUntil(() => Application.loadedLevelName == "1. prototype_level" && SceneController.Exists
+				&& LevelManager.Exists && LevelManager.Instance.MainPlayer != null));
+			game.Host.Run("frames 10");
+			return game;
+		}
+
+		static GameObject Player
+		{
+			get { return LevelManager.Instance.MainPlayer; }
+		}
+
+		static bool HasStatus(GameObject go, string tag)
+		{
+			List<StatusInstance> found = new List<StatusInstance>();
+			return RulesManager.GetRulesMixin(go).HasStatusWithTag(tag, ref found);
+		}
+
+		// Job 21: the level builds its pieces from the rules scene, spawns the player on the first lane, the HUD
+		// comes up (the player turns active) and the level starts with input on: the player runs.
+		[Fact]
+		public void LevelStartBuildsTheLevelAndSpawnsThePlayer()
+		{
+			try
+			{
+				using (GameStart game = StartLevel())
+				{
+					Assert.False(LevelManager.Instance.SettingUpLevel);
+					Assert.Equal(2, LevelManager.Instance.GetActiveNodes(PrefabGroupLayer.GAMEPLAY).Count);
+					Assert.Equal("host", Player.name);
+					Assert.True(UnityEngine.Object.FindObjectOfType<PlayerHUD>().IsReady);
+					Assert.True(HasStatus(Player, "active"));
+					Assert.Contains("Pause", game.Host.Labels());
+
+					float x = Player.transform.position.x;
+					game.Host.Run("frames 30");
+					Assert.True(Player.transform.position.x > x + 5f);
+					Assert.Equal(1f, Player.transform.position.y, 2);
+				}
+			}
+			finally
+			{
+				Server.Stop();
+			}
+		}
+
+		// Job 22: a swipe up jumps and lands again, swipes left and right turn the runner, the tether holds it
+		// within its reach of where it was set.
+		[Fact]
+		public void PlayerJumpsTurnsAndIsTethered()
+		{
+			try
+			{
+				using (GameStart game = StartLevel())
+				{
+					game.Host.Run("swipe up");
+					game.Host.Run("frames 8");
+					Assert.True(Player.transform.position.y > 3f);
+					game.Host.Run("frames 40");
+					Assert.Equal(1f, Player.transform.position.y, 2);
+
+					float x = Player.transform.position.x;
+					game.Host.Run("swipe left");
+					game.Host.Run("frames 30");
+					Assert.True(Player.transform.position.x < x - 3f);
+					x = Player.transform.position.x;
+					game.Host.Run("swipe right");
+					game.Host.Run("frames 30");
+					Assert.True(Player.transform.position.x > x + 3f);
+
+					game.Host.Run("key T");
+					float anchor = Player.transform.position.x;
+					game.Host.Run("frames 200");
+					Assert.True(Player.GetComponent<MovementController>().IsTetherActive());
+					Assert.InRange(Player.transform.position.x - anchor, 25f, 30.5f);
+				}
+			}
+			finally
+			{
+				Server.Stop();
+			}
+		}
+
+		// Job 25 (with job 22's distance along the lanes): running on, the player meets the endless marker, which places the next piece, and the end of
+		// level marker at the last piece, which ends the mission.
+		[Fact]
+		public void LevelObjectsReactToThePlayer()
+		{
+			try
+			{
+				using (GameStart game = StartLevel())
+				{
+					game.RunUntil(() => Player.transform.position.x > 65f);
+					Assert.Equal(3, LevelManager.Instance.GetActiveNodes(PrefabGroupLayer.GAMEPLAY).Count);
+					// the distance run is measured along the pieces' lanes, from piece to piece
+					Assert.InRange(Player.GetComponent<MovementController>().TotalDistanceTravelled, 64f, 68f);
+					Assert.False(GameManager.Instance.SessionData.levelResultsData.isLevelCompleted);
+
+					game.RunUntil(() => GameManager.Instance.SessionData.levelResultsData.isLevelCompleted);
+					Assert.True(GameManager.Instance.SessionData.levelResultsData.isLevelCompleted);
+					Assert.True(Player.GetComponent<MovementController>().m_endOfLevel);
+				}
+			}
+			finally
+			{
+				Server.Stop();
+			}
+		}
+
+		// Job 27: the HUD's health and score follow the player's combat data and the level's score.
+		[Fact]
+		public void HudFollowsTheGameState()
+		{
+			try
+			{
+				using (GameStart game = StartLevel())
+				{
+					CombatData combat = Player.GetComponent<CombatData>();
+					string full = (int)combat.m_healthPoints + "/" + (int)combat.m_maxHealthPoints;
+					Assert.Contains(full, game.Host.Labels());
+
+					combat.DirectDamage(100, Player, false, null);
+					Scores.Instance.AddScorePoints(50);
+					game.Host.Run("frames 1");
+					Assert.Contains((int)combat.m_healthPoints + "/" + (int)combat.m_maxHealthPoints, game.Host.Labels());
+					Assert.DoesNotContain(full, game.Host.Labels());
+					Assert.Contains("50", game.Host.Labels());
+				}
+			}
+			finally
+			{
+				Server.Stop();
+			}
+		}
+
+		// Job 28: pause and resume stop and restart the game, speed and quality change, a dead player respawns
+		// for premium currency, and restart leaves for the level again.
+		[Fact]
+		public void PauseSpeedQualityRespawnAndRestart()
+		{
+			try
+			{
+				using (GameStart game = StartLevel())
+				{
+					game.Host.Run("click Pause Button");
+					Assert.Equal(0f, Time.timeScale);
+					Assert.Contains("Paused", game.Host.Labels());
+					game.Host.Run("click ResumeButton");
+					Assert.Equal(1f, Time.timeScale);
+					Assert.DoesNotContain("Paused", game.Host.Labels());
+
+					SceneController.Instance.AdjustGameSpeed(0.5f);
+					game.Host.Run("frames 10");
+					Assert.Equal(0.5f, Time.timeScale, 2);
+					game.Host.Run("send SceneController ToggleQuality");
+					game.Host.Run("send SceneController ToggleQuality");
+					Assert.Contains("SQ", game.Host.Labels());
+
+					CombatData combat = Player.GetComponent<CombatData>();
+					GameManager.Instance.SavedData.PersistentPlayerData.premiumCurrency = 100;
+					combat.DirectDamage(combat.m_maxHealthPoints * 10, Player, false, null);
+					game.Host.Run("frames 5");
+					Assert.False(combat.IsAlive);
+					Assert.Contains("You are dead", game.Host.Labels());
+					game.Host.Run("click RespawnButton");
+					Assert.True(combat.IsAlive);
+					Assert.True(GameManager.Instance.SavedData.PersistentPlayerData.premiumCurrency < 100);
+					Assert.Equal(1, GameManager.Instance.SessionData.levelResultsData.respawnCount);
+
+					game.Host.Run("click Pause Button");
+					game.Host.Run("click RestartButton");
+					// restarting unpauses, back to the speed the game had
+					Assert.Equal(0.5f, Time.timeScale, 2);
+					Assert.Equal("1. prototype_level", GameManager.Instance.GetNextSceneName());
+				}
+			}
+			finally
+			{
+				Server.Stop();
+			}
+		}
+	}
+}
