@@ -16,8 +16,8 @@ namespace Carnage.Tests
 			Server.Accounts["f:carol"] = new Server.Account { SocialID = "f:carol", PID = "3", DateCreated = "2015-01-03 00:00:00", PlayerName = "Carol", Level = 2, Friends = { "f:alice" } };
 		}
 
-		// Boots signed in as Alice until her friends are in, then opens the campaign map (which reads her
-		// friend challenges) and from it a screen, as the program does.
+		// Boots signed in as Alice until her friends are in, then opens the campaign map until it has read her
+		// friend challenges (that many), and from it a screen, as the program does.
 		static GameStart Open(string server, string scene, int challenges = 0)
 		{
 			GameStart game = new GameStart(server, "alice");
