@@ -45,7 +45,6 @@ public class CampaignManager : Singleton<CampaignManager>
 		public Campaign campaign;
 		public Node node;
 		public Mission mission;
-		public int medalIndex;
 	}
 
 	public CampaignProgress campaignProgress = new CampaignProgress();
@@ -151,9 +150,10 @@ public class CampaignManager : Singleton<CampaignManager>
 	{
 		MissionDesc desc = new MissionDesc();
 		List<Mission> availableMissions;
+		int medalIndex;
 		desc.campaign = m_campaign;
 		desc.node = node;
-		desc.mission = GetActiveMission(node, out desc.medalIndex, out availableMissions);
+		desc.mission = GetActiveMission(node, out medalIndex, out availableMissions);
 		return desc;
 	}
 

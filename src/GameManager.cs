@@ -135,21 +135,6 @@ public class GameManager : Singleton<GameManager>
 	}
 
 	/// <summary>
-	/// Deletes every save file, tells the listeners so they drop what they loaded, then reads the
-	/// saved data back from scratch.
-	/// </summary>
-	public void ResetSavedData()
-	{
-		SavedData.ClearPlayerSavedData();
-		if (ClearSavedData != null)
-		{
-			ClearSavedData();
-		}
-		m_savedData = new SavedData();
-		m_savedData.Initialize();
-	}
-
-	/// <summary>
 	/// Writes the player, campaign and transaction data, then flushes the persistence cache.
 	/// </summary>
 	public void Save()

@@ -16,11 +16,6 @@ public class LevelEventTracker : MonoBehaviour
 
     private List<LevelEvent> m_levelEvents = new List<LevelEvent>();
 
-    public List<LevelEvent> LevelEvents
-    {
-        get { return m_levelEvents; }
-    }
-
     /// <summary>
     /// Records an event; one with an id already recorded replaces the earlier one.
     /// </summary>

@@ -43,7 +43,7 @@ public class LevelManagerCallbacks : CommonLevelManagerCallbacks
         {
             entity.AddComponent<LevelEventTracker>();
         }
-        entity.tag = AllegianceTeam.Team1.ToString();
+        entity.GetComponent<CombatData>().SetAllegiance((uint)AllegianceTeam.Team1);
     }
 
     /// <summary>

@@ -32,10 +32,5 @@ namespace Rules
 				return callback;
 			}
 		}
-
-		public ICollection<string> Names
-		{
-			get { return m_callbacks.Keys; }
-		}
 	}
 }

@@ -8,7 +8,6 @@ namespace Rules
 	/// </summary>
 	public interface IGameCallbacks
 	{
-		void Log(string s);
 		void Error(string s);
 		bool IsMissionComplete(object target, string name);
 		string GetDisplayNumber(float number);

@@ -9,7 +9,6 @@ namespace Rules
 	public class KeyValueData : List<KeyValue>
 	{
 		public string keyName;
-		public string valueName;
 
 		public KeyValueData()
 		{
@@ -18,39 +17,11 @@ namespace Rules
 		public KeyValueData(string keyName, string valueName)
 		{
 			this.keyName = keyName;
-			this.valueName = valueName;
-		}
-
-		public string this[string key]
-		{
-			get { return Get(key); }
-			set
-			{
-				KeyValue pair = Find(key);
-				if (pair != null)
-					pair.value = value;
-				else
-					Add(key, value);
-			}
-		}
-
-		public IEnumerable<string> Keys
-		{
-			get
-			{
-				foreach (KeyValue pair in this)
-					yield return pair.key;
-			}
 		}
 
 		public void Add(string key, string value)
 		{
 			Add(new KeyValue(key, value));
-		}
-
-		public bool ContainsKey(string key)
-		{
-			return Find(key) != null;
 		}
 
 		/// <summary>

@@ -4,14 +4,12 @@ using Rules.Objects;
 namespace Rules
 {
 	/// <summary>
-	/// Jump (lob) settings for each movement context, and the timed steps of each jump.
+	/// Jump (lob) settings for each movement context, and the steps of each jump.
 	/// </summary>
 	public class MovementLobTuning : RuleObject
 	{
 		public class LobSequenceData
 		{
-			public float time;
-			public float velocity;
 		}
 
 		public class MovementLob

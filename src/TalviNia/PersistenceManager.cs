@@ -32,14 +32,9 @@ namespace TalviNia
 		/// </summary>
 		public class OldVersionException : Exception
 		{
-			public float foundVersion;
-			public float expectedVersion;
-
 			public OldVersionException(float found, float expected)
 				: base("Saved data version " + found + " is not the current version " + expected)
 			{
-				foundVersion = found;
-				expectedVersion = expected;
 			}
 		}
 

@@ -28,7 +28,6 @@ public class AudioController : SingletonMonoBehaviour<AudioController>
 		{
 			foreach (AudioItem item in category.AudioItems)
 			{
-				item.category = category;
 				m_items[item.Name] = item;
 			}
 		}
@@ -69,7 +68,7 @@ public class AudioController : SingletonMonoBehaviour<AudioController>
 
 	public static AudioItem AddToCategory(AudioCategory category, AudioClip audioClip, string audioID)
 	{
-		var item = new AudioItem { Name = audioID, Clip = audioClip, category = category };
+		var item = new AudioItem { Name = audioID, Clip = audioClip };
 		category.AudioItems = category.AudioItems.Concat(new[] { item }).ToArray();
 		AudioController controller = Instance;
 		if (controller != null && controller.m_items != null)

@@ -5,12 +5,10 @@ using UnityEngine;
 [Serializable]
 public class AudioItem
 {
-	public enum LoopMode { DoNotLoop, LoopSubitem, LoopSequence }
+	public enum LoopMode { DoNotLoop, LoopSubitem }
 
 	public string Name;
 	public LoopMode Loop = LoopMode.DoNotLoop;
 	public float Volume = 1f;
 	public AudioClip Clip;
-
-	[NonSerialized] internal AudioCategory category;
 }

@@ -3,7 +3,7 @@ using UnityEngine;
 
 public class UIButtonColor : MonoBehaviour
 {
-	public enum State { Normal, Hover, Pressed, Disabled }
+	public enum State { Normal, Disabled }
 
 	public GameObject tweenTarget;
 	public Color disabledColor = Color.grey;

@@ -1,5 +1,4 @@
 // Stand-in for NGUI's UISlicedSprite (legacy nine-sliced sprite).
 public class UISlicedSprite : UISprite
 {
-	public UISlicedSprite() { type = Type.Sliced; }
 }

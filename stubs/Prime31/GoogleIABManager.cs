@@ -17,8 +17,6 @@ public class GoogleIABManager : Prime31.AbstractManager
 	internal static void billingNotSupported(string error) { billingNotSupportedEvent?.Invoke(error); }
 	internal static void queryInventorySucceeded(List<GooglePurchase> purchases, List<GoogleSkuInfo> skus) { queryInventorySucceededEvent?.Invoke(purchases, skus); }
 	internal static void queryInventoryFailed(string error) { queryInventoryFailedEvent?.Invoke(error); }
-	internal static void purchaseSucceeded(GooglePurchase purchase) { purchaseSucceededEvent?.Invoke(purchase); }
 	internal static void purchaseFailed(string error) { purchaseFailedEvent?.Invoke(error); }
-	internal static void consumePurchaseSucceeded(GooglePurchase purchase) { consumePurchaseSucceededEvent?.Invoke(purchase); }
 	internal static void consumePurchaseFailed(string error) { consumePurchaseFailedEvent?.Invoke(error); }
 }

@@ -76,7 +76,6 @@ namespace UnityEngine
 		}
 
 		public bool isPlaying => m_States.Values.Any(s => s.Running);
-		public bool IsPlaying(string name) => m_States.TryGetValue(name, out AnimationState s) && s.Running;
 
 		public bool Play() => clip != null && Play(clip.name);
 		public bool Play(string animation)
@@ -87,7 +86,6 @@ namespace UnityEngine
 			target.Start(0f);
 			return true;
 		}
-		public void CrossFade(string animation) => Play(animation);
 
 		/// <summary>Starts the state when everything playing now has finished.</summary>
 		public AnimationState PlayQueued(string animation)
@@ -100,7 +98,6 @@ namespace UnityEngine
 		}
 
 		public void Stop() { foreach (AnimationState s in m_States.Values) { s.Halt(); s.time = 0f; } }
-		public void Stop(string name) { if (m_States.TryGetValue(name, out AnimationState s)) { s.Halt(); s.time = 0f; } }
 
 		public IEnumerator GetEnumerator() => m_States.Values.ToList().GetEnumerator();
 

@@ -8,7 +8,6 @@ namespace UnityEngine
 	{
 		public float time, value, inTangent, outTangent;
 
-		public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
 		public Keyframe(float time, float value, float inTangent, float outTangent) { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
 	}
 
@@ -27,19 +26,6 @@ namespace UnityEngine
 			get => m_Keys.ToArray();
 			set { m_Keys.Clear(); if (value != null) m_Keys.AddRange(value); m_Keys.Sort((a, b) => a.time.CompareTo(b.time)); }
 		}
-		public int length => m_Keys.Count;
-		public Keyframe this[int index] => m_Keys[index];
-
-		public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-		public int AddKey(Keyframe key)
-		{
-			int i = m_Keys.FindIndex(k => k.time >= key.time);
-			if (i >= 0 && m_Keys[i].time == key.time) return -1;
-			if (i < 0) i = m_Keys.Count;
-			m_Keys.Insert(i, key);
-			return i;
-		}
-		public void RemoveKey(int index) => m_Keys.RemoveAt(index);
 
 		public float Evaluate(float time)
 		{
@@ -65,13 +51,5 @@ namespace UnityEngine
 		}
 
 		static bool IsLooping(WrapMode m) => m == WrapMode.Loop || m == WrapMode.PingPong;
-
-		public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-		{
-			float t = timeEnd == timeStart ? 0f : (valueEnd - valueStart) / (timeEnd - timeStart);
-			return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, t), new Keyframe(timeEnd, valueEnd, t, 0f));
-		}
-		public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) =>
-			new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
 	}
 }

@@ -18,7 +18,6 @@ namespace UnityEngine
 		Dictionary<int, AnimatorStateInfo> m_States = new Dictionary<int, AnimatorStateInfo>();
 		Dictionary<int, float> m_LayerWeights = new Dictionary<int, float>();
 
-		public float speed = 1f;
 		public bool layersAffectMassCenter;
 		public bool logWarnings = true;
 		/// <summary>One base layer; more when a scene view sets them.</summary>
@@ -44,21 +43,16 @@ namespace UnityEngine
 		public float GetFloat(string name) => Get<float>(name);
 		public void SetInteger(string name, int value) => m_Params[name] = value;
 		public int GetInteger(string name) => Get<int>(name);
-		public void SetTrigger(string name) => m_Params[name] = true;
 
 		public void SetLayerWeight(int layer, float weight) => m_LayerWeights[layer] = weight;
 
-		public void Play(string stateName) => Play(stateName, 0, 0f);
-		public void Play(string stateName, int layer) => Play(stateName, layer, 0f);
 		public void Play(string stateName, int layer, float normalizedTime)
 		{
 			m_States[layer < 0 ? 0 : layer] = new AnimatorStateInfo { m_Name = stateName };
 		}
-		public void CrossFade(string stateName, float transitionDuration) => Play(stateName, 0, 0f);
-		public void CrossFade(string stateName, float transitionDuration, int layer) => Play(stateName, layer, 0f);
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) => m_States.TryGetValue(layer, out AnimatorStateInfo s) ? s : default(AnimatorStateInfo);
-		/// <summary>States change only by Play/CrossFade, at once: never in a transition.</summary>
+		/// <summary>States change only by Play, at once: never in a transition.</summary>
 		public bool IsInTransition(int layer) => false;
 
 		internal override Object ShallowCopy()

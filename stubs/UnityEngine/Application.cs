@@ -6,9 +6,9 @@ using System.Linq;
 
 namespace UnityEngine
 {
-	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
+	public enum RuntimePlatform { IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
 
-	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+	public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork }
 
 	public static class Application
 	{
@@ -46,10 +46,6 @@ namespace UnityEngine
 		public static void LoadLevel(string name) { Load(name, false); }
 
 		public static void LoadLevelAdditive(string name) { Load(name, true); }
-
-		public static AsyncOperation LoadLevelAsync(string name) { Load(name, false); return new AsyncOperation(); }
-
-		public static AsyncOperation LoadLevelAdditiveAsync(string name) { Load(name, true); return new AsyncOperation(); }
 
 		static readonly List<KeyValuePair<string, bool>> s_pendingLoads = new List<KeyValuePair<string, bool>>();
 

@@ -1,4 +1,4 @@
-// Stand-in for Unity's AssetBundle: a holder over named objects (downloaded bundle bytes are kept but not unpacked: the art they hold is missing).
+// Stand-in for Unity's AssetBundle: a holder over named objects (a downloaded bundle is not unpacked: the art it holds is missing).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -7,13 +7,6 @@ namespace UnityEngine
 	{
 		readonly Dictionary<string, Object> m_Objects = new Dictionary<string, Object>();
 
-		public byte[] bytes { get; private set; }
-		public Object mainAsset;
-
-		public static AssetBundle CreateFromMemoryImmediate(byte[] binary) => new AssetBundle { bytes = binary };
-
-		public void Add(string assetName, Object asset) => m_Objects[assetName] = asset;
-		public bool Contains(string assetName) => m_Objects.ContainsKey(assetName);
 		public Object Load(string assetName) => m_Objects.TryGetValue(assetName, out Object o) ? o : null;
 
 		/// <summary>Forgets the bundle's contents; with unloadAllLoadedObjects the objects loaded from it are destroyed too.</summary>
@@ -21,7 +14,6 @@ namespace UnityEngine
 		{
 			if (unloadAllLoadedObjects) foreach (Object o in m_Objects.Values) if (o != null) Destroy(o);
 			m_Objects.Clear();
-			mainAsset = null;
 		}
 	}
 }

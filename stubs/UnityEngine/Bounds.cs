@@ -17,9 +17,7 @@ namespace UnityEngine
 
 		public void SetMinMax(Vector3 min, Vector3 max) { m_Extents = (max - min) * 0.5f; m_Center = min + m_Extents; }
 		public void Encapsulate(Vector3 p) => SetMinMax(Vector3.Min(min, p), Vector3.Max(max, p));
-		public void Encapsulate(Bounds b) { Encapsulate(b.min); Encapsulate(b.max); }
 		public void Expand(float amount) => m_Extents += new Vector3(amount, amount, amount) * 0.5f;
-		public void Expand(Vector3 amount) => m_Extents += amount * 0.5f;
 
 		public bool Contains(Vector3 p)
 		{
@@ -31,10 +29,8 @@ namespace UnityEngine
 			Vector3 lo = min, hi = max, blo = b.min, bhi = b.max;
 			return lo.x <= bhi.x && hi.x >= blo.x && lo.y <= bhi.y && hi.y >= blo.y && lo.z <= bhi.z && hi.z >= blo.z;
 		}
-		public float SqrDistance(Vector3 p) => (ClosestPoint(p) - p).sqrMagnitude;
 		public Vector3 ClosestPoint(Vector3 p) => Vector3.Max(min, Vector3.Min(max, p));
 
-		public bool IntersectRay(Ray ray) => IntersectRay(ray, out _);
 		public bool IntersectRay(Ray ray, out float distance)
 		{
 			float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity;
@@ -55,8 +51,6 @@ namespace UnityEngine
 			return tmax >= Math.Max(tmin, 0f);
 		}
 
-		public static bool operator ==(Bounds a, Bounds b) => a.center == b.center && a.extents == b.extents;
-		public static bool operator !=(Bounds a, Bounds b) => !(a == b);
 		public bool Equals(Bounds o) => m_Center.Equals(o.m_Center) && m_Extents.Equals(o.m_Extents);
 		public override bool Equals(object o) => o is Bounds b && Equals(b);
 		public override int GetHashCode() => HashCode.Combine(m_Center, m_Extents);

@@ -12,7 +12,6 @@ namespace UnityEngine
 		public float nearClipPlane = 0.3f;
 		public float farClipPlane = 1000f;
 		public float depth;
-		public int cullingMask = -1;
 		public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
 		public RenderTexture targetTexture;
 		/// <summary>Viewport rectangle in normalised screen coordinates.</summary>
@@ -60,7 +59,6 @@ namespace UnityEngine
 			return new Vector3(r.width == 0f ? 0f : (p.x - r.x) / r.width, r.height == 0f ? 0f : (p.y - r.y) / r.height, p.z);
 		}
 		public Vector3 WorldToScreenPoint(Vector3 p) => ViewportToScreenPoint(WorldToViewportPoint(p));
-		public Vector3 ScreenToWorldPoint(Vector3 p) => ViewportToWorldPoint(ScreenToViewportPoint(p));
 
 		public Ray ViewportPointToRay(Vector3 p)
 		{
@@ -69,8 +67,5 @@ namespace UnityEngine
 			return new Ray(near, dir);
 		}
 		public Ray ScreenPointToRay(Vector3 p) => ViewportPointToRay(ScreenToViewportPoint(p));
-
-		/// <summary>Nothing is drawn; a target texture is made as Unity would, and keeps its blank contents.</summary>
-		public void Render() => targetTexture?.Create();
 	}
 }

@@ -59,15 +59,9 @@ namespace UnityEngine
 
 	public class ControllerColliderHit
 	{
-		public CharacterController controller { get; internal set; }
 		public Collider collider { get; internal set; }
 		public Vector3 point { get; internal set; }
 		public Vector3 normal { get; internal set; }
-		public Vector3 moveDirection { get; internal set; }
-		public float moveLength { get; internal set; }
-		public GameObject gameObject => collider != null ? collider.gameObject : null;
-		public Transform transform => collider != null ? collider.transform : null;
-		public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
 	}
 
 	/// <summary>Moves by axis (up/down first), stopping at the static colliders of the scene (no rigidbody, not a trigger,
@@ -77,11 +71,7 @@ namespace UnityEngine
 		public Vector3 center;
 		public float radius = 0.5f;
 		public float height = 2f;
-		public float slopeLimit = 45f;
-		public float stepOffset = 0.3f;
-		public bool detectCollisions = true;
 
-		public Vector3 velocity { get; private set; }
 		public CollisionFlags collisionFlags { get; private set; }
 		public bool isGrounded => (collisionFlags & CollisionFlags.Below) != 0;
 
@@ -89,7 +79,6 @@ namespace UnityEngine
 
 		public CollisionFlags Move(Vector3 motion)
 		{
-			Vector3 start = transform.position;
 			var hits = new List<ControllerColliderHit>();
 			CollisionFlags flags = CollisionFlags.None;
 			List<Collider> solids = Physics.Colliders().Where(c => !c.isTrigger && !(c is CharacterController) && c.attachedRigidbody == null && c.gameObject != gameObject).ToList();
@@ -109,10 +98,9 @@ namespace UnityEngine
 					flags |= axis != 1 ? CollisionFlags.Sides : motion.y < 0f ? CollisionFlags.Below : CollisionFlags.Above;
 					Vector3 normal = Vector3.zero;
 					normal[axis] = motion[axis] > 0f ? -1f : 1f;
-					hits.Add(new ControllerColliderHit { controller = this, collider = solid, normal = normal, point = other.ClosestPoint(bounds.center), moveDirection = motion.normalized, moveLength = motion.magnitude });
+					hits.Add(new ControllerColliderHit { collider = solid, normal = normal, point = other.ClosestPoint(bounds.center) });
 				}
 			}
-			velocity = Time.deltaTime > 0f ? (transform.position - start) / Time.deltaTime : Vector3.zero;
 			collisionFlags = flags;
 			foreach (ControllerColliderHit hit in hits)
 				gameObject.SendMessage("OnControllerColliderHit", hit, SendMessageOptions.DontRequireReceiver);
@@ -127,17 +115,9 @@ namespace UnityEngine
 				if (a.max[i] <= b.min[i] + skin || a.min[i] >= b.max[i] - skin) return false;
 			return true;
 		}
-
-		public bool SimpleMove(Vector3 speed)
-		{
-			Move((speed + Physics.gravity) * Time.deltaTime);
-			return isGrounded;
-		}
 	}
 
 	public class Collider2D : Component
 	{
-		public bool enabled = true;
-		public bool isTrigger;
 	}
 }

@@ -25,55 +25,19 @@ namespace UnityEngine
 
 		public T GetComponent<T>() { return m_gameObject.GetComponent<T>(); }
 
-		public Component GetComponent(string type) { return m_gameObject.GetComponent(type); }
-
-		public Component[] GetComponents(Type type) { return m_gameObject.GetComponents(type); }
-
-		public T[] GetComponents<T>() { return m_gameObject.GetComponents<T>(); }
-
-		public Component GetComponentInChildren(Type type) { return m_gameObject.GetComponentInChildren(type); }
-
 		public T GetComponentInChildren<T>() { return m_gameObject.GetComponentInChildren<T>(); }
 
 		public T GetComponentInChildren<T>(bool includeInactive) { return m_gameObject.GetComponentInChildren<T>(includeInactive); }
-
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return m_gameObject.GetComponentsInChildren(type, includeInactive); }
 
 		public T[] GetComponentsInChildren<T>() { return m_gameObject.GetComponentsInChildren<T>(); }
 
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return m_gameObject.GetComponentsInChildren<T>(includeInactive); }
 
-		public Component GetComponentInParent(Type type) { return m_gameObject.GetComponentInParent(type); }
-
 		public T GetComponentInParent<T>() { return m_gameObject.GetComponentInParent<T>(); }
-
-		public T[] GetComponentsInParent<T>(bool includeInactive = false) { return m_gameObject.GetComponentsInParent<T>(includeInactive); }
 
 		public Animation animation { get { return GetComponent<Animation>(); } }
 
 		public Camera camera { get { return GetComponent<Camera>(); } }
-
-		public void SendMessage(string methodName) { m_gameObject.SendMessage(methodName); }
-
-		public void SendMessage(string methodName, object value) { m_gameObject.SendMessage(methodName, value); }
-
-		public void SendMessage(string methodName, SendMessageOptions options) { m_gameObject.SendMessage(methodName, options); }
-
-		public void SendMessage(string methodName, object value, SendMessageOptions options) { m_gameObject.SendMessage(methodName, value, options); }
-
-		public void BroadcastMessage(string methodName) { m_gameObject.BroadcastMessage(methodName); }
-
-		public void BroadcastMessage(string methodName, object parameter) { m_gameObject.BroadcastMessage(methodName, parameter); }
-
-		public void BroadcastMessage(string methodName, SendMessageOptions options) { m_gameObject.BroadcastMessage(methodName, options); }
-
-		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { m_gameObject.BroadcastMessage(methodName, parameter, options); }
-
-		public void SendMessageUpwards(string methodName) { m_gameObject.SendMessageUpwards(methodName); }
-
-		public void SendMessageUpwards(string methodName, object value) { m_gameObject.SendMessageUpwards(methodName, value); }
-
-		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) { m_gameObject.SendMessageUpwards(methodName, value, options); }
 
 		// Per-instance engine state that a clone must not share with its original.
 		internal virtual void ResetEngineState() { }

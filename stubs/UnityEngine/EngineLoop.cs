@@ -13,7 +13,6 @@ namespace UnityEngine
 		{
 			public string method;
 			public float time;
-			public float repeat;
 		}
 
 		static readonly List<MonoBehaviour> s_behaviours = new List<MonoBehaviour>();
@@ -210,9 +209,9 @@ namespace UnityEngine
 
 		// --- invokes ---
 
-		internal static void AddInvoke(MonoBehaviour owner, string method, float delay, float repeat)
+		internal static void AddInvoke(MonoBehaviour owner, string method, float delay)
 		{
-			owner.m_invokes.Add(new PendingInvoke { method = method, time = Time.time + delay, repeat = repeat });
+			owner.m_invokes.Add(new PendingInvoke { method = method, time = Time.time + delay });
 		}
 
 		static void RunInvokes()
@@ -221,8 +220,7 @@ namespace UnityEngine
 				foreach (PendingInvoke inv in b.m_invokes.ToArray())
 				{
 					if (b.m_destroyed || !b.m_invokes.Contains(inv) || Time.time < inv.time) continue;
-					if (inv.repeat > 0f) inv.time += inv.repeat;
-					else b.m_invokes.Remove(inv);
+					b.m_invokes.Remove(inv);
 					Invoke(b, inv.method, null);
 				}
 		}

@@ -153,7 +153,7 @@ namespace UnityEngine
 			var c = (Component)Activator.CreateInstance(type);
 			Attach(c);
 			foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-				foreach (Type need in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
+				foreach (Type need in new[] { rc.m_Type0 })
 					if (need != null && GetComponent(need) == null) AddComponent(need);
 			if (c is Behaviour b && m_wasActive && !m_cloning) EngineLoop.Activate(b);
 			return c;
@@ -190,8 +190,6 @@ namespace UnityEngine
 			return m_components.FirstOrDefault(c => !c.m_destroyed && (c.GetType().Name == type || c.GetType().FullName == type));
 		}
 
-		public Component[] GetComponents(Type type) { return Live(type).ToArray(); }
-
 		public T[] GetComponents<T>() { return Live(typeof(T)).Cast<T>().ToArray(); }
 
 		IEnumerable<GameObject> Tree(bool includeInactive)
@@ -207,8 +205,6 @@ namespace UnityEngine
 			for (Transform t = m_transform; t != null; t = t.parent) yield return t.gameObject;
 		}
 
-		public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
-
 		public Component GetComponentInChildren(Type type, bool includeInactive)
 		{
 			return Tree(includeInactive).SelectMany(g => g.Live(type)).FirstOrDefault();
@@ -217,11 +213,6 @@ namespace UnityEngine
 		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 
 		public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
-
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-		{
-			return Tree(includeInactive).SelectMany(g => g.Live(type)).ToArray();
-		}
 
 		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
 
@@ -236,11 +227,6 @@ namespace UnityEngine
 		}
 
 		public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
-
-		public T[] GetComponentsInParent<T>(bool includeInactive = false)
-		{
-			return Ancestors().Where(g => includeInactive || g.activeInHierarchy).SelectMany(g => g.Live(typeof(T))).Cast<T>().ToArray();
-		}
 
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
 
@@ -259,28 +245,6 @@ namespace UnityEngine
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
 			Deliver(new[] { this }, methodName, value, options);
-		}
-
-		public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-
-		public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
-
-		public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
-
-		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-		{
-			Deliver(Tree(false).ToList(), methodName, parameter, options);
-		}
-
-		public void SendMessageUpwards(string methodName) { SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver); }
-
-		public void SendMessageUpwards(string methodName, object value) { SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver); }
-
-		public void SendMessageUpwards(string methodName, SendMessageOptions options) { SendMessageUpwards(methodName, null, options); }
-
-		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
-		{
-			Deliver(Ancestors().ToList(), methodName, value, options);
 		}
 
 		void Deliver(IEnumerable<GameObject> targets, string methodName, object value, SendMessageOptions options)
@@ -319,8 +283,6 @@ namespace UnityEngine
 			}
 			return null;
 		}
-
-		public static GameObject FindWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
 
 		public static GameObject[] FindGameObjectsWithTag(string tag)
 		{

@@ -27,10 +27,6 @@ namespace UnityEngine
 
 		public static void MouseUp(int button) { if (s_mouseHeld.Remove(button)) s_mouseUp.Add(button); }
 
-		public static void SetAxis(string axis, float value) { s_axes[axis] = value; }
-
-		public static void SetTouches(params Touch[] touches) { s_touches.Clear(); s_touches.AddRange(touches); }
-
 		internal static void EndFrame()
 		{
 			s_down.Clear();

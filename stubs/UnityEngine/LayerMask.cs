@@ -19,12 +19,8 @@ namespace UnityEngine
 
 		int m_Mask;
 
-		public int value { get => m_Mask; set => m_Mask = value; }
-
-		public static implicit operator int(LayerMask mask) => mask.m_Mask;
 		public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
 
 		public static int NameToLayer(string layerName) => System.Array.IndexOf(LayerNames, layerName);
-		public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? LayerNames[layer] ?? "" : "";
 	}
 }

@@ -9,7 +9,6 @@ namespace UnityEngine
 
 		/// <summary>Shader level of detail for all shaders; no limit by default.</summary>
 		public static int globalMaximumLOD = int.MaxValue;
-		public int maximumLOD = -1;
 
 		/// <summary>One shader object per name, as a project's shaders are.</summary>
 		public static Shader Find(string name)
@@ -26,17 +25,14 @@ namespace UnityEngine
 
 		public Shader shader;
 
-		public Material(Shader shader) { this.shader = shader; }
 		public Material(Material source) { CopyPropertiesFromMaterial(source); name = source.name; }
 
-		public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
 		public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
 
 		T Get<T>(string key, T fallback) => m_Props.TryGetValue(key, out object v) && v is T t ? t : fallback;
 
 		public bool HasProperty(string propertyName) => m_Props.ContainsKey(propertyName);
 		public void SetFloat(string propertyName, float value) => m_Props[propertyName] = value;
-		public float GetFloat(string propertyName) => Get(propertyName, 0f);
 		public void SetColor(string propertyName, Color value) => m_Props[propertyName] = value;
 		public Color GetColor(string propertyName) => Get(propertyName, Color.white);
 		public void SetTexture(string propertyName, Texture value) => m_Props[propertyName] = value;

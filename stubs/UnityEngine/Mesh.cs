@@ -8,10 +8,7 @@ namespace UnityEngine
 		Vector3[] m_Vertices = new Vector3[0];
 
 		public Vector3[] vertices { get => (Vector3[])m_Vertices.Clone(); set { m_Vertices = value ?? new Vector3[0]; RecalculateBounds(); } }
-		public Vector3[] normals = new Vector3[0];
 		public Vector2[] uv = new Vector2[0];
-		public Vector2[] uv2 = new Vector2[0];
-		public Color[] colors = new Color[0];
 		public int[] triangles = new int[0];
 		public Bounds bounds;
 		int[][] m_SubMeshes = new int[1][] { new int[0] };
@@ -19,15 +16,6 @@ namespace UnityEngine
 		public int vertexCount => m_Vertices.Length;
 		public int subMeshCount { get => m_SubMeshes.Length; set => Array.Resize(ref m_SubMeshes, value); }
 		public void SetTriangles(int[] tris, int submesh) { m_SubMeshes[submesh] = tris; if (submesh == 0) triangles = tris; }
-		public int[] GetTriangles(int submesh) => m_SubMeshes[submesh] ?? new int[0];
-
-		public void Clear()
-		{
-			m_Vertices = new Vector3[0]; normals = new Vector3[0]; uv = new Vector2[0]; uv2 = new Vector2[0];
-			colors = new Color[0]; triangles = new int[0];
-			m_SubMeshes = new int[1][] { new int[0] };
-			bounds = new Bounds();
-		}
 
 		public void RecalculateBounds()
 		{
@@ -37,6 +25,5 @@ namespace UnityEngine
 			bounds = b;
 		}
 		public void RecalculateNormals() { }
-		public void Optimize() { }
 	}
 }

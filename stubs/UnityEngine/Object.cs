@@ -117,21 +117,11 @@ namespace UnityEngine
 
 		// --- cloning ---
 
-		public static Object Instantiate(Object original) { return Clone(original, null); }
-
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-		{
-			return Clone(original, t => { t.position = position; t.rotation = rotation; });
-		}
+		public static Object Instantiate(Object original) { return Clone(original); }
 
 		public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
 
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-		{
-			return (T)Instantiate((Object)original, position, rotation);
-		}
-
-		static Object Clone(Object original, Action<Transform> place)
+		static Object Clone(Object original)
 		{
 			if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
 			GameObject srcGo = original as GameObject ?? (original as Component)?.gameObject;
@@ -151,7 +141,6 @@ namespace UnityEngine
 						object value = CopyValue(f.GetValue(pair.Key), map, 0);
 						if (value != s_notSerialized) f.SetValue(pair.Value, value);
 					}
-			place?.Invoke(clone.transform);
 			if (EngineLoop.s_loading != null) EngineLoop.s_loading.Add(clone);
 			else clone.AwakeTree();
 			return original is GameObject ? clone : map[original];

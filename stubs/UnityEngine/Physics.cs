@@ -7,26 +7,18 @@ namespace UnityEngine
 	public struct RaycastHit
 	{
 		public Vector3 point;
-		public Vector3 normal;
 		public float distance;
 		public Collider collider;
 		public Transform transform => collider != null ? collider.transform : null;
-		public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
 	}
 
 	public static class Physics
 	{
 		public const int DefaultRaycastLayers = -5;
-		public const int AllLayers = -1;
 		public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
 
-		public static bool Raycast(Vector3 origin, Vector3 direction) => Raycast(origin, direction, out _);
-		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance) => Raycast(origin, direction, out _, maxDistance);
-		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) => Raycast(origin, direction, out _, maxDistance, layerMask);
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo) => Raycast(origin, direction, out hitInfo, float.PositiveInfinity);
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance) => Raycast(origin, direction, out hitInfo, maxDistance, DefaultRaycastLayers);
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) => Raycast(ray.origin, ray.direction, out hitInfo, maxDistance);
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) => Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask);
 
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
 		{
@@ -36,20 +28,8 @@ namespace UnityEngine
 
 		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance) => RaycastAll(origin, direction, maxDistance, DefaultRaycastLayers);
 		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) => Cast(new Ray(origin, direction), 0f, maxDistance, layerMask).ToArray();
-		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance) => Cast(ray, 0f, maxDistance, DefaultRaycastLayers).ToArray();
 		public static bool SphereCast(Ray ray, float radius, float maxDistance, int layerMask) => Cast(ray, radius, maxDistance, layerMask).Any();
-		public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance)
-		{
-			hitInfo = Cast(ray, radius, maxDistance, DefaultRaycastLayers).OrderBy(h => h.distance).FirstOrDefault();
-			return hitInfo.collider != null;
-		}
-		public static bool Linecast(Vector3 start, Vector3 end) => Linecast(start, end, DefaultRaycastLayers);
 		public static bool Linecast(Vector3 start, Vector3 end, int layerMask) => Cast(new Ray(start, end - start), 0f, (end - start).magnitude, layerMask).Any();
-		public static Collider[] OverlapSphere(Vector3 position, float radius) => OverlapSphere(position, radius, AllLayers);
-		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask) =>
-			Colliders().Where(c => InMask(c, layerMask) && c.bounds.SqrDistance(position) <= radius * radius).ToArray();
-		public static void IgnoreCollision(Collider a, Collider b) { }
-		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore) { }
 
 		// The colliders taking part: enabled, on live active objects of the loaded scenes.
 		internal static IEnumerable<Collider> Colliders() =>
@@ -67,24 +47,8 @@ namespace UnityEngine
 				box.Expand(radius * 2f);
 				if (box.Contains(ray.origin) || !box.IntersectRay(ray, out float distance) || distance > maxDistance) continue;
 				Vector3 point = ray.GetPoint(distance);
-				yield return new RaycastHit { point = point, normal = FaceNormal(box, point), distance = distance, collider = c };
+				yield return new RaycastHit { point = point, distance = distance, collider = c };
 			}
-		}
-
-		// The outward normal of the box face nearest the point.
-		internal static Vector3 FaceNormal(Bounds box, Vector3 point)
-		{
-			Vector3 d = point - box.center, e = box.extents;
-			int axis = 0;
-			float best = -1f;
-			for (int i = 0; i < 3; i++)
-			{
-				float f = e[i] > 0f ? Mathf.Abs(d[i]) / e[i] : float.PositiveInfinity;
-				if (f > best) { best = f; axis = i; }
-			}
-			Vector3 n = Vector3.zero;
-			n[axis] = d[axis] < 0f ? -1f : 1f;
-			return n;
 		}
 
 		// Each frame, as the physics step does: every awake rigidbody moves by its velocity (gravity added when it uses
@@ -143,7 +107,6 @@ namespace UnityEngine
 
 	public static class Physics2D
 	{
-		public static Collider2D OverlapPoint(Vector2 point) => null;
 		public static Collider2D OverlapPoint(Vector2 point, int layerMask) => null;
 	}
 

@@ -1,6 +1,4 @@
-// Stand-in for Unity's Plane (normal and distance, real ray casts).
-using System;
-
+// Stand-in for Unity's Plane (normal and distance, real values).
 namespace UnityEngine
 {
 	public struct Plane
@@ -9,21 +7,9 @@ namespace UnityEngine
 		float m_Distance;
 
 		public Plane(Vector3 inNormal, Vector3 inPoint) { m_Normal = inNormal.normalized; m_Distance = -Vector3.Dot(m_Normal, inPoint); }
-		public Plane(Vector3 inNormal, float d) { m_Normal = inNormal.normalized; m_Distance = d; }
-		public Plane(Vector3 a, Vector3 b, Vector3 c) : this(Vector3.Cross(b - a, c - a), a) { }
 
 		public Vector3 normal { get => m_Normal; set => m_Normal = value; }
-		public float distance { get => m_Distance; set => m_Distance = value; }
 
 		public float GetDistanceToPoint(Vector3 p) => Vector3.Dot(m_Normal, p) + m_Distance;
-		public bool GetSide(Vector3 p) => GetDistanceToPoint(p) > 0f;
-		public bool Raycast(Ray ray, out float enter)
-		{
-			float vdot = Vector3.Dot(ray.direction, m_Normal);
-			float ndot = -Vector3.Dot(ray.origin, m_Normal) - m_Distance;
-			if (Math.Abs(vdot) < 1e-6f) { enter = 0f; return false; }
-			enter = ndot / vdot;
-			return enter > 0f;
-		}
 	}
 }

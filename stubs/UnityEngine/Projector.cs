@@ -3,6 +3,5 @@ namespace UnityEngine
 {
 	public class Projector : Behaviour
 	{
-		public Material material;
 	}
 }

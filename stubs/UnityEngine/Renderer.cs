@@ -10,9 +10,6 @@ namespace UnityEngine
 
 		public bool enabled = true;
 
-		/// <summary>Nothing is drawn, so nothing is seen by a camera.</summary>
-		public bool isVisible => false;
-
 		public virtual Bounds bounds => new Bounds(transform.position, transform.lossyScale);
 
 		public Material sharedMaterial

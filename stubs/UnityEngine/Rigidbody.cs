@@ -1,7 +1,7 @@
 // Stand-in for Unity's Rigidbody: keeps velocity and settings; a force changes the velocity as one Unity physics step would; the frame's physics step (Physics.StepBodies) moves it.
 namespace UnityEngine
 {
-	public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
+	public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1 }
 
 	[System.Flags]
 	public enum RigidbodyConstraints
@@ -11,14 +11,10 @@ namespace UnityEngine
 		FreezePositionY = 4,
 		FreezePositionZ = 8,
 		FreezePosition = 14,
-		FreezeRotationX = 16,
-		FreezeRotationY = 32,
-		FreezeRotationZ = 64,
-		FreezeRotation = 112,
-		FreezeAll = 126
+		FreezeRotation = 112
 	}
 
-	public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
+	public enum RigidbodyInterpolation { None, Interpolate }
 
 	public class Rigidbody : Component
 	{

@@ -1,8 +1,8 @@
-// Stand-in for Unity's textures (Texture, Texture2D, RenderTexture): blank placeholders that keep their size and pixels set; nothing is drawn into them.
+// Stand-in for Unity's textures (Texture, Texture2D, RenderTexture): blank placeholders that keep their size; nothing is drawn into them.
 namespace UnityEngine
 {
-	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7 }
-	public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, RGB565 = 4, ARGB4444 = 5, ARGB1555 = 6, Default = 7 }
+	public enum TextureFormat { RGBA32 = 4, ARGB32 = 5 }
+	public enum RenderTextureFormat { ARGB32 = 0, Default = 7 }
 
 	public class Texture : Object
 	{
@@ -12,24 +12,13 @@ namespace UnityEngine
 
 	public class Texture2D : Texture
 	{
-		Color[] m_Pixels;
-
-		public TextureFormat format { get; private set; }
-
 		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 		public Texture2D(int width, int height, TextureFormat format, bool mipmap)
 		{
 			Resize(width, height);
-			this.format = format;
 		}
 
-		public bool Resize(int w, int h) { width = w; height = h; m_Pixels = new Color[w * h]; return true; }
-
-		public Color GetPixel(int x, int y) => m_Pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
-		public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) m_Pixels[y * width + x] = c; }
-		public Color[] GetPixels() => (Color[])m_Pixels.Clone();
-		public void SetPixels(Color[] colors) => System.Array.Copy(colors, m_Pixels, System.Math.Min(colors.Length, m_Pixels.Length));
-		public void Apply() { }
+		public bool Resize(int w, int h) { width = w; height = h; return true; }
 
 		/// <summary>Takes the size of a PNG or JPEG image (the pixels are not decoded and stay blank); false when the data is neither.</summary>
 		public bool LoadImage(byte[] data)
@@ -73,25 +62,17 @@ namespace UnityEngine
 
 	public class RenderTexture : Texture
 	{
-		static RenderTexture s_Active;
 		bool m_Created;
-
-		public int depth;
-		public RenderTextureFormat format;
 
 		public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
 		public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
 		{
 			this.width = width;
 			this.height = height;
-			this.depth = depth;
-			this.format = format;
 		}
 
-		/// <summary>As Unity: made on Create() or on first use as the render target; lost on Release().</summary>
-		public static RenderTexture active { get => s_Active; set { s_Active = value; value?.Create(); } }
+		/// <summary>As Unity: made on Create().</summary>
 		public bool IsCreated() => m_Created;
 		public bool Create() => m_Created = true;
-		public void Release() => m_Created = false;
 	}
 }

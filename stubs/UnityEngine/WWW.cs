@@ -30,8 +30,6 @@ namespace UnityEngine
 
 		public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
 
-		public WWW(string url, byte[] postData) : this(url, postData, (Dictionary<string, string>)null) { }
-
 		public WWW(string url, byte[] postData, Hashtable headers)
 			: this(url, postData, headers?.Cast<DictionaryEntry>().ToDictionary(e => e.Key.ToString(), e => e.Value?.ToString())) { }
 

@@ -22,10 +22,10 @@ namespace UnityEngine
 
 		public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
 
-		public void AddBinaryData(string fieldName, byte[] contents, string fileName = null, string mimeType = null)
+		public void AddBinaryData(string fieldName, byte[] contents, string fileName = null)
 		{
 			m_multipart = true;
-			Add(fieldName, contents, fileName ?? fieldName + ".dat", mimeType ?? "application/octet-stream");
+			Add(fieldName, contents, fileName ?? fieldName + ".dat", "application/octet-stream");
 		}
 
 		void Add(string name, byte[] value, string fileName, string type)

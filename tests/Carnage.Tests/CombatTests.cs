@@ -70,7 +70,7 @@ namespace Carnage.Tests
 			});
 		}
 
-		// Job 23: melee kills the ork for exp and a kill; a bolt round flies and wounds the shoota.
+		// Job 23: melee kills the ork for exp and a kill; a bolt round flies and wounds the shoota, who walks on.
 		[Fact]
 		public void MeleeKillsForExpAndRangedShotsHit()
 		{
@@ -96,6 +96,10 @@ namespace Carnage.Tests
 				Assert.NotNull(GameObject.Find("boltRound"));
 				Assert.True(marine.weaponHeat > 0f);
 				Assert.True(game.RunUntil(() => shoota.m_healthPoints < shoota.MaxHitpoints, 3));
+				// job 24: the shoota advances on the player
+				float x = shoota.transform.position.x;
+				game.Host.Run("frames 10");
+				Assert.True(shoota.transform.position.x < x - 0.2f);
 			});
 		}
 

@@ -20,6 +20,9 @@ namespace Carnage.Tests
 			GameStart game = new GameStart(Server.Start(0));
 			Assert.True(game.RunUntil(() => Application.loadedLevelName == "LandingScreen"));
 			game.Host.Run("frames 2");
+			// the first node, with the results the campaign map keeps for each node it shows
+			GameManager.Instance.SessionData.currentNode = RulesManager.Instance().GetByName<Node>("node_1_001", true);
+			IPlayerData.LevelResults[GameManager.Instance.SessionData.currentNode.id] = new LevelResultsStats();
 			GameManager.Instance.SessionData.sceneDefinitionName = "tutorialLevel01";
 			GameManager.Instance.SessionData.characterData["host"] = "marineTutorial";
 			Application.LoadLevel("1. prototype_level");
@@ -105,8 +108,9 @@ namespace Carnage.Tests
 			}
 		}
 
-		// Job 25 (with job 22's distance along the lanes): running on, the player meets the endless marker, which places the next piece, and the end of
-		// level marker at the last piece, which ends the mission.
+		// Job 25 (with job 22's distance along the lanes, job 17's codex marker): running on, the player meets the
+		// endless marker, which places the next piece, a rule marker, a camera region, a codex marker, a boost drop, a
+		// hazard zone, and the end of level marker at the last piece, which ends the mission.
 		[Fact]
 		public void LevelObjectsReactToThePlayer()
 		{
@@ -114,13 +118,38 @@ namespace Carnage.Tests
 			{
 				using (GameStart game = StartLevel())
 				{
+					// the props scene is loaded beside the level; the banner turns to the camera
+					Assert.NotNull(GameObject.Find("tutorial_props"));
+					Transform banner = GameObject.Find("Banner").transform;
+					Assert.True(Vector3.Dot(banner.forward, (Camera.main.transform.position - banner.position).normalized) > 0.9f);
+					Assert.False(OnboardingManager.Instance.IsCodexUnlocked("ultraMarine_codex"));
+
 					game.RunUntil(() => Player.transform.position.x > 65f);
 					Assert.Equal(3, LevelManager.Instance.GetActiveNodes(PrefabGroupLayer.GAMEPLAY).Count);
 					// the distance run is measured along the pieces' lanes, from piece to piece
 					Assert.InRange(Player.GetComponent<MovementController>().TotalDistanceTravelled, 64f, 68f);
 					Assert.False(GameManager.Instance.SessionData.levelResultsData.isLevelCompleted);
 
+					// past the rule marker, the camera region, the codex marker and the boost drop
+					game.RunUntil(() => Player.transform.position.x > 78f);
+					Assert.True(HasStatus(Player, "raging"));
+					Assert.Null(GameObject.Find("RageShrine"));
+					Assert.Equal("tutorialWideCamera", LevelManager.Instance.GameplayCamera.GetCurrentCameraPolicy().CameraPolicy.name);
+					Assert.True(OnboardingManager.Instance.IsCodexUnlocked("ultraMarine_codex"));
+					Assert.Equal(1, Player.GetComponent<CombatData>().pickedUpBoosts["g"]);
+					Assert.Equal(1, GameManager.Instance.SessionData.levelResultsData.pickedUpBoosts["g"]);
+
+					// the hazard zone wakes its vent and warning light; the vent burns the player running through
+					CombatData combat = Player.GetComponent<CombatData>();
+					game.RunUntil(() => Player.transform.position.x > 84f);
+					float health = combat.m_healthPoints;
+					game.RunUntil(() => Player.transform.position.x > 87f);
+					Assert.True(GameObject.Find("WarningLight").GetComponent<Renderer>().enabled);
+					game.RunUntil(() => Player.transform.position.x > 96f);
+					Assert.True(combat.m_healthPoints < health);
+
 					game.RunUntil(() => GameManager.Instance.SessionData.levelResultsData.isLevelCompleted);
+					Assert.Null(GameObject.Find("FlameVent"));
 					Assert.True(GameManager.Instance.SessionData.levelResultsData.isLevelCompleted);
 					Assert.True(Player.GetComponent<MovementController>().m_endOfLevel);
 				}

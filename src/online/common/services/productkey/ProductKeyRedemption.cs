@@ -2,8 +2,6 @@ namespace online.common.services.productkey
 {
 	public class ProductKeyRedemption
 	{
-		public string productKey;
-		public string redeemedDate;
 		public Product product;
 	}
 }
