@@ -15,12 +15,6 @@ namespace TalviNia
 		public const string DEFAULT_LANGUAGE = "en";
 
 		private Dictionary<string, string> m_strings = new Dictionary<string, string>();
-		private string m_language = DEFAULT_LANGUAGE;
-
-		public string Language
-		{
-			get { return m_language; }
-		}
 
 		public void Initialize()
 		{
@@ -38,7 +32,6 @@ namespace TalviNia
 				language = DEFAULT_LANGUAGE;
 				file = Resources.Load<TextAsset>(STRINGS_PATH + language);
 			}
-			m_language = language;
 			m_strings.Clear();
 
 			foreach (string rawLine in file.text.Split('\n'))

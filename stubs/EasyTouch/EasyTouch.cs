@@ -7,7 +7,12 @@ public class EasyTouch : MonoBehaviour
 {
 	public enum SwipeType { None, Left, Right, Up, Down, Other }
 
-	public enum EventName { On_TouchStart, On_TouchDown, On_TouchUp, On_Swipe, On_SwipeEnd }
+	public enum EventName
+	{
+		On_TouchStart, On_TouchDown, On_TouchUp, On_SimpleTap, On_LongTapEnd, On_Drag, On_DragEnd, On_Swipe, On_SwipeEnd,
+		On_PinchIn, On_PinchOut, On_PinchEnd, On_Twist, On_TwistEnd,
+		On_TouchDown2Fingers, On_TouchUp2Fingers, On_SimpleTap2Fingers, On_Swipe2Fingers, On_SwipeEnd2Fingers
+	}
 
 	public static event Action<Gesture> On_TouchStart;
 	public static event Action<Gesture> On_TouchDown;
@@ -71,8 +76,22 @@ public class EasyTouch : MonoBehaviour
 			case EventName.On_TouchStart: handler = On_TouchStart; break;
 			case EventName.On_TouchDown: handler = On_TouchDown; break;
 			case EventName.On_TouchUp: handler = On_TouchUp; break;
+			case EventName.On_SimpleTap: handler = On_SimpleTap; break;
+			case EventName.On_LongTapEnd: handler = On_LongTapEnd; break;
+			case EventName.On_Drag: handler = On_Drag; break;
+			case EventName.On_DragEnd: handler = On_DragEnd; break;
 			case EventName.On_Swipe: handler = On_Swipe; break;
 			case EventName.On_SwipeEnd: handler = On_SwipeEnd; break;
+			case EventName.On_PinchIn: handler = On_PinchIn; break;
+			case EventName.On_PinchOut: handler = On_PinchOut; break;
+			case EventName.On_PinchEnd: handler = On_PinchEnd; break;
+			case EventName.On_Twist: handler = On_Twist; break;
+			case EventName.On_TwistEnd: handler = On_TwistEnd; break;
+			case EventName.On_TouchDown2Fingers: handler = On_TouchDown2Fingers; break;
+			case EventName.On_TouchUp2Fingers: handler = On_TouchUp2Fingers; break;
+			case EventName.On_SimpleTap2Fingers: handler = On_SimpleTap2Fingers; break;
+			case EventName.On_Swipe2Fingers: handler = On_Swipe2Fingers; break;
+			case EventName.On_SwipeEnd2Fingers: handler = On_SwipeEnd2Fingers; break;
 		}
 		handler?.Invoke(gesture);
 	}

@@ -3,7 +3,6 @@ using UnityEngine;
 
 public class UICamera : MonoBehaviour
 {
-	public static UICamera current;
 	public static RaycastHit lastHit;
 
 	// The camera of the UI's event handler (the first UICamera in the scene).
@@ -30,12 +29,10 @@ public class UICamera : MonoBehaviour
 		Collider col = go.GetComponent<Collider>();
 		UIButton button = go.GetComponent<UIButton>();
 		if ((col != null && !col.enabled) || (button != null && !button.isEnabled)) return false;
-		current = FindObjectOfType<UICamera>();
 		lastHit = new RaycastHit { point = go.transform.position };
 		Notify(go, "OnPress", true);
 		Notify(go, "OnPress", false);
 		Notify(go, "OnClick", null);
-		current = null;
 		Input.MouseDown(0);
 		Input.MouseUp(0);
 		return true;

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Animator (keeps parameters, layer weights and the state last played; has no state machine asset to run).
+// Stand-in for Unity's Animator (keeps parameters and layer weights; has no state machine asset to run, so no state is played).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -46,13 +46,8 @@ namespace UnityEngine
 
 		public void SetLayerWeight(int layer, float weight) => m_LayerWeights[layer] = weight;
 
-		public void Play(string stateName, int layer, float normalizedTime)
-		{
-			m_States[layer < 0 ? 0 : layer] = new AnimatorStateInfo { m_Name = stateName };
-		}
-
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) => m_States.TryGetValue(layer, out AnimatorStateInfo s) ? s : default(AnimatorStateInfo);
-		/// <summary>States change only by Play, at once: never in a transition.</summary>
+		/// <summary>No state machine runs: never in a transition.</summary>
 		public bool IsInTransition(int layer) => false;
 
 		internal override Object ShallowCopy()

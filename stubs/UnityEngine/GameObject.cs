@@ -52,8 +52,6 @@ namespace UnityEngine
 			get { return m_activeSelf && !m_isAsset && (m_transform.parent == null || m_transform.parent.gameObject.activeInHierarchy); }
 		}
 
-		public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
-
 		public void SetActive(bool value)
 		{
 			if (m_activeSelf == value) return;
@@ -239,8 +237,6 @@ namespace UnityEngine
 		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
 
 		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-
-		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
 		{

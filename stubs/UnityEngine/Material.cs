@@ -34,7 +34,6 @@ namespace UnityEngine
 		public bool HasProperty(string propertyName) => m_Props.ContainsKey(propertyName);
 		public void SetFloat(string propertyName, float value) => m_Props[propertyName] = value;
 		public void SetColor(string propertyName, Color value) => m_Props[propertyName] = value;
-		public Color GetColor(string propertyName) => Get(propertyName, Color.white);
 		public void SetTexture(string propertyName, Texture value) => m_Props[propertyName] = value;
 		public Texture GetTexture(string propertyName) => Get<Texture>(propertyName, null);
 

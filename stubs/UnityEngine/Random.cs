@@ -4,9 +4,6 @@ namespace UnityEngine
 	public static class Random
 	{
 		static System.Random s_Rng = new System.Random();
-		static int s_Seed;
-
-		public static int seed { get => s_Seed; set { s_Seed = value; s_Rng = new System.Random(value); } }
 
 		/// <summary>Float in [min, max] (inclusive).</summary>
 		public static float Range(float min, float max) => min + (max - min) * value;

@@ -71,8 +71,7 @@ namespace UnityEngine
 			this.height = height;
 		}
 
-		/// <summary>As Unity: made on Create().</summary>
+		/// <summary>As Unity: not made until created, which nothing here does.</summary>
 		public bool IsCreated() => m_Created;
-		public bool Create() => m_Created = true;
 	}
 }
