@@ -30,23 +30,4 @@ public class BuySellModule : ModuleContext
 			icon.spriteName = "icon_" + currencyType.ToString().ToLower();
 		}
 	}
-
-	private void SetLabel(string elementName, string text)
-	{
-		GameObject element = GetElement(elementName, true);
-		UILabel label = element != null ? element.GetComponent<UILabel>() : null;
-		if (label != null)
-		{
-			label.text = text;
-		}
-	}
-
-	private void SetElementActive(string elementName, bool active)
-	{
-		GameObject element = GetElement(elementName, true);
-		if (element != null)
-		{
-			element.SetActive(active);
-		}
-	}
 }

@@ -91,14 +91,4 @@ public class MissionDetailsModule : ModuleContext
 		}
 		return skullChallenges;
 	}
-
-	private void SetLabel(string elementName, string text)
-	{
-		GameObject element = GetElement(elementName, true);
-		UILabel label = element != null ? element.GetComponent<UILabel>() : null;
-		if (label != null)
-		{
-			label.text = text;
-		}
-	}
 }

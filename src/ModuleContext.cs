@@ -36,4 +36,26 @@ public class ModuleContext : ElementsDefinition
 	{
 		return GetModule(name, required) as T;
 	}
+
+	/// <summary>
+	/// Sets the text of the optional element's label, when there is one.
+	/// </summary>
+	protected void SetLabel(string elementName, string text)
+	{
+		GameObject element = GetElement(elementName, true);
+		UILabel label = element != null ? element.GetComponent<UILabel>() : null;
+		if (label != null)
+		{
+			label.text = text;
+		}
+	}
+
+	protected void SetElementActive(string elementName, bool active)
+	{
+		GameObject element = GetElement(elementName, true);
+		if (element != null)
+		{
+			element.SetActive(active);
+		}
+	}
 }

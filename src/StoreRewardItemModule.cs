@@ -71,13 +71,4 @@ public class StoreRewardItemModule : InventoryItemModule
 			button.onClick.Add(new EventDelegate(screen, "BuyItem"));
 		}
 	}
-
-	private void SetElementActive(string elementName, bool active)
-	{
-		GameObject element = GetElement(elementName, true);
-		if (element != null)
-		{
-			element.SetActive(active);
-		}
-	}
 }

@@ -56,23 +56,4 @@ public class UpgradeModule : ModuleContext
 			button.isEnabled = enabled;
 		}
 	}
-
-	private void SetLabel(string elementName, string text)
-	{
-		GameObject element = GetElement(elementName, true);
-		UILabel label = element != null ? element.GetComponent<UILabel>() : null;
-		if (label != null)
-		{
-			label.text = text;
-		}
-	}
-
-	private void SetElementActive(string elementName, bool active)
-	{
-		GameObject element = GetElement(elementName, true);
-		if (element != null)
-		{
-			element.SetActive(active);
-		}
-	}
 }
