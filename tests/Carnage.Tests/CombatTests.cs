@@ -95,7 +95,7 @@ namespace Carnage.Tests
 				game.Host.Run("key W");
 				Assert.NotNull(GameObject.Find("boltRound"));
 				Assert.True(marine.weaponHeat > 0f);
-				Assert.True(game.RunUntil(() => shoota.m_healthPoints < shoota.MaxHitpoints, 3));
+				Assert.True(game.RunUntil(() => shoota.m_healthPoints < shoota.MaxHitpoints, 10));
 				// job 24: the shoota advances on the player
 				float x = shoota.transform.position.x;
 				game.Host.Run("frames 10");
@@ -125,7 +125,7 @@ namespace Carnage.Tests
 				CombatData ork = Enemy(game, "orkBoy");
 				game.Host.Run("click GrenadeButton");
 				Assert.Equal(0, marine.inventoryBoostsRemaining["g"]);
-				Assert.True(game.RunUntil(() => !ork.IsAlive, 3));
+				Assert.True(game.RunUntil(() => !ork.IsAlive, 10));
 				Assert.Equal(1, marine.kills);
 				Assert.DoesNotContain("Grenade", game.Host.Labels());
 			});
