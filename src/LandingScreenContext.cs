@@ -548,5 +548,9 @@ public class LandingScreenContext : ScreenContext
 
 	public void SkipTutorialButtonClicked()
 	{
+		Singleton<GameManager>.Instance.SavedData.PersistentPlayerData.completedTutorial = true;
+		Singleton<OnboardingManager>.Instance.CompleteOnboarding("StoreLockCharacterSelect");
+		Singleton<GameManager>.Instance.SavedData.SavePlayerData();
+		LocalLoginCallback();
 	}
 }

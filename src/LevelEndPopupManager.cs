@@ -404,7 +404,7 @@ public class LevelEndPopupManager : MonoBehaviour
 				{
 						// Tutorial exit: makes "marineTutorial" the host character, whether or not
 						// the "host" key already exists, and equips its creation loot before the
-						// level reloads.
+						// naming screen loads.
 						var GameData = Singleton<GameManager>.Instance.SessionData.characterData;
 					if( GameData.ContainsKey( "host" ) )
 					{
@@ -427,7 +427,7 @@ public class LevelEndPopupManager : MonoBehaviour
 							levels.Add( 99 );
 						}
 						wargearManager.EquipWargear( tutorialGear, levels );
-					Singleton<GameManager>.Instance.TransitionScene( "1. prototype_level", false );
+					Singleton<GameManager>.Instance.TransitionScene( "NameSpaceMarineScreen", false );
 					Singleton<Audio.AudioManager>.Instance.stopLoopingMusic = false;
 					currentLevelEndState = LevelEndPopupStates.Complete;
 					// Logged after the scene transition is requested; the true argument is passed

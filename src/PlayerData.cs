@@ -1031,6 +1031,8 @@ public class PlayerData : IPersistentDataObject
 			
 			//Build the level data
 			tempCD.cdLevelResults = new Dictionary<int,LevelResultsStats>();
+			// A level played without a node (the tutorial) reads its results under 0.
+			tempCD.cdLevelResults.Add(0, new LevelResultsStats());
 			string campaignName = Singleton<GameManager>.Instance.SessionData.selectedCampaign;
 			if (String.IsNullOrEmpty(campaignName))
 			{

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Animator (keeps parameters and layer weights; has no state machine asset to run, so no state is played).
+// Stand-in for Unity's Animator (keeps parameters and layer weights; no state machine asset runs: a view may give the resting state a tag, and a bool set true plays a clip of clipLength seconds).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -6,10 +6,10 @@ namespace UnityEngine
 	public struct AnimatorStateInfo
 	{
 		internal string m_Name;
+		internal string m_Tag;
 
 		public int nameHash => Animator.StringToHash(m_Name ?? "");
-		/// <summary>No controller asset gives states tags, so a state carries none.</summary>
-		public int tagHash => 0;
+		public int tagHash => m_Tag == null ? 0 : Animator.StringToHash(m_Tag);
 	}
 
 	public class Animator : Behaviour
@@ -22,6 +22,10 @@ namespace UnityEngine
 		public bool logWarnings = true;
 		/// <summary>One base layer; more when a scene view sets them.</summary>
 		public int layerCount = 1;
+		/// <summary>The tag of the state the controller rests in (none unless a view names it); a clip started by a bool plays untagged for clipLength seconds.</summary>
+		public string restingStateTag;
+		public float clipLength;
+		float m_ClipEnd = float.MinValue;
 
 		/// <summary>Unity's name hash: the CRC-32 of the name.</summary>
 		public static int StringToHash(string name)
@@ -37,7 +41,14 @@ namespace UnityEngine
 
 		T Get<T>(string name) => m_Params.TryGetValue(name, out object v) && v is T t ? t : default(T);
 
-		public void SetBool(string name, bool value) => m_Params[name] = value;
+		public void SetBool(string name, bool value)
+		{
+			m_Params[name] = value;
+			if (value)
+			{
+				m_ClipEnd = Time.time + clipLength;
+			}
+		}
 		public bool GetBool(string name) => Get<bool>(name);
 		public void SetFloat(string name, float value) => m_Params[name] = value;
 		public float GetFloat(string name) => Get<float>(name);
@@ -46,7 +57,7 @@ namespace UnityEngine
 
 		public void SetLayerWeight(int layer, float weight) => m_LayerWeights[layer] = weight;
 
-		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) => m_States.TryGetValue(layer, out AnimatorStateInfo s) ? s : default(AnimatorStateInfo);
+		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) => m_States.TryGetValue(layer, out AnimatorStateInfo s) ? s : new AnimatorStateInfo { m_Tag = Time.time < m_ClipEnd ? null : restingStateTag };
 		/// <summary>No state machine runs: never in a transition.</summary>
 		public bool IsInTransition(int layer) => false;
 

@@ -20,22 +20,30 @@ namespace Carnage.Tests
 			game.Host.Run("frames 1");
 		}
 
-		// Job 3: Play without a completed tutorial logs in locally and starts the first tutorial level.
+		// Job 3 (with job 16's tutorial branch): Play on a fresh save runs the tutorial level, whose end shows the
+		// checkpoint panel and goes on to naming the marine.
 		[Fact]
-		public void PlayStartsTheFirstTutorialLevel()
+		public void PlayRunsTheTutorialToTheNamingScreen()
 		{
 			string server = Server.Start(0);
 			try
 			{
-				using (GameStart game = new GameStart(server))
+				using (GameStart game = new GameStart(server, "alice"))
 				{
-					Landing(game);
+					Assert.True(game.RunUntil(() => Application.loadedLevelName == "LandingScreen" && OnlineManager.Instance.State == SocialWrapper.OnlineState.ONLINE));
+					game.Host.Run("frames 1");
 					game.Host.Run("click PlayButton");
-
-					Assert.Equal("transition_screen", Application.loadedLevelName);
-					Assert.Equal("1. prototype_level", GameManager.Instance.GetNextSceneName());
 					Assert.Equal("tutorialLevel01", GameManager.Instance.SessionData.sceneDefinitionName);
 					Assert.Equal("marineTutorial", GameManager.Instance.SessionData.characterData["host"]);
+					Assert.True(game.RunUntil(() => LevelManager.Exists && LevelManager.Instance.MainPlayer != null));
+					Assert.True(LevelManager.Instance.IsTutorialLevel);
+
+					Assert.True(game.RunUntil(() => game.Host.Labels().Contains("Checkpoint reached")));
+					game.Host.Run("frames 1");
+					Assert.DoesNotContain("Mission complete", game.Host.Labels());
+					Assert.True(game.RunUntil(() => Application.loadedLevelName == "NameSpaceMarineScreen"));
+					game.Host.Run("frames 1");
+					Assert.Contains("Type your name", game.Host.Labels());
 				}
 			}
 			finally
@@ -44,23 +52,37 @@ namespace Carnage.Tests
 			}
 		}
 
-		// Job 3: once online the landing screen checks the client version; a player past the tutorial goes to the map.
+		// Job 3: offline, Skip tutorial marks the tutorial done for good. The next launch checks the client
+		// version and goes from Play to the map, where a mission's pause menu offers Quit (job 28).
 		[Fact]
-		public void LandingChecksTheVersionAndSendsAVeteranToTheMap()
+		public void SkipTutorialThenTheNextLaunchGoesToTheMap()
 		{
 			string server = Server.Start(0);
 			try
 			{
 				Server.MinClientVersion = 99;
-				using (GameStart game = new GameStart(server, "alice"))
+				// nothing listens on port 1
+				using (GameStart game = new GameStart("http://127.0.0.1:1/", "alice"))
 				{
+					Landing(game);
+					game.Host.Run("click SkipTutorialButton");
+					Assert.Equal("campaign_screen", GameManager.Instance.GetNextSceneName());
+
+					game.Launch(server);
 					Assert.True(game.RunUntil(() => Application.loadedLevelName == "LandingScreen" && OnlineManager.Instance.State == SocialWrapper.OnlineState.ONLINE));
 					game.Host.Run("frames 2");
 					Assert.Contains("This version is no longer supported. Please update the game.", game.Host.Labels());
-
-					GameManager.Instance.SavedData.PersistentPlayerData.completedTutorial = true;
 					game.Host.Run("click PlayButton");
-					Assert.Equal("campaign_screen", GameManager.Instance.GetNextSceneName());
+					Assert.True(game.RunUntil(() => Application.loadedLevelName == "campaign_screen"));
+					game.Host.Run("frames 2");
+					game.Host.Run("click node_1_001");
+					game.Host.Run("click PlayButton");
+					Assert.True(game.RunUntil(() => Application.loadedLevelName == "pre_race_screen"));
+					game.Host.Run("frames 2");
+					game.Host.Run("click PlayButton");
+					Assert.True(game.RunUntil(() => LevelManager.Exists && LevelManager.Instance.MainPlayer != null));
+					game.Host.Run("click Pause Button");
+					Assert.Contains("Quit", game.Host.Labels());
 				}
 			}
 			finally
@@ -96,10 +118,11 @@ namespace Carnage.Tests
 			}
 		}
 
-		// Job 4: the player types a name and confirms it; it is saved locally and on the server and the first
-		// onboarding mission starts.
+		// Job 4 (with job 18's onboarding missions): the player types a name and confirms it; it is saved locally
+		// and on the server, and the onboarding missions follow each other, through their results and inventory
+		// screens, to the map.
 		[Fact]
-		public void NamingTheMarineSavesTheNameAndStartsOnboarding()
+		public void NamingTheMarineSavesTheNameAndLeadsThroughOnboardingToTheMap()
 		{
 			string server = Server.Start(0);
 			try
@@ -122,9 +145,24 @@ namespace Carnage.Tests
 					Assert.Contains("Name your marine Brother Alice?", game.Host.Labels());
 
 					game.Host.Run("click confirmPopup/OkButton");
-					Assert.Equal("1. prototype_level", GameManager.Instance.GetNextSceneName());
-					Assert.Equal("node_1_001", GameManager.Instance.SessionData.currentNode.name);
 					Assert.True(game.RunUntil(() => Server.Accounts["f:alice"].PlayerName == "Brother Alice", 5));
+
+					foreach (string node in new[] { "node_1_001", "node_1_002" })
+					{
+						Assert.True(game.RunUntil(() => Application.loadedLevelName == "1. prototype_level" && LevelManager.Exists
+							&& !LevelManager.Instance.SettingUpLevel && LevelManager.Instance.MainPlayer != null));
+						Assert.Equal(node, GameManager.Instance.SessionData.currentNode.name);
+						game.Host.Run("frames 10");
+						GameObject player = LevelManager.Instance.MainPlayer;
+						RulesAffectCallbacks.DoEndMission(player, player, 0, null, null);
+						Assert.True(game.RunUntil(() => Application.loadedLevelName == "level_results_screen"));
+						game.Host.Run("frames 1");
+						game.Host.Run("click ContinueButton");
+						Assert.True(game.RunUntil(() => Application.loadedLevelName == "inventory_screen"));
+						game.Host.Run("frames 1");
+						game.Host.Run("click ContinueButton");
+					}
+					Assert.True(game.RunUntil(() => Application.loadedLevelName == "campaign_screen"));
 
 					GameManager.Instance.SavedData.InitializePlayerData();
 					Assert.Equal("Brother Alice", GameManager.Instance.SavedData.PersistentPlayerData.playerName);

@@ -18,12 +18,20 @@ namespace Carnage.Tests
 
 		public GameStart(string server, string facebookUser = null)
 		{
+			FacebookAndroid.TestSetUser(facebookUser);
+			Environment.SetEnvironmentVariable("CARNAGE_DATA_DIR", m_data);
+			Launch(server);
+		}
+
+		/// <summary>
+		/// Starts the program against the server; called again, it is the next launch on the same save folder.
+		/// </summary>
+		public void Launch(string server)
+		{
 			EngineLoop.Reset();
 			RulesManager.instance = new RulesManager();
 			WWWCallHelper.m_bIsDownloading = false;
-			FacebookAndroid.TestSetUser(facebookUser);
 			Environment.SetEnvironmentVariable("CARNAGE_SERVER", server);
-			Environment.SetEnvironmentVariable("CARNAGE_DATA_DIR", m_data);
 			Host.Boot();
 		}
 

@@ -13,19 +13,14 @@ namespace Carnage.Tests
 	[Collection("Engine")]
 	public class LevelTests
 	{
-		// Boots, then enters the first tutorial level as the landing screen sets it up, and runs until the level
-		// has started (SceneController ready, input on).
+		// Boots, then a new player's Play enters the first tutorial level, and runs until the level has started
+		// (SceneController ready, input on).
 		static GameStart StartLevel()
 		{
 			GameStart game = new GameStart(Server.Start(0));
 			Assert.True(game.RunUntil(() => Application.loadedLevelName == "LandingScreen"));
 			game.Host.Run("frames 2");
-			// the first node, with the results the campaign map keeps for each node it shows
-			GameManager.Instance.SessionData.currentNode = RulesManager.Instance().GetByName<Node>("node_1_001", true);
-			IPlayerData.LevelResults[GameManager.Instance.SessionData.currentNode.id] = new LevelResultsStats();
-			GameManager.Instance.SessionData.sceneDefinitionName = "tutorialLevel01";
-			GameManager.Instance.SessionData.characterData["host"] = "marineTutorial";
-			Application.LoadLevel("1. prototype_level");
+			game.Host.Run("click PlayButton");
 			Assert.True(game.RunUntil(() => Application.loadedLevelName == "1. prototype_level" && SceneController.Exists
 				&& LevelManager.Exists && LevelManager.Instance.MainPlayer != null));
 			game.Host.Run("frames 10");
@@ -123,6 +118,8 @@ namespace Carnage.Tests
 					Transform banner = GameObject.Find("Banner").transform;
 					Assert.True(Vector3.Dot(banner.forward, (Camera.main.transform.position - banner.position).normalized) > 0.9f);
 					Assert.False(OnboardingManager.Instance.IsCodexUnlocked("ultraMarine_codex"));
+					// the codex marker has started in a level without a node: its pickup effect waits hidden
+					Assert.False(HostCommands.Find("CodexPickUpVFX").activeSelf);
 
 					game.RunUntil(() => Player.transform.position.x > 65f);
 					Assert.Equal(3, LevelManager.Instance.GetActiveNodes(PrefabGroupLayer.GAMEPLAY).Count);
@@ -198,6 +195,8 @@ namespace Carnage.Tests
 					game.Host.Run("click Pause Button");
 					Assert.Equal(0f, Time.timeScale);
 					Assert.Contains("Paused", game.Host.Labels());
+					// no quitting the tutorial
+					Assert.DoesNotContain("Quit", game.Host.Labels());
 					game.Host.Run("click ResumeButton");
 					Assert.Equal(1f, Time.timeScale);
 					Assert.DoesNotContain("Paused", game.Host.Labels());

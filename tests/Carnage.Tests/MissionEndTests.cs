@@ -82,7 +82,7 @@ namespace Carnage.Tests
 				{
 					PickFirstMission();
 					// as the level left it
-					GameManager.Instance.SessionData.currentScene = RulesManager.Instance().GetByName<Scene>("tutorialLevel01", true);
+					GameManager.Instance.SessionData.currentScene = RulesManager.Instance().GetByName<Scene>("forgeWorldLevel01", true);
 					SessionData.LevelResultsData results = GameManager.Instance.SessionData.levelResultsData;
 					results.isLevelCompleted = true;
 					results.killScore = 300;
