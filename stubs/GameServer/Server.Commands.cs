@@ -242,7 +242,7 @@ namespace GameServer
 				object[] playerGuilds = MemberRows(me, Str(f, "ch"));
 				return Row("playerguilds", playerGuilds.Length == 0 ? null : playerGuilds, "guilds", Companies.Select(x => CompanyRow(x, me)).ToArray());
 			case "getmembers":
-				if (g == null) return Refused;
+				if (g == null) return Row("members", null);
 				return Row("members", g.Members.Select(m => Row("SocialID", m.Account.SocialID, "PID", m.Account.PID, "PlayerName", m.Account.PlayerName, "Level", m.Account.Level)).ToArray(),
 					"memberstatus", g.Members.Select(m => Row("SocialID", m.Account.SocialID, "Status", m.Status)).ToArray());
 			case "postmessage":
@@ -258,7 +258,8 @@ namespace GameServer
 				g.Challenges[Str(f, "k")] = Str(f, "cn");
 				return ChallengePlace(Str(f, "k"), me);
 			case "getchallengeplace":
-				return ChallengePlace(Str(f, "k"), me);
+				// a company gone has no place: left unanswered, the request is refused (400)
+				return g == null ? null : ChallengePlace(Str(f, "k"), me);
 			case "getchallengewinner":
 				return ChallengeWinner(g, Str(f, "k"));
 			}

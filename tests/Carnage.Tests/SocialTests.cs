@@ -103,7 +103,7 @@ namespace Carnage.Tests
 		}
 
 		// Job 33: a company browsed and joined, chat, leaving; then a company created, a recruit accepted,
-		// promoted, demoted and ejected, and the company disbanded.
+		// promoted, demoted and ejected, and the company disbanded; with no company left, another founded.
 		[Fact]
 		public void CompaniesJoinedLeftCreatedManagedAndDisbanded()
 		{
@@ -174,6 +174,15 @@ namespace Carnage.Tests
 					game.Host.Run("click ManagerPopup/DisbandButton");
 					Confirm(game);
 					Assert.True(game.RunUntil(() => !Server.Companies.Contains(mine) && IPlayerData.guildStatus == -2));
+
+					// the replies about the company gone (its members, its place) must not stop the requests after them
+					Server.Companies.Remove(ironHands);
+					game.Host.Run("click MemberButton");
+					game.Host.Run("click CompaniesButton");
+					game.Host.Run("click CreateGuild");
+					game.Host.Run("type NameInput Ultramarines Third");
+					game.Host.Run("click CreateButton");
+					Assert.True(game.RunUntil(() => IPlayerData.guildStatus == 2 && Server.Companies.Any(c => c.Name == "Ultramarines Third")));
 				}
 			}
 			finally
