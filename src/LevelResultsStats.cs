@@ -19,9 +19,19 @@ public class LevelResultsStats
 	public Dictionary<int, int> attemptCounts = new Dictionary<int, int>();
 	public Dictionary<int, int> successCounts = new Dictionary<int, int>();
 
+	/// <summary>
+	/// Every challenge track a mission has starts with int.MinValue, no score.
+	/// </summary>
 	public LevelResultsStats()
 	{
 		versionNumber = DataObjectVersions.LevelResultStatsVersion;
+		foreach (Rules.Mission mission in Rules.RulesManager.Instance().GetAllOfType<Rules.Mission>())
+		{
+			for (int track = challengeScores.Count; track < mission.challengeList.Count; ++track)
+			{
+				challengeScores[track] = int.MinValue;
+			}
+		}
 	}
 
 	public bool HasLevelBeenShown()

@@ -241,9 +241,9 @@ public class PlayerData : IPersistentDataObject
                 DateTime.TryParse(Convert.ToString(dataDictionary["accountCreationDate"]), out tempTime);
                 accountCreationDate = tempTime;
 
-				pvpCurrency = 999888;
-				premiumCurrency = 999888;
-				loot = 999888;
+				pvpCurrency = Convert.ToInt32(dataDictionary["pvpCurrency"]);
+				premiumCurrency = Convert.ToInt32(dataDictionary["premiumCurrency"]);
+				loot = Convert.ToInt32(dataDictionary["loot"]);
 
                 totalDays = Convert.ToInt32(dataDictionary["totalDays"]);
 				

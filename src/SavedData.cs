@@ -393,7 +393,7 @@ public class SavedData
                 // int.MinValue marks a track with no score, so those tracks are not treated as
                 // having a local result.
                 if ( track.Value > int.MinValue ) {
-                    levelBestResults.Add( track.Key, (object)null );
+                    levelBestResults[ pair.Key ] = null;
                 }
             }
         }

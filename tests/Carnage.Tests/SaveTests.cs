@@ -16,8 +16,8 @@ namespace Carnage.Tests
 			return Application.loadedLevelName == "LandingScreen" && !GameManager.Instance.SavedData.waitingForServer;
 		}
 
-		// Job 5: each save file the game writes is read back by the next start (SavedData.Initialize); a save of
-		// another version is refused.
+		// Job 5: each save file the game writes is read back by the next start (SavedData.Initialize), the
+		// currencies too; a save of another version is refused.
 		[Fact]
 		public void SaveFilesAreReadBackAndOtherVersionsRefused()
 		{
@@ -32,6 +32,9 @@ namespace Carnage.Tests
 					saved.settingsData.ToggleHideControls();
 					saved.fireteamLocalData.createdMissionScores["mission01"] = 120;
 					saved.StoredTransactionData.AddTransaction(new StoredTransaction("item", "product", "t1", "receipt", StoredTransactionState.InProgress));
+					saved.PersistentPlayerData.loot = 321;
+					saved.PersistentPlayerData.premiumCurrency = 45;
+					saved.PersistentPlayerData.pvpCurrency = 6;
 					saved.SaveSettingsData();
 					saved.SaveFireteamLocalData();
 					GameManager.Instance.Save();
@@ -44,6 +47,7 @@ namespace Carnage.Tests
 					Assert.Equal(120, next.fireteamLocalData.createdMissionScores["mission01"]);
 					Assert.Equal("t1", next.StoredTransactionData.GetTransaction("t1").transactionId);
 					Assert.Equal(saveNumber, next.PersistentPlayerData.saveNumber);
+					Assert.Equal(new[] { 321, 45, 6 }, new[] { next.PersistentPlayerData.loot, next.PersistentPlayerData.premiumCurrency, next.PersistentPlayerData.pvpCurrency });
 
 					// A player file of another version is refused: the player starts afresh.
 					string playerFile = Path.Combine(Application.persistentDataPath, "PersistentPlayerData.dat");
@@ -69,8 +73,9 @@ namespace Carnage.Tests
 			}
 		}
 
-		// Job 6: a second device signing in to the same account takes the server's newer save, and its own,
-		// newer still, goes back up LZF-compressed and base64-encoded.
+		// Job 6: a second device signing in to the same account, whose scores on two levels the server holds,
+		// takes the server's newer save with them, and its own, newer still, goes back up LZF-compressed and
+		// base64-encoded.
 		[Fact]
 		public void TheNewerSaveWinsAndIsUploaded()
 		{
@@ -84,7 +89,14 @@ namespace Carnage.Tests
 				using (GameStart first = new GameStart(server, "alice"))
 				{
 					Assert.True(first.RunUntil(() => Landed() && account.Inventory != ""));
+					foreach (int level in new[] { 251, 252 })
+					{
+						IPlayerData.LevelResults[level].RecordChallengeResult("1-001", 0, true, 1, 500);
+						CarnageOnlineManager.FRSInstance.ReportScore(level, 500, 1);
+					}
+					GameManager.Instance.SavedData.SavePlayerData(true);
 					firstSave = GameManager.Instance.SavedData.PersistentPlayerData.saveNumber;
+					Assert.True(first.RunUntil(() => account.Scores.Count == 2 && UploadedSaveNumber(account.Inventory) == firstSave));
 					created = GameManager.Instance.SavedData.PersistentPlayerData.accountCreationDate;
 				}
 				using (GameStart second = new GameStart(server, "alice"))
@@ -92,6 +104,7 @@ namespace Carnage.Tests
 					Assert.True(second.RunUntil(() => Landed() && GameManager.Instance.SavedData.PersistentPlayerData.saveNumber > firstSave));
 					PlayerData player = GameManager.Instance.SavedData.PersistentPlayerData;
 					Assert.Equal(created, player.accountCreationDate);
+					Assert.Equal(500, IPlayerData.LevelResults[252].challengeScores[0]);
 					Assert.True(second.RunUntil(() => Landed() && UploadedSaveNumber(account.Inventory) == player.saveNumber));
 				}
 			}
