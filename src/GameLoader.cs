@@ -51,12 +51,13 @@ public class GameLoader : MonoBehaviour
 		}
 		OnboardingManager.Instance.Initialize();
 
-		Singleton<NotificationManager>.Create();
-		GameManager.Instance.SessionData.InitializeGameSideNotifications();
-
 		// Version check, then the analysis of the social networks, which logs in.
 		OnlineManager.Instance.Initialize();
 		OnlineManager.Instance.AnalyzeSocialNetworks();
+
+		// Cancelling the notifications saves the player, which needs the user Initialize made.
+		Singleton<NotificationManager>.Create();
+		GameManager.Instance.SessionData.InitializeGameSideNotifications();
 
 		s_ready = true;
 	}

@@ -14,10 +14,12 @@ namespace Carnage.Tests
 	sealed class GameStart : IDisposable
 	{
 		public readonly HostCommands Host = new HostCommands(TextWriter.Null);
-		readonly string m_data = Path.Combine(Path.GetTempPath(), "carnage-test-" + Guid.NewGuid().ToString("N"));
+		readonly string m_data;
 
-		public GameStart(string server, string facebookUser = null)
+		/// <summary>data: the save folder of an earlier start, for a start again on the same device.</summary>
+		public GameStart(string server, string facebookUser = null, string data = null)
 		{
+			m_data = data ?? Path.Combine(Path.GetTempPath(), "carnage-test-" + Guid.NewGuid().ToString("N"));
 			EngineLoop.Reset();
 			RulesManager.instance = new RulesManager();
 			WWWCallHelper.m_bIsDownloading = false;

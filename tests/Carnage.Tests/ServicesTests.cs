@@ -39,7 +39,7 @@ namespace Carnage.Tests
 		}
 
 		// Job 37: a redeem code pushed to the device is kept in the player's save; leaving the app schedules the
-		// reminders and keeps their ids, coming back cancels them.
+		// reminders and keeps their ids; the app ended while away, its next start cancels them and carries on.
 		[Fact]
 		public void PushedCodesAreKeptAndRemindersScheduledWhileAway()
 		{
@@ -56,8 +56,13 @@ namespace Carnage.Tests
 					game.Host.Run("pause on");
 					Assert.Equal(3, player.localNotifications.Split('|').Length);
 					Assert.Contains("\"localNotifications\":\"" + player.localNotifications + "\"", File.ReadAllText(Path.Combine(Application.persistentDataPath, "PersistentPlayerData.dat")));
-					game.Host.Run("pause off");
-					Assert.Equal("", player.localNotifications);
+					game.Host.Run("quit");
+
+					using (GameStart next = new GameStart(server, null, Application.persistentDataPath))
+					{
+						Assert.True(next.RunUntil(() => Application.loadedLevelName == "LandingScreen"));
+						Assert.Equal("", GameManager.Instance.SavedData.PersistentPlayerData.localNotifications);
+					}
 				}
 			}
 			finally
