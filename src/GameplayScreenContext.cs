@@ -423,6 +423,7 @@ public class GameplayScreenContext : ScreenContext
 	{
 		//read in settingsData
 		bool hideControls = Singleton<GameManager>.Instance.SavedData.settingsData.ToggleHideControls();
+		Singleton<GameManager>.Instance.SavedData.SaveSettingsData();
 
 		if(b_IsTabletScreen)
 		{

@@ -186,8 +186,8 @@ namespace Carnage.Tests
 			}
 		}
 
-		// Job 28: pause and resume stop and restart the game, speed and quality change, a dead player respawns
-		// for premium currency, and restart leaves for the level again.
+		// Job 28: pause and resume stop and restart the game, speed and quality change, hidden controls are kept
+		// for the next start, a dead player respawns for premium currency, and restart leaves for the level again.
 		[Fact]
 		public void PauseSpeedQualityRespawnAndRestart()
 		{
@@ -208,6 +208,10 @@ namespace Carnage.Tests
 					game.Host.Run("send SceneController ToggleQuality");
 					game.Host.Run("send SceneController ToggleQuality");
 					Assert.Contains("SQ", game.Host.Labels());
+					game.Host.Run("send GameplayScreen ToggleHideControls");
+					SavedData next = new SavedData();
+					next.Initialize();
+					Assert.True(next.settingsData.hideControls);
 
 					CombatData combat = Player.GetComponent<CombatData>();
 					GameManager.Instance.SavedData.PersistentPlayerData.premiumCurrency = 100;
