@@ -65,7 +65,9 @@ namespace UnityEngine
 	}
 
 	/// <summary>Moves by axis (up/down first), stopping at the static colliders of the scene (no rigidbody, not a trigger,
-	/// not another controller) as boxes; each contact sets the collision flags and is reported by OnControllerColliderHit.</summary>
+	/// not another controller) as boxes; a box tilted off the vertical is a ramp, met only on its top face by a controller
+	/// coming down (it rests on the face, whose normal the contact reports). Each contact sets the collision flags and is
+	/// reported by OnControllerColliderHit.</summary>
 	public class CharacterController : Collider
 	{
 		public Vector3 center;
@@ -82,6 +84,8 @@ namespace UnityEngine
 			var hits = new List<ControllerColliderHit>();
 			CollisionFlags flags = CollisionFlags.None;
 			List<Collider> solids = Physics.Colliders().Where(c => !c.isTrigger && !(c is CharacterController) && c.attachedRigidbody == null && c.gameObject != gameObject).ToList();
+			List<BoxCollider> ramps = solids.OfType<BoxCollider>().Where(c => Mathf.Abs(c.transform.up.y) < 0.999f).ToList();
+			solids.RemoveAll(c => ramps.Contains(c));
 			foreach (int axis in new[] { 1, 0, 2 })
 			{
 				if (motion[axis] == 0f) continue;
@@ -99,6 +103,21 @@ namespace UnityEngine
 					Vector3 normal = Vector3.zero;
 					normal[axis] = motion[axis] > 0f ? -1f : 1f;
 					hits.Add(new ControllerColliderHit { collider = solid, normal = normal, point = other.ClosestPoint(bounds.center) });
+				}
+				if (axis == 1 && motion.y < 0f)
+				{
+					foreach (BoxCollider ramp in ramps)
+					{
+						// the foot inside the ramp's box rises onto the top face, at the face's height under it
+						Vector3 foot = new Vector3(bounds.center.x, bounds.min.y, bounds.center.z), local = ramp.transform.InverseTransformPoint(foot) - ramp.center;
+						if (Mathf.Abs(local.x) > ramp.size.x * 0.5f || Mathf.Abs(local.z) > ramp.size.z * 0.5f || Mathf.Abs(local.y) > ramp.size.y * 0.5f) continue;
+						Vector3 up = ramp.transform.up, top = ramp.transform.TransformPoint(ramp.center + new Vector3(0f, ramp.size.y * 0.5f, 0f));
+						float height = top.y - (up.x * (foot.x - top.x) + up.z * (foot.z - top.z)) / up.y;
+						position.y += height - foot.y;
+						transform.position = position;
+						flags |= CollisionFlags.Below;
+						hits.Add(new ControllerColliderHit { collider = ramp, normal = up, point = new Vector3(foot.x, height, foot.z) });
+					}
 				}
 			}
 			collisionFlags = flags;
