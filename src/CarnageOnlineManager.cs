@@ -234,7 +234,6 @@ public class CarnageOnlineManager : OnlineManager
 	/// </summary>
 	private void SocialFriendListReady(SocialWrapper.ISocialNetwork me, Dictionary<string, OnlineUser> friendsWithGameMap, Dictionary<string, object> allFriendsMap)
 	{
-		me.FriendListReady -= SocialFriendListReady;
 		if (friendsWithGameMap != null && friendsWithGameMap.Count > 0)
 		{
 			AddFriends(string.Join(",", friendsWithGameMap.Keys));

@@ -6,11 +6,12 @@ public class LogoutFacebookHelper : MonoBehaviour
 	public PopupUIManager m_popupManager;
 
 	/// <summary>
-	/// Re-initialises the online manager and re-scans social networks before closing. Both paths
-	/// also deactivate the popup.
+	/// Logs out of Facebook, then re-initialises the online manager and re-scans social networks
+	/// before closing. Both paths also deactivate the popup.
 	/// </summary>
 	private void LogoutConfirmed()
 	{
+		Singleton<OnlineManager>.Instance.Logout("f");
 		Singleton<OnlineManager>.Instance.Initialize();
 		Singleton<OnlineManager>.Instance.AnalyzeSocialNetworks();
 		m_popupManager.ClosePopupDialog("logout_facebook");

@@ -187,9 +187,9 @@ namespace Carnage.Tests
 
 					game.Host.Run("click RedeemButton");
 					Assert.Contains("Connect to a social network to redeem codes.", game.Host.Labels());
-					game.Host.Run("send MarketingRewards OnSubmit abc");
+					game.Host.Run("send MarketingRedeemButton OnSubmit abc");
 					Assert.Contains("That is not a valid code.", game.Host.Labels());
-					game.Host.Run("send MarketingRewards OnSubmit abcde-fghij-klmn2");
+					game.Host.Run("send MarketingRedeemButton OnSubmit abcde-fghij-klmn2");
 					Assert.Contains("That code is mistyped. Please check it.", game.Host.Labels());
 					Assert.False(HostCommands.Find("CodeLoading").activeSelf);
 				}

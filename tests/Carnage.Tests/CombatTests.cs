@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using GameServer;
 using Rules;
 using UnityEngine;
@@ -52,22 +53,38 @@ namespace Carnage.Tests
 			return GameObject.Find(name).GetComponent<CombatData>();
 		}
 
-		// Job 24: an ork appears as the player nears its marker, finds the player and strikes; its
-		// attack then starts over.
+		// Job 24: a battle's participant (set before the level loads) has its unit spawned at its team's
+		// marker; an ork appears as the player nears its marker, finds the player and strikes; its attack
+		// then starts over; the ambush further on sends its wave of orks once the player enters it.
 		[Fact]
 		public void EnemiesAppearFindThePlayerAndStrike()
 		{
-			PlayTo((game, player) =>
+			BattleManager.participants.Add(new PlayerBattleData { allegiance = 2, loadout = { new SpawnBattleData("orkShoota", 1) } });
+			try
 			{
-				Assert.Null(GameObject.Find("orkBoy"));
-				CombatData ork = Enemy(game, "orkBoy");
-				Assert.Equal("Team2", ork.tag);
+				PlayTo((game, player) =>
+				{
+					CombatData shoota = Enemy(game, "orkShoota");
+					Assert.Equal(30f, shoota.transform.position.x, 1);
+					Assert.True(shoota.rulesMixin.HasStatusWithTag("active"));
 
-				CombatData marine = player.GetComponent<CombatData>();
-				Assert.True(game.RunUntil(() => marine.m_healthPoints < marine.MaxHitpoints, 5));
-				Assert.True(marine.IsAlive);
-				Assert.True(ork.rulesMixin.HasStatusWithTag("ai"));
-			});
+					Assert.Null(GameObject.Find("orkBoy"));
+					CombatData ork = Enemy(game, "orkBoy");
+					Assert.Equal("Team2", ork.tag);
+
+					CombatData marine = player.GetComponent<CombatData>();
+					Assert.True(game.RunUntil(() => marine.m_healthPoints < marine.MaxHitpoints, 5));
+					Assert.True(marine.IsAlive);
+					Assert.True(ork.rulesMixin.HasStatusWithTag("ai"));
+
+					RunTo(game, player, 99f);
+					Assert.True(game.RunUntil(() => UnityEngine.Object.FindObjectsOfType<CombatData>().Count(c => c.name == "orkBoy" && c.transform.position.x > 100f) == 2, 5));
+				});
+			}
+			finally
+			{
+				BattleManager.participants.Clear();
+			}
 		}
 
 		// Job 23: melee kills the ork for exp and a kill; a bolt round flies and wounds the shoota, who walks on.

@@ -71,10 +71,11 @@ namespace Carnage.Tests
 			}
 		}
 
-		// Job 22: a swipe up jumps and lands again, swipes left and right turn the runner, the tether holds it
-		// within its reach of where it was set.
+		// Job 22: a swipe up jumps and lands again, swipes left and right turn the runner; it slides down a ramp,
+		// a swipe up lobs it onto the upper lane's platform, which breaks; the tether holds it within its reach
+		// of where it was set.
 		[Fact]
-		public void PlayerJumpsTurnsAndIsTethered()
+		public void PlayerSlidesBreaksAPlatformJumpsTurnsAndIsTethered()
 		{
 			try
 			{
@@ -94,6 +95,17 @@ namespace Carnage.Tests
 					game.Host.Run("swipe right");
 					game.Host.Run("frames 30");
 					Assert.True(Player.transform.position.x > x + 3f);
+
+					MovementController movement = Player.GetComponent<MovementController>();
+					Assert.True(game.RunUntil(() => movement.m_movementAccelerator.sliding));
+					Assert.InRange(Player.transform.position.x, 32.5f, 36.5f);
+					Assert.True(game.RunUntil(() => !movement.m_movementAccelerator.sliding));
+
+					Assert.True(game.RunUntil(() => Player.transform.position.x > 45f && movement.IsGrounded));
+					game.Host.Run("swipe up");
+					Assert.True(game.RunUntil(() => !HostCommands.Find("Platform/Floor").activeSelf, 5));
+					Assert.True(Player.transform.position.y > 4f);
+					Assert.True(game.RunUntil(() => movement.IsGrounded && Player.transform.position.y < 1.1f, 5));
 
 					game.Host.Run("key T");
 					float anchor = Player.transform.position.x;
@@ -135,6 +147,8 @@ namespace Carnage.Tests
 					Assert.True(HasStatus(Player, "raging"));
 					Assert.Null(GameObject.Find("RageShrine"));
 					Assert.Equal("tutorialWideCamera", LevelManager.Instance.GameplayCamera.GetCurrentCameraPolicy().CameraPolicy.name);
+					// the region names no target of its own: the camera follows the player
+					Assert.Same(Player, LevelManager.Instance.GameplayCamera.GetCurrentCameraPolicy().Target);
 					Assert.True(OnboardingManager.Instance.IsCodexUnlocked("ultraMarine_codex"));
 					Assert.Equal(1, Player.GetComponent<CombatData>().pickedUpBoosts["g"]);
 					Assert.Equal(1, GameManager.Instance.SessionData.levelResultsData.pickedUpBoosts["g"]);
@@ -160,7 +174,8 @@ namespace Carnage.Tests
 			}
 		}
 
-		// Job 27: the HUD's health and score follow the player's combat data and the level's score.
+		// Job 27: the HUD's health and score follow the player's combat data and the level's score, its block bar
+		// the player's blocking.
 		[Fact]
 		public void HudFollowsTheGameState()
 		{
@@ -178,6 +193,19 @@ namespace Carnage.Tests
 					Assert.Contains((int)combat.m_healthPoints + "/" + (int)combat.m_maxHealthPoints, game.Host.Labels());
 					Assert.DoesNotContain(full, game.Host.Labels());
 					Assert.Contains("50", game.Host.Labels());
+
+					// the block bar shows while the player blocks, less full as the block takes damage, and goes with the block
+					Assert.Equal(1f, HostCommands.Find("BlockFill").GetComponent<UISprite>().fillAmount);
+					Input.KeyDown(KeyCode.S);
+					game.Host.Run("frames 2");
+					UISlider blockBar = HostCommands.Find("BlockBarSmall(Clone)").GetComponent<UISlider>();
+					Assert.True(blockBar.gameObject.activeSelf);
+					combat.m_damageWhileBlocking = 40;
+					game.Host.Run("frames 1");
+					Assert.InRange(blockBar.sliderValue, 0.55f, 0.65f);
+					Input.KeyUp(KeyCode.S);
+					game.Host.Run("frames 2");
+					Assert.False(blockBar.gameObject.activeSelf);
 				}
 			}
 			finally
@@ -186,7 +214,7 @@ namespace Carnage.Tests
 			}
 		}
 
-		// Job 28: pause and resume stop and restart the game, speed and quality change, a dead player respawns
+		// Job 28: pause and resume stop and restart the game, speed and quality change, the charge is bought, a dead player respawns
 		// for premium currency, and restart leaves for the level again.
 		[Fact]
 		public void PauseSpeedQualityRespawnAndRestart()
@@ -205,12 +233,19 @@ namespace Carnage.Tests
 					SceneController.Instance.AdjustGameSpeed(0.5f);
 					game.Host.Run("frames 10");
 					Assert.Equal(0.5f, Time.timeScale, 2);
-					game.Host.Run("send SceneController ToggleQuality");
-					game.Host.Run("send SceneController ToggleQuality");
+					game.Host.Run("click Label_temp_quality");
+					game.Host.Run("click Label_temp_quality");
 					Assert.Contains("SQ", game.Host.Labels());
 
 					CombatData combat = Player.GetComponent<CombatData>();
 					GameManager.Instance.SavedData.PersistentPlayerData.premiumCurrency = 100;
+					// the charge runs low: its cost shows, and coins buy it full again
+					GameManager.Instance.SavedData.PersistentPlayerData.loot = 1000;
+					combat.secondaryResourceRemaining = 10;
+					game.Host.Run("frames 1");
+					game.Host.Run("click SecondaryCost");
+					Assert.Equal(100, combat.secondaryResourceRemaining);
+					Assert.True(GameManager.Instance.SavedData.PersistentPlayerData.loot < 1000);
 					combat.DirectDamage(combat.m_maxHealthPoints * 10, Player, false, null);
 					game.Host.Run("frames 5");
 					Assert.False(combat.IsAlive);

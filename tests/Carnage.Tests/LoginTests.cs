@@ -42,8 +42,8 @@ namespace Carnage.Tests
 
 		/// <summary>
 		/// Job 31: the Facebook friends who play become the player's friends with their server records,
-		/// their pictures are fetched through the server, and logging out and in again through the
-		/// landing screen's Facebook button drops and restores them.
+		/// their pictures are fetched through the server, and logging out from the options and in again
+		/// through the landing screen's Facebook button drops and restores them.
 		/// </summary>
 		[Fact]
 		public void FriendsAvatarsLogoutAndLoginAgain()
@@ -62,10 +62,15 @@ namespace Carnage.Tests
 
 					// the landing screen shows its social buttons 30 frames in
 					game.Host.Run("frames 31");
-					OnlineManager.Instance.Logout("f");
-					Assert.Equal(SocialWrapper.OnlineState.OFFLINE, OnlineManager.Instance.State);
+					game.Host.Run("click OptionsButton");
+					game.Host.Run("frames 2");
+					game.Host.Run("click LogoutButton");
+					game.Host.Run("click logout_facebook/OkButton");
+					Assert.False(HostCommands.Find("logout_facebook").activeSelf);
+					Assert.True(game.RunUntil(() => OnlineManager.Instance.State == SocialWrapper.OnlineState.OFFLINE, 5));
 					Assert.Empty(OnlineManager.Instance.Friends);
 					Assert.False(FacebookAndroid.isSessionValid());
+					game.Host.Run("click optionsPopup/CloseButton");
 
 					game.Host.Run("click FacebookButton");
 					Assert.True(game.RunUntil(() => OnlineManager.Instance.State == SocialWrapper.OnlineState.ONLINE && OnlineManager.Instance.Friends.ContainsKey("f:bob")));

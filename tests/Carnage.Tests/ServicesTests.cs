@@ -39,7 +39,7 @@ namespace Carnage.Tests
 		}
 
 		// Job 37: a redeem code pushed to the device is kept in the player's save; leaving the app schedules the
-		// reminders and keeps their ids, coming back cancels them.
+		// reminders and keeps their ids, coming back cancels them; the campaign map's redeem dialog then opens.
 		[Fact]
 		public void PushedCodesAreKeptAndRemindersScheduledWhileAway()
 		{
@@ -58,6 +58,11 @@ namespace Carnage.Tests
 					Assert.Contains("\"localNotifications\":\"" + player.localNotifications + "\"", File.ReadAllText(Path.Combine(Application.persistentDataPath, "PersistentPlayerData.dat")));
 					game.Host.Run("pause off");
 					Assert.Equal("", player.localNotifications);
+
+					// the next screen with the redeem button opens its dialog for the code (offline: asking to connect)
+					GameManager.Instance.TransitionScene("campaign_screen", false);
+					Assert.True(game.RunUntil(() => Application.loadedLevelName == "campaign_screen" && HostCommands.Find("CodeError").activeSelf));
+					Assert.Contains("Connect to a social network to redeem codes.", game.Host.Labels());
 				}
 			}
 			finally

@@ -36,7 +36,8 @@ namespace Carnage.Tests
 			return new Server.Challenge { ID = id, OtherID = otherId, Owner = owner, Other = other, Status = status, IsCreator = creator, LevelId = 252, Level = 4, Date = "2015-02-01 00:00:00" };
 		}
 
-		// Job 32: the friends' challenges are listed, one rejected, the winnings claimed, one accepted.
+		// Job 32: the friends' challenges are listed, one rejected, the winnings claimed, one accepted; a friend's
+		// score shows on the mission's leaderboard, which still starts.
 		[Fact]
 		public void ChallengesListedRejectedClaimedAndAccepted()
 		{
@@ -44,6 +45,7 @@ namespace Carnage.Tests
 			try
 			{
 				AddPlayers();
+				Server.Accounts["f:bob"].Scores[252] = new System.Collections.Generic.Dictionary<int, int> { { 0, 900 } };
 				Server.Challenges.AddRange(new[] {
 					Challenge(11, 12, "f:carol", "f:alice", "New", true), Challenge(12, 11, "f:alice", "f:carol", "New", false),
 					Challenge(13, 14, "f:bob", "f:alice", "New", true), Challenge(14, 13, "f:alice", "f:bob", "New", false),
@@ -72,6 +74,12 @@ namespace Carnage.Tests
 					Assert.True(game.RunUntil(() => Application.loadedLevelName == "pre_race_screen"));
 					Assert.Equal(252, GameManager.Instance.SessionData.currentNode.id);
 					Assert.Equal(14, LeaderboardManager.acceptedChallengeID);
+
+					// Bob's score on the node is a row of the leaderboard, and the mission still starts
+					Assert.True(game.RunUntil(() => game.Host.Labels().Contains("900")));
+					Assert.Contains("Brother", game.Host.Labels());
+					game.Host.Run("click PlayButton");
+					Assert.True(game.RunUntil(() => Application.loadedLevelName == Utilities.LevelHelper.LEVEL_SCENE));
 				}
 			}
 			finally
