@@ -32,7 +32,7 @@ namespace Carnage.Tests
 			return Rules.RulesManager.Instance().GetByName<Rules.Node>(name);
 		}
 
-		// Job 7: node states, the new node revealed once, a mission selected, floors switched, the back key.
+		// Job 7: node states, the new node revealed once, a mission selected, floors switched, the map's buttons, the back key.
 		[Fact]
 		public void CampaignMapShowsRevealsSelectsAndSwitchesFloors()
 		{
@@ -53,6 +53,14 @@ namespace Carnage.Tests
 					Assert.True(HostCommands.Find("challenge2").activeSelf);
 					game.Host.Run("click challenge2");
 					Assert.Equal("1-002_skull2", GameManager.Instance.SessionData.currentChallenge.name);
+					// job 8: the chosen challenge's medal draws the pointer onto itself
+					game.Host.Run("frames 30");
+					Assert.True((HostCommands.Find("challenge2").transform.position + Vector3.up - HostCommands.Find("ChallengePointer").transform.position).magnitude < 0.01f);
+					// job 35: a fireteam mission for the node is offered
+					game.Host.Run("click FireteamButton");
+					Assert.True(HostCommands.Find("FireteamCreate").activeSelf);
+					Assert.Equal("Fireteam Purge", HostCommands.Find("FireteamCreate/MissionName").GetComponent<UILabel>().text);
+					game.Host.Run("click FireteamCreateClose");
 					game.Host.Run("key Escape");
 					Assert.DoesNotContain("Hold the Manufactorum", game.Host.Labels());
 
@@ -62,6 +70,21 @@ namespace Carnage.Tests
 					Assert.Contains("Forge World: Upper Spires", game.Host.Labels());
 					Assert.Contains("The Spire Bridge", game.Host.Labels());
 					Assert.DoesNotContain("The Forge Gates", game.Host.Labels());
+
+					// the map's buttons lead to the friend challenges and the companies, which lead back; the privacy
+					// notice (job 2) hides itself after a while
+					foreach (var to in new[] { ("ChallengesButton", "challenger_screen"), ("CompaniesButton", "guild_screen") })
+					{
+						game.Host.Run("click " + to.Item1);
+						Assert.True(game.RunUntil(() => Application.loadedLevelName == to.Item2));
+						game.Host.Run("frames 2");
+						((CarnageOnlineUser)OnlineManager.Instance.User).privacySetting = CarnageOnlineUser.PRIVACYSETTING.CONFIRM;
+						game.Host.Run("click BackButton");
+						Assert.True(game.RunUntil(() => Application.loadedLevelName == "campaign_screen" && HostCommands.Find("PrivacySettingMessage").activeSelf));
+						game.Host.Run("frames 2");
+					}
+					game.Host.Run("wait 5");
+					Assert.False(HostCommands.Find("PrivacySettingMessage").activeSelf);
 
 					game.Host.Run("key Escape");
 					Assert.Equal("LandingScreen", GameManager.Instance.GetNextSceneName());

@@ -17,17 +17,23 @@ namespace Carnage.Tests
 		}
 
 		// Boots signed in as Alice until her friends are in, then opens the campaign map until it has read her
-		// friend challenges (that many), and from it a screen, as the program does.
-		static GameStart Open(string server, string scene, int challenges = 0)
+		// friend challenges (that many).
+		static GameStart Open(string server, int challenges = 0)
 		{
 			GameStart game = new GameStart(server, "alice");
 			Assert.True(game.RunUntil(() => Application.loadedLevelName == "LandingScreen" && OnlineManager.Instance.Friends.Count == 2 && CarnageAssetBundleManager.Instance.DownloadsComplete));
 			GameManager.Instance.TransitionScene("campaign_screen", false);
 			Assert.True(game.RunUntil(() => Application.loadedLevelName == "campaign_screen" && CarnageOnlineManager.FRSInstance.FriendChallenges.Count == challenges));
-			GameManager.Instance.TransitionScene(scene, false);
-			Assert.True(game.RunUntil(() => Application.loadedLevelName == scene));
 			game.Host.Run("frames 2");
 			return game;
+		}
+
+		// The map's button to a screen, and that screen.
+		static void GoTo(GameStart game, string button, string scene)
+		{
+			game.Host.Run("click " + button);
+			Assert.True(game.RunUntil(() => Application.loadedLevelName == scene));
+			game.Host.Run("frames 2");
 		}
 
 		// One side of a friend challenge: owner's record of it against other.
@@ -36,8 +42,9 @@ namespace Carnage.Tests
 			return new Server.Challenge { ID = id, OtherID = otherId, Owner = owner, Other = other, Status = status, IsCreator = creator, LevelId = 252, Level = 4, Date = "2015-02-01 00:00:00" };
 		}
 
-		// Job 32: the friends' challenges are listed, one rejected, the winnings claimed, one accepted; a friend's
-		// score shows on the mission's leaderboard, which still starts.
+		// Job 32: the map refreshes the friends' progress; the friends' challenges are listed, one rejected, the
+		// winnings claimed, one accepted; a friend's score shows on the mission's leaderboard, which still starts, and
+		// with the results of the mission (job 16).
 		[Fact]
 		public void ChallengesListedRejectedClaimedAndAccepted()
 		{
@@ -50,8 +57,15 @@ namespace Carnage.Tests
 					Challenge(11, 12, "f:carol", "f:alice", "New", true), Challenge(12, 11, "f:alice", "f:carol", "New", false),
 					Challenge(13, 14, "f:bob", "f:alice", "New", true), Challenge(14, 13, "f:alice", "f:bob", "New", false),
 					Challenge(15, 16, "f:alice", "f:carol", "Won", true), Challenge(16, 15, "f:carol", "f:alice", "Lost", false) });
-				using (GameStart game = Open(server, "challenger_screen", 3))
+				using (GameStart game = Open(server, 3))
 				{
+					// the map's refresh asks for the friends' progress, reloads the map and then cools down
+					GameObject refresh = HostCommands.Find("RefreshButton");
+					game.Host.Run("click RefreshButton");
+					Assert.True(game.RunUntil(() => Application.loadedLevelName == "campaign_screen" && HostCommands.Find("RefreshButton") != refresh
+						&& HostCommands.Find("RefreshButton/Cooldown").GetComponent<UILabel>().text.StartsWith("00:")));
+					game.Host.Run("frames 2");
+					GoTo(game, "ChallengesButton", "challenger_screen");
 					Assert.True(game.RunUntil(() => game.Host.Labels().Contains("Brother Bob")));
 					Assert.Contains("Carol", game.Host.Labels());
 					Assert.Contains("Manufactorum Prime", game.Host.Labels());
@@ -80,6 +94,16 @@ namespace Carnage.Tests
 					Assert.Contains("Brother", game.Host.Labels());
 					game.Host.Run("click PlayButton");
 					Assert.True(game.RunUntil(() => Application.loadedLevelName == Utilities.LevelHelper.LEVEL_SCENE));
+
+					// job 16: with her score of the mission, the results screen ranks the friends' challenge results
+					IPlayerData.LevelResults[252].RecordChallengeResult("1-002", 0, true, 1, 500);
+					GameManager.Instance.TransitionScene("level_results_screen", false);
+					Assert.True(game.RunUntil(() => Application.loadedLevelName == "level_results_screen"));
+					game.Host.Run("frames 2");
+					game.Host.Run("click ChallengeResultsButton");
+					Transform rows = HostCommands.Find("ChallengeResultsList/Grid").transform;
+					Assert.True(game.RunUntil(() => rows.childCount == 2));
+					Assert.Equal(new[] { "Brother", "900", "1" }, new[] { "Name", "Score", "Rank" }.Select(n => rows.GetChild(0).Find(n).GetComponent<UILabel>().text));
 				}
 			}
 			finally
@@ -110,8 +134,9 @@ namespace Carnage.Tests
 			return tile.gameObject;
 		}
 
-		// Job 33: a company browsed and joined, chat, leaving; then a company created, a recruit accepted,
-		// promoted, demoted and ejected, and the company disbanded.
+		// Job 33: from the map, a company browsed (a member's info opened and closed) and joined, chat, leaving;
+		// then a company created (its regions listed), a recruit accepted, promoted, demoted and ejected, and
+		// the company disbanded.
 		[Fact]
 		public void CompaniesJoinedLeftCreatedManagedAndDisbanded()
 		{
@@ -122,11 +147,17 @@ namespace Carnage.Tests
 				Server.Company ironHands = new Server.Company { GUID = "g1", Name = "Iron Hands", Emblem = "0,0" };
 				ironHands.Members.Add(new Server.Member { Account = Server.Accounts["f:bob"], Chapter = "ultraMarine", Status = 2 });
 				Server.Companies.Add(ironHands);
-				using (GameStart game = Open(server, "guild_screen"))
+				using (GameStart game = Open(server))
 				{
+					GoTo(game, "CompaniesButton", "guild_screen");
 					Assert.True(game.RunUntil(() => game.Host.Labels().Contains("Iron Hands")));
 					game.Host.Run("click InfoButton");
 					Assert.True(game.RunUntil(() => game.Host.Labels().Contains("Brother Bob")));
+					game.Host.Run("click PlayerInfoButton");
+					Assert.True(HostCommands.Find("PlayerInfoPopup").activeSelf);
+					game.Host.Run("frames 1");
+					game.Host.Run("click PlayerInfoPopup/CloseButton");
+					Assert.False(HostCommands.Find("PlayerInfoPopup").activeSelf);
 					game.Host.Run("click JoinButton");
 					Assert.True(game.RunUntil(() => ironHands.Members.Any(m => m.Account.SocialID == "f:alice" && m.Status == -1)));
 
@@ -149,6 +180,8 @@ namespace Carnage.Tests
 
 					game.Host.Run("click CompaniesButton");
 					game.Host.Run("click CreateGuild");
+					Assert.Contains("North America", game.Host.Labels());
+					Assert.Equal(5, HostCommands.Find("RegionList").GetComponent<UIPopupList>().items.Count);
 					game.Host.Run("type NameInput Ultramarines Second");
 					game.Host.Run("click CreateButton");
 					Assert.True(game.RunUntil(() => IPlayerData.guildStatus == 2 && game.Host.Labels().Contains("Your company is founded.")));
