@@ -39,7 +39,8 @@ namespace Carnage.Tests
 		}
 
 		// Job 37: a redeem code pushed to the device is kept in the player's save; leaving the app schedules the
-		// reminders and keeps their ids; the app ended while away, its next start cancels them and carries on.
+		// reminders and keeps their ids; the app ended while away, its next start cancels them and carries on;
+		// the campaign map's redeem dialog then opens.
 		[Fact]
 		public void PushedCodesAreKeptAndRemindersScheduledWhileAway()
 		{
@@ -61,6 +62,11 @@ namespace Carnage.Tests
 					game.Launch(server);
 					Assert.True(game.RunUntil(() => Application.loadedLevelName == "LandingScreen"));
 					Assert.Equal("", GameManager.Instance.SavedData.PersistentPlayerData.localNotifications);
+
+					// the next screen with the redeem button opens its dialog for the code (offline: asking to connect)
+					GameManager.Instance.TransitionScene("campaign_screen", false);
+					Assert.True(game.RunUntil(() => Application.loadedLevelName == "campaign_screen" && HostCommands.Find("CodeError").activeSelf));
+					Assert.Contains("Connect to a social network to redeem codes.", game.Host.Labels());
 				}
 			}
 			finally
