@@ -66,6 +66,15 @@ public class LevelManagerCallbacks : CommonLevelManagerCallbacks
         }
         // The boosts the player brings into the level, up to its containers; pickups start at none.
         entity.GetComponent<CombatData>().SetupBoosts();
+        // A rested XP boost switched on before the mission is used up as the mission starts.
+        SessionData.LevelSetupData setup = Singleton<GameManager>.Instance.SessionData.levelSetupData;
+        Dictionary<string, int> boosts = Singleton<GameManager>.Instance.SavedData.PersistentPlayerData.boosts;
+        if (setup.usingRestXPBoost && boosts["rxp"] > 0)
+        {
+            boosts["rxp"]--;
+            entity.GetComponent<CombatData>().usingRestXPBoost = true;
+        }
+        setup.usingRestXPBoost = false;
 
         GameObject inventoryPlayer = Singleton<GameManager>.Instance.SessionData.InventoryPlayerObject;
         if (inventoryPlayer == null)

@@ -49,6 +49,7 @@ public class VFXManager : Singleton<VFXManager>
         GameManager.Instance.OnPreTransitionScene += new GameManager.TransitionSceneEventHandler(transitionSceneEvent_OnPreTransitionScene);
         GameManager.Instance.OnPostTransitionScene += new GameManager.TransitionSceneEventHandler(transitionSceneEvent_OnPostTransitionScene);
         GameManager.Instance.OnTransitionScene += new GameManager.TransitionSceneEventHandler(transitionSceneEvent_OnTransitionScene);
+        m_vfxHistory.Add(XMLReader.ReadXmlFile<VFXHistoryData>(VFX_RESOURCE_PATH + VFX_HISTORY_XML_NAME));
     }
 
     List<VFXQueueEntry> m_vfxQueue = new List<VFXQueueEntry>();
@@ -416,6 +417,12 @@ public class VFXManager : Singleton<VFXManager>
             List<VFXTrigger> vfxTriggers = RulesManager.Instance().GetAllOfType<VFXTrigger>();
             foreach (VFXTrigger vfxTrigger in vfxTriggers)
             {
+                // An effect the history names gets the pool it needed in play.
+                VFXHistoryData.VFXDataEntry history = GetVFXDataEntryFromCurrentHistory(vfxTrigger.vfx);
+                if (history != null)
+                {
+                    PreloadVFX(history.name, history.numBuffered, history.maxToSpawn);
+                }
                 VFXManager.Instance.BuildVFXCache(vfxTrigger);
             }
 

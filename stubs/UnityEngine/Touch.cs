@@ -12,6 +12,6 @@ namespace UnityEngine
 	public enum KeyCode
 	{
 		None = 0, Escape = 27, Space = 32,
-		A = 97, D = 100, G = 103, H = 104, Q = 113, S = 115, T = 116, W = 119
+		A = 97, D = 100, G = 103, H = 104, Q = 113, R = 114, S = 115, T = 116, W = 119
 	}
 }

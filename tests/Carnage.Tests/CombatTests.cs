@@ -70,7 +70,8 @@ namespace Carnage.Tests
 			});
 		}
 
-		// Job 23: melee kills the ork for exp and a kill; a bolt round flies and wounds the shoota, who walks on.
+		// Job 23: melee kills the ork for exp and a kill, its blows make a combo streak (job 27: it shows) and the
+		// marine runs on; a bolt round flies and wounds the shoota, who walks on.
 		[Fact]
 		public void MeleeKillsForExpAndRangedShotsHit()
 		{
@@ -79,6 +80,8 @@ namespace Carnage.Tests
 				CombatData marine = player.GetComponent<CombatData>();
 				RunTo(game, player, 21f);
 				CombatData ork = Enemy(game, "orkBoy");
+				// four hits in a row already
+				marine.ComboStreakValue = 4;
 				Assert.True(game.RunUntil(() =>
 				{
 					game.Host.Run("key Q");
@@ -89,6 +92,10 @@ namespace Carnage.Tests
 				// an ork of the mission's level 6 is worth 50 + 50 * 0.1 * 6
 				Assert.Equal(80f, marine.m_exp);
 				Assert.Contains("1", game.Host.Labels());
+				Assert.True(game.RunUntil(() => game.Host.Labels().Contains("Rampage!"), 1));
+				float ran = player.transform.position.x;
+				game.Host.Run("frames 10");
+				Assert.True(player.transform.position.x > ran + 1f);
 
 				RunTo(game, player, 40f);
 				CombatData shoota = Enemy(game, "orkShoota");
@@ -103,8 +110,8 @@ namespace Carnage.Tests
 			});
 		}
 
-		// Job 26: rage and grenade spend a boost each; the grenade's blast kills for the thrower; a
-		// health pack is refused at full health.
+		// Job 26: rage (its own key) and grenade spend a boost each; the grenade's blast kills for the
+		// thrower; a health pack is refused at full health, and one picked up heals the wounded marine.
 		[Fact]
 		public void BoostsRageGrenadeAndHealthPack()
 		{
@@ -114,9 +121,10 @@ namespace Carnage.Tests
 				PlayerData saved = GameManager.Instance.SavedData.PersistentPlayerData;
 				Assert.Contains("Rage", game.Host.Labels());
 
-				game.Host.Run("key T");
+				game.Host.Run("key R");
 				Assert.True(marine.rulesMixin.HasStatusWithTag("raging"));
 				Assert.Equal(0, saved.boosts["r"]);
+				Assert.False(player.GetComponent<MovementController>().IsTetherActive());
 
 				game.Host.Run("key H");
 				Assert.Equal(1, saved.boosts["hp"]);
@@ -128,6 +136,16 @@ namespace Carnage.Tests
 				Assert.True(game.RunUntil(() => !ork.IsAlive, 10));
 				Assert.Equal(1, marine.kills);
 				Assert.DoesNotContain("Grenade", game.Host.Labels());
+
+				// the level's boost drop gives a health pack; wounded, the marine uses the one picked up
+				RunTo(game, player, 78f);
+				Assert.Equal(1, marine.pickedUpBoosts["hp"]);
+				marine.DirectDamage(marine.m_maxHealthPoints / 4, player, false, null);
+				float health = marine.m_healthPoints;
+				game.Host.Run("key H");
+				Assert.True(marine.m_healthPoints > health);
+				Assert.Equal(0, marine.pickedUpBoosts["hp"]);
+				Assert.Equal(1, saved.boosts["hp"]);
 			});
 		}
 	}

@@ -67,9 +67,10 @@ namespace Carnage.Tests
 		}
 
 		// Job 30: the landing screen's status starts its playlist on the music category; pausing the music stops it
-		// and unpausing plays the same playlist again.
+		// and unpausing plays the same playlist again. In the level the effects are pooled as the history asks;
+		// rage (the level's shrine) plays its effect and halves the level's sounds (a pickup's) until it ends.
 		[Fact]
-		public void LandingMusicPlaysPausesAndResumes()
+		public void MusicSoundsAndEffectsPlayAndStop()
 		{
 			string server = Server.Start(0);
 			try
@@ -82,6 +83,23 @@ namespace Carnage.Tests
 					Assert.Null(AudioController.GetCurrentMusic());
 					Audio.AudioManager.Instance.UnPauseMusic();
 					Assert.Equal("mus_landing", AudioController.GetCurrentMusic().audioID);
+
+					GameManager.Instance.SessionData.sceneDefinitionName = "tutorialLevel01";
+					GameManager.Instance.SessionData.characterData["host"] = "marineTutorial";
+					GameManager.Instance.TransitionScene("1. prototype_level", false);
+					Assert.True(game.RunUntil(() => LevelManager.Exists && LevelManager.Instance.MainPlayer != null && VFXManager.Instance.m_vfxTable.Count > 0, 15));
+					GameObject player = LevelManager.Instance.MainPlayer;
+					List<VFXHandle> rage = VFXManager.Instance.m_vfxTable["vfx_rage"];
+					Assert.Equal(2, rage.Count);
+					Assert.Single(VFXManager.Instance.m_vfxTable["vfx_teleport"]);
+
+					// the level's rage shrine
+					Assert.True(game.RunUntil(() => player.transform.position.x > 66f, 20));
+					Assert.Contains(rage, h => !h.Available);
+					GameObject pickup = null;
+					Assert.True(game.RunUntil(() => (pickup = GameObject.Find("AudioObject:aud_sfx_treasureChest")) != null, 10));
+					Assert.Equal(0.5f, pickup.GetComponent<AudioObject>().volume);
+					Assert.True(game.RunUntil(() => rage.All(h => h.Available), 15));
 				}
 			}
 			finally
