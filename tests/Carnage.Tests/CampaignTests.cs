@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using GameServer;
 using UnityEngine;
@@ -91,6 +92,7 @@ namespace Carnage.Tests
 					game.Host.Run("click ForgeGoal01");
 					game.Host.Run("frames 2");
 					Assert.Contains("Forge secured", game.Host.Labels());
+					Assert.Contains("70", game.Host.Labels());
 					game.Host.Run("click notificationPopup/CloseButton");
 					// ceil(Currency 5 x CurrencyLevel 1 x level 2 x 7)
 					Assert.Equal(loot + 70, GameManager.Instance.SavedData.PersistentPlayerData.loot);
@@ -112,7 +114,7 @@ namespace Carnage.Tests
 		}
 
 		// Job 9: boosts and rested XP bought with premium currency only when affordable; the mission is
-		// entered once its cost is met.
+		// entered once its cost is met, and the rested XP, used up, doubles the exp of a kill.
 		[Fact]
 		public void PreMissionBuysBoostsAndEntersTheMissionOnlyWhenAffordable()
 		{
@@ -157,6 +159,21 @@ namespace Carnage.Tests
 					game.Host.Run("click PlayButton");
 					Assert.Equal(10, pd.loot);
 					Assert.Equal(Utilities.LevelHelper.LEVEL_SCENE, GameManager.Instance.GetNextSceneName());
+
+					Assert.True(game.RunUntil(() => LevelManager.Exists && LevelManager.Instance.MainPlayer != null));
+					CombatData marine = LevelManager.Instance.MainPlayer.GetComponent<CombatData>();
+					Assert.True(marine.usingRestXPBoost);
+					Assert.Equal(0, pd.boosts["rxp"]);
+					Assert.False(GameManager.Instance.SessionData.levelSetupData.usingRestXPBoost);
+					Assert.True(game.RunUntil(() =>
+					{
+						game.Host.Run("key Q");
+						game.Host.Run("frames 2");
+						return marine.kills == 1;
+					}));
+					// the exp kicker: "+2n (+n bonus XP)"
+					string[] exp = game.Host.Labels().First(l => l.EndsWith(" bonus XP)")).Split(new[] { '+', ' ', '(' }, StringSplitOptions.RemoveEmptyEntries);
+					Assert.Equal(int.Parse(exp[0]), 2 * int.Parse(exp[1]));
 				}
 			}
 			finally

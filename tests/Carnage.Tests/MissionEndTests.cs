@@ -32,7 +32,7 @@ namespace Carnage.Tests
 		}
 
 		// Job 29: the mission ends; the results are recorded for the node and the end popup shows,
-		// a tap going on to the results screen.
+		// a tap going on to the results screen. Too slow to score, it earns no skull (job 16).
 		[Fact]
 		public void MissionEndRecordsResultsAndShowsTheEndPopup()
 		{
@@ -47,6 +47,7 @@ namespace Carnage.Tests
 					game.Host.Run("frames 10");
 					GameObject player = LevelManager.Instance.MainPlayer;
 					player.GetComponent<GameplayStatTracker>().LevelGainedCurrency = 40;
+					player.GetComponent<GameplayStatTracker>().ResetTimeScore(60f);
 					int loot = GameManager.Instance.SavedData.PersistentPlayerData.loot;
 
 					RulesAffectCallbacks.DoEndMission(player, player, 0, null, null);
@@ -60,6 +61,9 @@ namespace Carnage.Tests
 					Assert.Equal(loot + 40, GameManager.Instance.SavedData.PersistentPlayerData.loot);
 					Assert.Contains("Mission complete", game.Host.Labels());
 					Assert.DoesNotContain("Pause", game.Host.Labels());
+					Assert.True(GameManager.Instance.SessionData.BestPossibleMissionScore() > 0);
+					Assert.Equal(0, GameManager.Instance.SessionData.levelResultsData.levelScore);
+					Assert.Contains("No skulls", game.Host.Labels());
 
 					game.Host.Run("click LevelEndPopup");
 					Assert.True(game.RunUntil(() => Application.loadedLevelName == "level_results_screen"));
