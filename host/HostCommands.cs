@@ -15,7 +15,7 @@ public class HostCommands
 {
 	public const string FirstScene = "0. gameloader";
 	public const float FrameTime = 1f / 30f;
-	public const string Usage = "frames N | wait SECONDS | click OBJECT | send OBJECT METHOD [ARG] | type OBJECT TEXT | key KEYCODE | swipe up|down|left|right | pause on|off | show | quit";
+	public const string Usage = "frames N | wait SECONDS | click OBJECT | send OBJECT METHOD [ARG] | type OBJECT TEXT | key KEYCODE | hold KEYCODE SECONDS | drag OBJECT TARGET|VALUE | pick OBJECT ITEM | swipe up|down|left|right | pause on|off | show | quit (OBJECT: a name, a path, or NAME#N for the Nth of that name)";
 
 	private readonly TextWriter m_out;
 
@@ -44,7 +44,7 @@ public class HostCommands
 		{
 			return true;
 		}
-		List<string> words = Words(line, command == "send" ? 4 : command == "type" ? 3 : 2);
+		List<string> words = Words(line, command == "send" ? 4 : command == "type" || command == "hold" || command == "drag" || command == "pick" ? 3 : 2);
 		string arg = words.Count > 1 ? words[1] : null;
 		try
 		{
@@ -79,6 +79,18 @@ public class HostCommands
 					break;
 				case "key":
 					Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg, true));
+					break;
+				case "hold":
+					Hold((KeyCode)Enum.Parse(typeof(KeyCode), arg, true), float.Parse(words[2], CultureInfo.InvariantCulture));
+					break;
+				case "drag":
+					if (!Drag(Find(arg), words[2]))
+					{
+						m_out.WriteLine("host: " + arg + " cannot be dragged");
+					}
+					break;
+				case "pick":
+					Pick(Find(arg), words[2]);
 					break;
 				case "pause":
 					EngineLoop.Pause(arg == "on" ? true : arg == "off" ? false : throw new FormatException("pause on|off"));
@@ -134,7 +146,10 @@ public class HostCommands
 
 	public static GameObject Find(string nameOrPath)
 	{
-		GameObject go = nameOrPath == null ? null : SceneLoader.Find(nameOrPath);
+		string[] parts = (nameOrPath ?? "").Split('#');
+		int nth = 1;
+		bool numbered = parts.Length == 2 && int.TryParse(parts[1], NumberStyles.None, CultureInfo.InvariantCulture, out nth) && nth > 0;
+		GameObject go = nameOrPath == null ? null : numbered ? SceneLoader.Find(parts[0], nth) : SceneLoader.Find(nameOrPath);
 		if (go == null)
 		{
 			throw new ArgumentException("no object " + nameOrPath);
@@ -181,6 +196,40 @@ public class HostCommands
 		}
 		input.value = text;
 		input.Submit();
+	}
+
+	// The key is down while the seconds pass, and up in the frame that follows.
+	private static void Hold(KeyCode key, float seconds)
+	{
+		Input.KeyDown(key);
+		EngineLoop.RunFor(seconds, FrameTime);
+		Input.KeyUp(key);
+	}
+
+	// A drag onto another object, or along a slider to a value 0..1.
+	private static bool Drag(GameObject go, string target)
+	{
+		float value;
+		if (!float.TryParse(target, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+		{
+			return UICamera.Drag(go, Find(target));
+		}
+		if (go.GetComponent<UISlider>() == null)
+		{
+			throw new ArgumentException(go.name + " has no UISlider");
+		}
+		return UICamera.Drag(go, null, value);
+	}
+
+	// The drop-down's item is chosen, as a tap on it in the open list does.
+	private static void Pick(GameObject go, string item)
+	{
+		UIPopupList list = go.GetComponent<UIPopupList>() ?? go.GetComponentInChildren<UIPopupList>(true);
+		if (list == null || !list.items.Contains(item))
+		{
+			throw new ArgumentException(list == null ? go.name + " has no UIPopupList" : "no item " + item + " (items: " + string.Join(", ", list.items) + ")");
+		}
+		list.value = item;
 	}
 
 	// At most count words; a word may be "quoted", and the last takes the rest of the line.

@@ -7,10 +7,19 @@ using System.IO;
 /// </summary>
 public static class Program
 {
-	public const string UsageLine = "usage: Host [--script FILE] [--server URL] [--data DIR] [--user NAME]";
+	public const string UsageLine = "usage: Host [--script FILE] [--server URL] [--data DIR] [--user NAME] [--friends A,B] | Host --serve PORT";
 
 	public static int Main(string[] args)
 	{
+		int port;
+		if (args.Length == 2 && args[0] == "--serve" && int.TryParse(args[1], out port))
+		{
+			// The server stand-in by itself, for hosts started with --server: it runs until its input ends.
+			Console.Out.WriteLine("server " + GameServer.Server.Start(port));
+			Console.In.ReadToEnd();
+			GameServer.Server.Stop();
+			return 0;
+		}
 		string script = null;
 		for (int i = 0; i < args.Length; i++)
 		{
@@ -18,6 +27,7 @@ public static class Program
 			string setting = args[i] == "--server" ? "CARNAGE_SERVER"
 				: args[i] == "--data" ? "CARNAGE_DATA_DIR"
 				: args[i] == "--user" ? "CARNAGE_FACEBOOK_USER"
+				: args[i] == "--friends" ? "CARNAGE_FACEBOOK_FRIENDS"
 				: null;
 			if (value == null || (setting == null && args[i] != "--script"))
 			{

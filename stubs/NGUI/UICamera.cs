@@ -37,4 +37,21 @@ public class UICamera : MonoBehaviour
 		Input.MouseUp(0);
 		return true;
 	}
+
+	// Performs a drag from the object to the target as the camera does: OnPress(true), OnDrag by the
+	// distance between them, OnPress(false), the touch held as mouse button 0 meanwhile; a slider's
+	// drag to a value sets it as the touch's place along the bar would. No click follows a drag.
+	public static bool Drag(GameObject go, GameObject target, float value = 0f)
+	{
+		if (go == null || !go.activeInHierarchy) return false;
+		Collider col = go.GetComponent<Collider>();
+		if (col != null && !col.enabled) return false;
+		Input.MouseDown(0);
+		Notify(go, "OnPress", true);
+		if (target != null) Notify(go, "OnDrag", (Vector2)(target.transform.position - go.transform.position));
+		else go.GetComponent<UISlider>().value = value;
+		Notify(go, "OnPress", false);
+		Input.MouseUp(0);
+		return true;
+	}
 }

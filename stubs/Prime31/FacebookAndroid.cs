@@ -1,5 +1,6 @@
 // Stand-in for Prime31's FacebookAndroid (Facebook sign-in). No account unless the setting CARNAGE_FACEBOOK_USER
-// (environment) or a test's own call names one; that name is also the session's access token.
+// (environment) or a test's own call names one; that name is also the session's access token, followed by "|" and
+// the account's Facebook friends when the setting CARNAGE_FACEBOOK_FRIENDS (comma-separated names) lists them.
 using System;
 
 public static class FacebookAndroid
@@ -41,7 +42,8 @@ public static class FacebookAndroid
 
 	public static string getAccessToken()
 	{
-		return isSessionValid() ? User : string.Empty;
+		string friends = Environment.GetEnvironmentVariable("CARNAGE_FACEBOOK_FRIENDS");
+		return !isSessionValid() ? string.Empty : string.IsNullOrEmpty(friends) ? User : User + "|" + friends;
 	}
 
 	public static void logout()

@@ -100,7 +100,7 @@ namespace Carnage.Tests
 					game.Host.Run("click node_1_002");
 					UIPopupList tiers = HostCommands.Find("Difficulty").GetComponent<UIPopupList>();
 					Assert.Equal(new[] { "100%", "150%", "200%" }, tiers.items);
-					tiers.value = "150%";
+					game.Host.Run("pick Difficulty 150%");
 					Assert.Equal(1.5f, GameManager.Instance.SessionData.missionDifficultyMultiplier);
 					Assert.Contains("150%", game.Host.Labels());
 				}

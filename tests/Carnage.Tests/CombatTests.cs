@@ -70,9 +70,10 @@ namespace Carnage.Tests
 			});
 		}
 
-		// Job 23: melee kills the ork for exp and a kill; a bolt round flies and wounds the shoota, who walks on.
+		// Job 23: melee kills the ork for exp and a kill; a bolt round flies and wounds the shoota, who walks on; the
+		// block key held takes its shot; the melee key held charges the blow that kills it.
 		[Fact]
-		public void MeleeKillsForExpAndRangedShotsHit()
+		public void MeleeRangedBlockAndChargedBlow()
 		{
 			PlayTo((game, player) =>
 			{
@@ -100,6 +101,22 @@ namespace Carnage.Tests
 				float x = shoota.transform.position.x;
 				game.Host.Run("frames 10");
 				Assert.True(shoota.transform.position.x < x - 0.2f);
+
+				// turned back to face it, the marine takes its shot on his block
+				RunTo(game, player, 62f);
+				game.Host.Run("key A");
+				float health = marine.m_healthPoints;
+				game.Host.Run("hold S 2");
+				Assert.True(marine.damageBlocked > 0f);
+				Assert.Equal(health, marine.m_healthPoints);
+
+				// turned on it again, the melee key held with the secondary resource bought: the charged blow kills it
+				Assert.True(game.RunUntil(() => player.transform.position.x <= 42f, 5));
+				game.Host.Run("key D");
+				game.Host.Run("send GameplayScreen PurchaseSecondaryResource");
+				game.Host.Run("hold Q 1.7");
+				Assert.False(shoota.IsAlive);
+				Assert.Equal(2, marine.kills);
 			});
 		}
 

@@ -158,11 +158,8 @@ namespace Carnage.Tests
 					Assert.Contains("AA: 2x", game.Host.Labels());
 
 					// dragging the slider to the low end picks the level once the finger lifts, keeping AA
-					Input.MouseDown(0);
-					HostCommands.Find("QualitySlider").GetComponent<UISlider>().value = 0f;
+					game.Host.Run("drag QualitySlider 0");
 					Assert.Contains("Fastest", game.Host.Labels());
-					Input.MouseUp(0);
-					game.Host.Run("frames 1");
 					Assert.Equal(0, QualitySettings.GetQualityLevel());
 					Assert.Equal(2, QualitySettings.antiAliasing);
 

@@ -66,11 +66,8 @@ namespace Carnage.Tests
 					// dragged onto the character's slots and let go: worn, and what it replaces goes to the inventory
 					string replaced = IPlayerData.inventory.Single(s => s.state == (int)CommonInventoryManager.InventoryStates.Equipped && s.name != item
 						&& Rules.RulesManager.Instance().GetByName<Rules.Wargear>(s.name).slots[0].slot == gear.slots[0].slot).name;
-					GameObject dragged = SceneLoader.Find("InventoryGrid/" + item);
-					dragged.SendMessage("OnPress", true);
-					dragged.transform.position = SceneLoader.Find("EquipmentSlotsLeft").transform.position;
-					dragged.SendMessage("OnPress", false);
-					game.Host.Run("frames 2");
+					game.Host.Run("drag InventoryGrid/" + item + " EquipmentSlotsLeft");
+					game.Host.Run("frames 1");
 					Assert.Equal((int)CommonInventoryManager.InventoryStates.Equipped, bought.state);
 					Assert.NotNull(GameManager.Instance.SessionData.InventoryPlayerObject.GetComponent<WargearManager>().EquipmentModule.GetEquipmentByName(item));
 					Assert.NotNull(SceneLoader.Find("InventoryGrid/" + replaced));
@@ -154,8 +151,7 @@ namespace Carnage.Tests
 					Assert.Single(pd.supplyCaches["ultraMarine"]);
 
 					// the other category: gold, sold for cash, with no price while the app store has none
-					UICamera.Click(SceneLoader.Find("CategoryGrid").transform.GetChild(1).gameObject);
-					game.Host.Run("frames 1");
+					game.Host.Run("click StoreCategory(Clone)#2");
 					Assert.Contains("Price unavailable", game.Host.Labels());
 				}
 			}
@@ -182,8 +178,7 @@ namespace Carnage.Tests
 					PlayerData pd = GameManager.Instance.SavedData.PersistentPlayerData;
 					int gold = pd.premiumCurrency;
 					Assert.True(InAppPurchaseUtility.Instance.isLoaded);
-					UICamera.Click(SceneLoader.Find("CategoryGrid").transform.GetChild(1).gameObject);
-					game.Host.Run("frames 1");
+					game.Host.Run("click StoreCategory(Clone)#2");
 					Assert.Contains("$0.99", game.Host.Labels());
 
 					game.Host.Run("click 0_goldPack/BUY_BUTTON");
