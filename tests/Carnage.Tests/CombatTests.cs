@@ -126,11 +126,11 @@ namespace Carnage.Tests
 				game.Host.Run("frames 10");
 				Assert.True(shoota.transform.position.x < x - 0.2f);
 
-				// turned back to face it, the marine takes its shot on his block
-				RunTo(game, player, 62f);
+				// past it and turned back to face it, the marine takes its shot on his block
+				RunTo(game, player, 78f);
 				game.Host.Run("key A");
 				float health = marine.m_healthPoints;
-				game.Host.Run("hold S 2");
+				game.Host.Run("hold S 3");
 				Assert.True(marine.damageBlocked > 0f);
 				Assert.Equal(health, marine.m_healthPoints);
 
