@@ -2736,8 +2736,11 @@ public class InventoryScreenContext : CommonInventoryCallbacks
 				}
 				else
 				{
-					// Set the attribute descriptions
-					SetEquippedItemPanel(ichToUse == null ? ich : ich, item);
+					// Set the attribute descriptions; the Equipped panel shows what the slot holds, and hides if it holds nothing
+					bool slotHoldsItem = ichToUse.CurrentCategory().FilteredWargear.Count > indexToUse;
+					m_CharacterInfo.gameObject.SetActive(slotHoldsItem);
+					if (slotHoldsItem)
+						SetEquippedItemPanel(ichToUse, indexToUse);
 					SetItemDescriptionPanel(ich, item);
 				}
 			}

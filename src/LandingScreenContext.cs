@@ -119,6 +119,12 @@ public class LandingScreenContext : ScreenContext
 
 	public override void Start()
 	{
+		// The front end's sounds play offline too, so their controller is made before the online check.
+		Singleton<Audio.AudioManager>.Instance.InstantiateAudioControllerPrefab("AudioController_FE", "Prefabs/");
+		if (Singleton<GameManager>.Exists && Singleton<GameManager>.Instance.SavedData != null)
+		{
+			Singleton<GameManager>.Instance.SavedData.settingsData.UpdateAudioControllerVolume();
+		}
 		if (Singleton<OnlineManager>.Instance.State != SocialWrapper.OnlineState.ONLINE)
 		{
 			NoConnectionPopup.SetActive(true);
@@ -243,11 +249,6 @@ public class LandingScreenContext : ScreenContext
 			}
 			Singleton<GameManager>.Instance.TransitionWipe.GetComponent<TransitionMonitor>().TransitionsEnabled = true;
 			SocialPanel.SetActive(value: false);
-			Singleton<Audio.AudioManager>.Instance.InstantiateAudioControllerPrefab("AudioController_FE", "Prefabs/");
-			if (Singleton<GameManager>.Exists && Singleton<GameManager>.Instance.SavedData != null)
-			{
-				Singleton<GameManager>.Instance.SavedData.settingsData.UpdateAudioControllerVolume();
-			}
 			// The base ScreenContext start is deferred until online, so rules handles and screen
 			// setup are not created on an offline frame.
 			base.Start();

@@ -559,6 +559,7 @@ public class PurchaseCharacterScreenContext : CommonInventoryCallbacks
 					
 					//NOTE:: this is only to refresh the store as for what is playable vs purchasable
 					GameManager.Instance.SessionData.SwitchInventoryPlayer( savedPlayerData.currentCharacterName );
+					m_manager.UpdateInventoryComponentHandler( m_StoreICH );
 				}
 			}
 		}

@@ -191,8 +191,8 @@ namespace TalviNia
 		// This method of organizing data will make it unnecessary to use LINQ.
 		private Dictionary<string, List<Wargear>> m_IndexedGear = new Dictionary<string, List<Wargear>>();
 		/// <summary>
-		/// Keyed by name. A second registration under the same name keeps the first handler, but
-		/// the new one is still processed and populated.
+		/// Keyed by name. A second registration under the same name (the screen loaded again)
+		/// replaces the first handler.
 		/// </summary>
 		private Dictionary<string, InventoryComponentHandler> m_componentHandlers = new Dictionary<string, InventoryComponentHandler>();
 
@@ -206,8 +206,7 @@ namespace TalviNia
 		
 		public void RegisterInventoryHandler(string name, InventoryComponentHandler handler)
 		{
-			if(!m_componentHandlers.ContainsKey(name))
-				m_componentHandlers.Add(name,handler);
+			m_componentHandlers[name] = handler;
 
 			ProcessInventoryHandler(handler);
 

@@ -361,11 +361,15 @@ namespace TalviNia
             PopupManager.Instance.FireCloseButtonEvent();
         }
 
+        /// <summary>
+        /// Cancel also drops the handlers the popup's request added, so a later OK does not run them.
+        /// </summary>
         public void CancelButtonClick( GameObject go )
         {        
             ClosePopup();
 
             PopupManager.Instance.FireCancelButtonEvent();
+            PopupManager.Instance.ClearAllButtonEvent();
         }
 
         /// <summary>
