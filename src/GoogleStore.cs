@@ -24,6 +24,8 @@ public class GoogleStore : TalviNia.StoreCallbacks
 	private UpdateTransactionDataCallback 	 updateTransactionDataCallback;
 	private SaveTransactionDataCallback		 saveTransactionDataCallback;
 	private SetupForRevalidationCallback	 setupForRevalidationCallback;
+	private RevalidationCompleteCallback	 revalidationCompleteCallback;
+	private StoredTransaction				 m_revalidatedTransaction;	//the interrupted purchase being confirmed again
 	
 	//Member vars
 	private GooglePurchase	mPurchaseCache;	//cache off the given values to use when the server call comes back
@@ -219,6 +221,38 @@ public class GoogleStore : TalviNia.StoreCallbacks
 		//We defered our purchase consumption, no need to check inventory
 		if( !queryInventory( productIdentifiers ) )
 			allProductsRestoredCallback(TalviNia.StoreManager.PurchaseState.Successful);
+	}
+	
+	/// <summary>
+	/// On this store an unfinished purchase stays in the player's inventory, and each inventory query sends those
+	/// to the server again. The stored one is confirmed after the inventory answer being handled has done that:
+	/// from its stored receipt, unless the store still holds it. The callback runs once the reply has settled it.
+	/// </summary>
+	public override void RevalidateTransaction(StoredTransaction trans, RevalidationCompleteCallback callback)
+	{
+		m_revalidatedTransaction = trans;
+		revalidationCompleteCallback = callback;
+		setupForRevalidationCallback(trans.itemId);
+		Invoke("ConfirmRevalidatedTransaction", 0f);
+	}
+
+	private void ConfirmRevalidatedTransaction()
+	{
+		if (m_purchases != null && m_purchases.Exists(p => p.orderId == m_revalidatedTransaction.transactionId))
+			return;
+		// Server calls are answered in turn, so the cache is set for this reply only when it comes back
+		GooglePurchase purchase = new GooglePurchase(JsonFx.Json.JsonReader.Deserialize(m_revalidatedTransaction.transactionReceipt) as Dictionary<string, object>);
+		Singleton<OnlineManager>.Instance.ConfirmGooglePurchase(purchase, (response, error) => { mPurchaseCache = purchase; handleServerPurchaseConfirmation(response, error); });
+	}
+
+	private void Update()
+	{
+		if (revalidationCompleteCallback != null && m_revalidatedTransaction.transactionState != (int)StoredTransactionState.InProgress)
+		{
+			RevalidationCompleteCallback completed = revalidationCompleteCallback;
+			revalidationCompleteCallback = null;
+			completed();
+		}
 	}
 	
 	#endregion AppStore Handled Methods

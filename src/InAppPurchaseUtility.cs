@@ -292,9 +292,9 @@ public class InAppPurchaseUtility : Singleton<InAppPurchaseUtility>
         {
             m_purchaseCallback(uniqueid, response);
         }
-        else
+        else if (CommonInventoryManager.Instance.GetCurrentItem() != null)
         {
-            // With no caller callback the current inventory item is reset to purchasable here.
+            // With no caller callback the current inventory item, if there is one, is reset to purchasable here.
             CommonInventoryManager.Instance.SetCurrentItemState(CommonInventoryManager.InventoryStates.Purchaseable);
         }
     }

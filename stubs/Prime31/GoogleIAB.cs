@@ -1,71 +1,60 @@
-// Stand-in for Prime31's GoogleIAB (Google Play billing calls). Answers unpaid: billing is not supported unless a
-// test's own call offers a product, and no purchase goes through.
+// Stand-in for Prime31's GoogleIAB (Google Play billing calls), as the billing service answers a player who doesn't
+// pay: billing is supported, every product asked about is listed, every purchase goes unpaid. Answers come as the
+// manager's events on a later frame. Only a test's own call puts a paid purchase in the player's inventory.
 using System.Collections.Generic;
+using System.Text.Json;
 
 public static class GoogleIAB
 {
-	static readonly Dictionary<string, string> s_offered = new Dictionary<string, string>();
-	static bool s_billingSupported;
+	/// <summary>What the store lists each product at.</summary>
+	const string Price = "$0.99";
 
-	/// <summary>Test hook: the store lists this product at this price, which makes billing supported.</summary>
-	public static void TestOfferProduct(string productId, string price)
+	static readonly List<GooglePurchase> s_owned = new List<GooglePurchase>();
+
+	/// <summary>Test hook: the player paid for this product and it is not consumed yet.</summary>
+	public static void TestOwn(string productId, string orderId, string purchaseToken)
 	{
-		s_offered[productId.ToLower()] = price;
+		string json = JsonSerializer.Serialize(new Dictionary<string, string> { { "orderId", orderId }, { "productId", productId.ToLower() }, { "purchaseToken", purchaseToken } });
+		s_owned.Add(new GooglePurchase { productId = productId.ToLower(), orderId = orderId, purchaseToken = purchaseToken, originalJson = json });
 	}
 
-	/// <summary>Test hook: back to no products.</summary>
+	/// <summary>Test hook: nothing owned, no answer pending, no listener left from an earlier run.</summary>
 	public static void TestReset()
 	{
-		s_offered.Clear();
-		s_billingSupported = false;
+		s_owned.Clear();
+		GoogleIABManager.Reset();
 	}
 
 	public static void init(string publicKey)
 	{
-		s_billingSupported = s_offered.Count > 0;
-		if (s_billingSupported)
-		{
-			GoogleIABManager.billingSupported();
-		}
-		else
-		{
-			GoogleIABManager.billingNotSupported("Billing service unavailable on device.");
-		}
+		GoogleIABManager.Answer(GoogleIABManager.billingSupported);
 	}
 
 	public static void queryInventory(string[] skus)
 	{
-		if (!s_billingSupported)
-		{
-			GoogleIABManager.queryInventoryFailed("Billing service unavailable on device.");
-			return;
-		}
 		var skuInfos = new List<GoogleSkuInfo>();
 		foreach (string sku in skus)
 		{
-			string price;
-			if (s_offered.TryGetValue(sku.ToLower(), out price))
-			{
-				skuInfos.Add(new GoogleSkuInfo { productId = sku.ToLower(), price = price });
-			}
+			skuInfos.Add(new GoogleSkuInfo { productId = sku.ToLower(), price = Price });
 		}
-		GoogleIABManager.queryInventorySucceeded(new List<GooglePurchase>(), skuInfos);
+		var owned = new List<GooglePurchase>(s_owned);
+		GoogleIABManager.Answer(() => GoogleIABManager.queryInventorySucceeded(owned, skuInfos));
 	}
 
 	public static void purchaseProduct(string sku)
 	{
-		if (!s_billingSupported)
-		{
-			GoogleIABManager.purchaseFailed("Billing service unavailable on device.");
-		}
-		else
-		{
-			GoogleIABManager.purchaseFailed("Purchase not paid (response: 1:User Canceled)");
-		}
+		GoogleIABManager.Answer(() => GoogleIABManager.purchaseFailed("Purchase not paid (response: 1:User Canceled)"));
 	}
 
 	public static void consumeProduct(string sku)
 	{
-		GoogleIABManager.consumePurchaseFailed("Item not owned: " + sku);
+		GooglePurchase purchase = s_owned.Find(p => p.productId == sku.ToLower());
+		if (purchase == null)
+		{
+			GoogleIABManager.Answer(() => GoogleIABManager.consumePurchaseFailed("Item not owned: " + sku));
+			return;
+		}
+		s_owned.Remove(purchase);
+		GoogleIABManager.Answer(() => GoogleIABManager.consumePurchaseSucceeded(purchase));
 	}
 }

@@ -44,6 +44,7 @@ namespace Carnage.Tests
 		public void Dispose()
 		{
 			EngineLoop.Reset();
+			GoogleIAB.TestReset();
 			FacebookAndroid.TestSetUser(null);
 			Environment.SetEnvironmentVariable("CARNAGE_SERVER", null);
 			Environment.SetEnvironmentVariable("CARNAGE_DATA_DIR", null);
