@@ -120,13 +120,13 @@ public class LeaderboardManager : MonoBehaviour {
         for (int i = 0; i < m_items.Count; ++i)
         {
             LeaderboardItem li = m_items[i];
-            if (li.self && !m_showSelfNew)
+            // itemGo is set only for rows CreatedSortedLeaderboard displayed: a hidden self row, or
+            // any row while no social network is connected, has none and is skipped.
+            if ((li.self && !m_showSelfNew) || li.itemGo == null)
             {
                 continue;
             }
 
-            // itemGo is set only for rows CreatedSortedLeaderboard displayed; a hidden self row is
-            // skipped above.
             ChallengerInfo ci = li.itemGo.GetComponent<ChallengerInfo>();
             bool sendChallenge = true;
             foreach (ChallengeData cd in CarnageOnlineManager.FRSInstance.FriendChallenges)

@@ -147,6 +147,8 @@ namespace Carnage.Tests
 				using (GameStart game = OpenCampaign(server, (251, "1-001", 1)))
 				{
 					PlayerData pd = GameManager.Instance.SavedData.PersistentPlayerData;
+					// a replay: offline, the player's own best is ranked but draws no row
+					IPlayerData.LevelResults[252] = new LevelResultsStats { challengeScores = { [0] = 500 } };
 					game.Host.Run("click node_1_002");
 					game.Host.Run("click PlayButton");
 					Assert.True(game.RunUntil(() => Application.loadedLevelName == "pre_race_screen"));

@@ -55,7 +55,7 @@ namespace Carnage.Tests
 
 		// Job 24: a battle's participant (set before the level loads) has its unit spawned at its team's
 		// marker; an ork appears as the player nears its marker, finds the player and strikes; its attack
-		// then starts over; the ambush further on sends its wave of orks once the player enters it.
+		// then starts over; the ambush further on sends its wave of orks, awake as the marker's, once the player enters it.
 		[Fact]
 		public void EnemiesAppearFindThePlayerAndStrike()
 		{
@@ -78,7 +78,7 @@ namespace Carnage.Tests
 					Assert.True(ork.rulesMixin.HasStatusWithTag("ai"));
 
 					RunTo(game, player, 99f);
-					Assert.True(game.RunUntil(() => UnityEngine.Object.FindObjectsOfType<CombatData>().Count(c => c.name == "orkBoy" && c.transform.position.x > 100f) == 2, 5));
+					Assert.True(game.RunUntil(() => UnityEngine.Object.FindObjectsOfType<CombatData>().Count(c => c.name == "orkBoy" && c.transform.position.x > 100f && c.rulesMixin.HasStatusWithTag("ai")) == 2, 5));
 				});
 			}
 			finally
