@@ -10,6 +10,10 @@ public class FireteamLocalData : IPersistentDataObject
     /// Ordinal comparison keeps challenge name matching exact and independent of culture.
     /// </summary>
     public  Dictionary<string, int>                 createdMissionScores        = new Dictionary<string, int>(System.StringComparer.Ordinal);
+    /// <summary>
+    /// The FMIDs of the missions whose results this player collected; the server keeps no record of it.
+    /// </summary>
+    public  List<int>                               collectedMissions           = new List<int>();
 
     public void OnLoadPersistentData(object data, int version)
     {
@@ -35,6 +39,11 @@ public class FireteamLocalData : IPersistentDataObject
                     }
 
                     createdMissionScores[challengeName] = score;
+		        }
+		        int[] collected = responseHash.ContainsKey("collectedMissions") ? responseHash["collectedMissions"] as int[] : null;
+		        if (collected != null)
+		        {
+		            collectedMissions.AddRange(collected);
 		        }
 	        }
 	        else

@@ -118,6 +118,10 @@ public class FireteamManager : Singleton<FireteamManager>
                 {
                     Dictionary<string, object> rdictChild = fmlist[i];
                     FireteamMissionData mData = new FireteamMissionData(rdictChild);
+                    if (GameManager.Instance.SavedData.fireteamLocalData.collectedMissions.Contains(mData.m_fmid))
+                    {
+                        mData.SetCollected();
+                    }
                     // Collected missions (any status above COMPLETE_WITH_OTHERS) are dropped, so
                     // m_currentMissions only holds invites and completed ones.
                     if (!mData.IsCollected())

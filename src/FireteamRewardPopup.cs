@@ -63,6 +63,8 @@ public class FireteamRewardPopup : MonoBehaviour
 			Singleton<GameManager>.Instance.SavedData.SavePlayerData(false);
 		}
 		m_mission.SetCollected();
+		Singleton<GameManager>.Instance.SavedData.fireteamLocalData.collectedMissions.Add(m_mission.m_fmid);
+		Singleton<GameManager>.Instance.SavedData.SaveFireteamLocalData();
 		Singleton<FireteamManager>.Instance.m_checkForRewardsList.Remove(m_mission);
 		m_mission = null;
 		gameObject.SetActive(false);

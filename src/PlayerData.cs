@@ -793,7 +793,7 @@ public class PlayerData : IPersistentDataObject
 				dailyChallengeCodes.Clear();
 				if (dataDictionary.ContainsKey ("dailyChallengeCodes"))
 				{
-					object[] tempArray = dataDictionary["dailyChallengeCodes"] as object[];
+					int[] tempArray = dataDictionary["dailyChallengeCodes"] as int[];
 					if(tempArray != null)
 					{
 						foreach(object item in tempArray)
@@ -807,7 +807,7 @@ public class PlayerData : IPersistentDataObject
 				weeklyChallengeCodes.Clear();
 				if (dataDictionary.ContainsKey ("weeklyChallengeCodes"))
 				{
-					object[] tempArray = dataDictionary["weeklyChallengeCodes"] as object[];
+					int[] tempArray = dataDictionary["weeklyChallengeCodes"] as int[];
 					if(tempArray != null)
 					{
 						foreach(object item in tempArray)

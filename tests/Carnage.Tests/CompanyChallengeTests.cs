@@ -52,6 +52,12 @@ namespace Carnage.Tests
 					Assert.True(game.RunUntil(() => company.Stats.ContainsKey("d" + today) && company.Stats.ContainsKey("w" + today / 7)));
 					Assert.Equal(challenges.GetDailyChallenge().name + "|1.0", company.Challenges["d" + today]);
 					Assert.True(company.Stats["w" + today / 7] >= 4);
+
+					// the days still to be checked are saved and read back at the next start
+					game.Launch(server);
+					Assert.True(game.RunUntil(() => Application.loadedLevelName == "LandingScreen"));
+					Assert.Contains(today - 1, GameManager.Instance.SavedData.PersistentPlayerData.dailyChallengeCodes);
+					Assert.Contains((today - 1) / 7, GameManager.Instance.SavedData.PersistentPlayerData.weeklyChallengeCodes);
 				}
 			}
 			finally

@@ -9,8 +9,8 @@ namespace Carnage.Tests
 	[Collection("Engine")]
 	public class FireteamTests
 	{
-		// Job 35: a friend's fireteam mission invite shown on the campaign map, its join popup opened from it,
-		// and the mission launched straight into the level.
+		// Job 35: a finished mission's result collected once; a friend's fireteam mission invite shown on the
+		// campaign map, its join popup opened from it, and the mission launched straight into the level.
 		[Fact]
 		public void FireteamInviteJoinedAndLaunched()
 		{
@@ -23,6 +23,8 @@ namespace Carnage.Tests
 				foreach (string id in new[] { "f:bob", "f:alice" })
 				{
 					Server.Fireteams.Add(new Server.FireteamRow { SocialID = id, MissionID = "201|fireteamKills|0|1", Chapter = "ultraMarine", CreatorID = "f:bob", Date = date, FMID = 7, Goal = 50, Stats = id == "f:bob" ? 12 : 0 });
+					// an earlier mission both played to its goal, its result waiting to be collected
+					Server.Fireteams.Add(new Server.FireteamRow { SocialID = id, MissionID = "202|fireteamKills|0|1", Chapter = "ultraMarine", CreatorID = "f:alice", Date = date, FMID = 8, Goal = 20, Stats = 10, Status = 2 });
 				}
 				using (GameStart game = new GameStart(server, "alice"))
 				{
@@ -30,6 +32,9 @@ namespace Carnage.Tests
 					GameManager.Instance.TransitionScene("campaign_screen", false);
 					Assert.True(game.RunUntil(() => Application.loadedLevelName == "campaign_screen" && HostCommands.Find("FireteamInvitePopup").activeInHierarchy));
 					Assert.StartsWith("Brother Bob", HostCommands.Find("FireteamInvitePopup/FriendName").GetComponent<UILabel>().text);
+					Assert.True(game.RunUntil(() => HostCommands.Find("FireteamRewardPopup").activeInHierarchy));
+					Assert.Equal("Victory!", HostCommands.Find("FireteamRewardPopup/Result").GetComponent<UILabel>().text);
+					game.Host.Run("click FireteamRewardButton");
 
 					game.Host.Run("frames 1");
 					game.Host.Run("click FireteamHelpButton");
@@ -44,6 +49,13 @@ namespace Carnage.Tests
 					Assert.True(game.RunUntil(() => Application.loadedLevelName == Utilities.LevelHelper.LEVEL_SCENE));
 					Assert.Equal("f:bob", FireteamManager.Instance.ActiveFireteamMission.m_creatorId);
 					Assert.Equal(251, GameManager.Instance.SessionData.currentNode.id);
+
+					// the collected result is not offered again at the next launch
+					game.Launch(server);
+					Assert.True(game.RunUntil(() => Application.loadedLevelName == "LandingScreen" && CarnageAssetBundleManager.Instance.DownloadsComplete));
+					GameManager.Instance.TransitionScene("campaign_screen", false);
+					Assert.True(game.RunUntil(() => Application.loadedLevelName == "campaign_screen" && HostCommands.Find("FireteamInvitePopup").activeInHierarchy));
+					Assert.False(game.RunUntil(() => HostCommands.Find("FireteamRewardPopup").activeInHierarchy, 5));
 				}
 			}
 			finally
