@@ -550,7 +550,6 @@ public class LandingScreenContext : ScreenContext
 	public void SkipTutorialButtonClicked()
 	{
 		Singleton<GameManager>.Instance.SavedData.PersistentPlayerData.completedTutorial = true;
-		Singleton<OnboardingManager>.Instance.CompleteOnboarding("StoreLockCharacterSelect");
 		Singleton<GameManager>.Instance.SavedData.SavePlayerData();
 		LocalLoginCallback();
 	}

@@ -236,7 +236,11 @@ namespace Carnage.Tests
 					game.Host.Run("click Label_temp_quality");
 					game.Host.Run("click Label_temp_quality");
 					Assert.Contains("SQ", game.Host.Labels());
-					game.Host.Run("send GameplayScreen ToggleHideControls");
+					// past the tutorial, the pause menu offers hiding the controls
+					GameManager.Instance.SavedData.PersistentPlayerData.completedTutorial = true;
+					game.Host.Run("click Pause Button");
+					game.Host.Run("click HideControlsButton");
+					game.Host.Run("click ResumeButton");
 					SavedData next = new SavedData();
 					next.Initialize();
 					Assert.True(next.settingsData.hideControls);
