@@ -16,6 +16,7 @@ public class FireteamRewardPopup : MonoBehaviour
 	public GameObject lossBackground;
 
 	private FireteamManager.FireteamMissionData m_mission;
+	private int m_reward;
 
 	public void OnEnable()
 	{
@@ -43,7 +44,13 @@ public class FireteamRewardPopup : MonoBehaviour
 		Rules.Mission mission = Rules.RulesManager.Instance().GetByID<Rules.Mission>(m_mission.m_levelID);
 		missionTitle.text = (mission != null && mission.locName != null) ? LocManager.Instance.GetLocString(mission.locName.id) : m_mission.m_missionName;
 		missionResult.text = LocManager.Instance.GetLocString(won ? "rewardPopupVictory" : "rewardPopupDefeat");
-		rewardValue.text = (won ? m_mission.m_rewards : 0).ToString();
+		int currency, premiumCurrency;
+		m_reward = 0;
+		if (won)
+		{
+			Singleton<FireteamManager>.Instance.CalculateReward(out currency, out premiumCurrency, out m_reward);
+		}
+		rewardValue.text = m_reward.ToString();
 		winBackground.SetActive(won);
 		lossBackground.SetActive(!won);
 		gameObject.SetActive(true);
@@ -55,10 +62,10 @@ public class FireteamRewardPopup : MonoBehaviour
 		{
 			return;
 		}
-		if (m_mission.m_stats >= m_mission.m_goal && m_mission.m_rewards > 0)
+		if (m_reward > 0)
 		{
 			Rules.KeyValueData reward = new Rules.KeyValueData("mission", "reward");
-			GameLogicFunctions.AppendCurrencyToKeyValueData(ref reward, m_mission.m_rewards);
+			GameLogicFunctions.AppendPvPCurrencyToKeyValueData(ref reward, m_reward);
 			GameLogicFunctions.GiveCurrency(reward, true);
 			Singleton<GameManager>.Instance.SavedData.SavePlayerData(false);
 		}

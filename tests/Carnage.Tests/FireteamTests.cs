@@ -34,7 +34,11 @@ namespace Carnage.Tests
 					Assert.StartsWith("Brother Bob", HostCommands.Find("FireteamInvitePopup/FriendName").GetComponent<UILabel>().text);
 					Assert.True(game.RunUntil(() => HostCommands.Find("FireteamRewardPopup").activeInHierarchy));
 					Assert.Equal("Victory!", HostCommands.Find("FireteamRewardPopup/Result").GetComponent<UILabel>().text);
+					int reward = int.Parse(HostCommands.Find("FireteamRewardPopup/Reward").GetComponent<UILabel>().text);
+					int tokens = GameManager.Instance.SavedData.PersistentPlayerData.pvpCurrency;
 					game.Host.Run("click FireteamRewardButton");
+					Assert.True(reward > 0);
+					Assert.Equal(tokens + reward, GameManager.Instance.SavedData.PersistentPlayerData.pvpCurrency);
 
 					game.Host.Run("frames 1");
 					game.Host.Run("click FireteamHelpButton");
@@ -43,6 +47,7 @@ namespace Carnage.Tests
 					Assert.Equal("50", HostCommands.Find("FireteamJoin/Goal").GetComponent<UILabel>().text);
 					Assert.Equal("12", HostCommands.Find("FireteamJoin/Score").GetComponent<UILabel>().text);
 					Assert.Equal("Brother Bob", HostCommands.Find("FireteamJoin/PlayerName").GetComponent<UILabel>().text);
+					Assert.Equal(reward.ToString(), HostCommands.Find("FireteamJoin/Rewards").GetComponent<UILabel>().text);
 
 					game.Host.Run("frames 1");
 					game.Host.Run("click FireteamJoinLaunch");
