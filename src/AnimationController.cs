@@ -162,11 +162,11 @@ public class AnimationController : MonoBehaviour
 			}
 
 // Process the animator inputs that were queued up.
-		if (m_avQueue.Count > 0)
+		if (m_animator && m_avQueue.Count > 0)
 		{
             // Re-queued vars from ProcessAnimationVar would land here while iterating, but that
-            // only happens without an animator, and this loop runs UpdateAnimatorInputs which does
-            // nothing then; the clear drops them.
+            // only happens without an animator, and this block runs only with one; otherwise
+            // the queue waits for the animator.
             for (int i = 0; i < m_avQueue.Count; ++i)
             {
 					UpdateAnimatorInputs( m_avQueue[i] );
@@ -208,13 +208,12 @@ public class AnimationController : MonoBehaviour
 			}
 			else if (timing == AnimvarTiming.ON_ENTER_NEXT_STATE)
 			{
-				// The state to wait on is always read from layer 0, while the layer compared in
-				// Update comes from av.layer.
-				m_onEnterVars.Add(new AnimVarHelper(av, m_animator.GetCurrentAnimatorStateInfo(0).nameHash, av.layer));
+				// The state to wait on is read from av.layer, the same layer compared in Update.
+				m_onEnterVars.Add(new AnimVarHelper(av, m_animator.GetCurrentAnimatorStateInfo(av.layer).nameHash, av.layer));
 			}
 			else if (timing == AnimvarTiming.ON_EXIT_NEXT_STATE)
 			{
-				m_onExitVars.Add(new AnimVarHelper(av, m_animator.GetCurrentAnimatorStateInfo(0).nameHash, av.layer));
+				m_onExitVars.Add(new AnimVarHelper(av, m_animator.GetCurrentAnimatorStateInfo(av.layer).nameHash, av.layer));
 			}
 
 
