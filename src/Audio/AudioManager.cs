@@ -127,6 +127,7 @@ namespace Audio
 			if (prefab != null)
 			{
 				m_currentAudioController = UnityEngine.Object.Instantiate(prefab);
+				m_currentAudioController.name = name;
 			}
 			else
 			{
@@ -186,9 +187,12 @@ namespace Audio
 					{
 						return null;
 					}
-					// Reparented under the manager after Play, so the effect object is kept below
-					// the manager in the hierarchy.
-					p.transform.parent = transform;
+					// Without a parent to follow, the effect is reparented under the manager after
+					// Play, so the effect object is kept below the manager in the hierarchy.
+					if (parentTransform == null)
+					{
+						p.transform.parent = transform;
+					}
 					AudioLowPassFilter lowPass = p.GetComponent<AudioLowPassFilter>();
 					if (lowPass == null)
 					{
@@ -228,6 +232,15 @@ namespace Audio
 					if (localAlters != null && localAlters.Count > 0)
 					{
 						List<SoundAlterInstance> lAlters = new List<SoundAlterInstance>();
+						int audioObjectID = p.GetInstanceID();
+						if (m_localAltersByAudioObjectID.ContainsKey(audioObjectID))
+						{
+							foreach (SoundAlterInstance oldAlter in m_localAltersByAudioObjectID[audioObjectID])
+							{
+								StopSoundAlter(oldAlter);
+							}
+							m_localAltersByAudioObjectID.Remove(audioObjectID);
+						}
 						
 						foreach (SoundAlter def in localAlters)
 						{
@@ -239,9 +252,15 @@ namespace Audio
 							lAlters.Add(alterInstance);
 						}
 						// Dictionary.Add throws if this instance ID already has an entry, so a
-						// local-alter list must be cleared by StopSoundEffect before its ID comes
-						// back.
+						// list left from an earlier use of this pooled object is stopped and
+						// removed above.
 						m_localAltersByAudioObjectID.Add(p.GetInstanceID(), lAlters);
+					}
+					
+					// A reused audio object no longer belongs to any status that owned it before.
+					foreach (List<AudioObject> statusObjects in m_audioObjectsByStatusID.Values)
+					{
+						statusObjects.Remove(p);
 					}
 					
 					// The audioObject could be part of a status.
@@ -397,6 +416,10 @@ namespace Audio
 		
 		public void StopSoundAlter(SoundAlterInstance alterInstance)
 		{
+			if (!m_activeSoundAlters.Contains(alterInstance))
+			{
+				return;
+			}
 			alterInstance.Stop();
 			alterInstance.ResetInstance();
 			// Counter and list are lowered together, matching the increments in PlaySFX and
@@ -405,7 +428,7 @@ namespace Audio
 			m_activeSoundAlters.Remove(alterInstance);
 			
 			// Clean it up from all the lists of all tags its involved in.
-			foreach (string tag in alterInstance.Definition.tags)
+			foreach (string tag in alterInstance.Definition.affectedTags)
 			{
 				if (m_soundAltersByTags.ContainsKey(tag))
 				{
@@ -451,7 +474,7 @@ namespace Audio
 				StopSoundAlter(activeAlters[i]);
 			}
 			// The tag and status maps are emptied after the stops; StopSoundAlter only cleans tag
-			// lists named by the definition's tags, not its affectedTags.
+			// lists named by the definition's affectedTags.
 			m_soundAltersByStatusID.Clear();
 			m_soundAltersByTags.Clear();
 			m_activeSoundAlters.Clear();
@@ -789,7 +812,10 @@ namespace Audio
 		{
 			AddMusicTrigger(currentMusic);
 
-			PlayMusicPlaylist();
+			if (currentMusic == null || !currentMusic.shouldPlayAutomatically)
+			{
+				PlayMusicPlaylist();
+			}
 		}
 		
 		public void KillOnDeath(GameObject target)
