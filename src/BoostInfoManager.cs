@@ -93,7 +93,7 @@ public class BoostInfoManager : MonoBehaviour
 			DisabledHealthPackParent.SetActive(false);
 		}
 
-        // Without a LevelManager, mainPlayerCD and inputHandler stay null and Update throws.
+        // Without a LevelManager, mainPlayerCD and inputHandler stay null and Update does nothing.
         if ( LevelManager.Exists )
         {
             mainPlayerCD = LevelManager.Instance.MainPlayer.GetComponent<CombatData>();
@@ -108,6 +108,10 @@ public class BoostInfoManager : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
+        if (mainPlayerCD == null || inputHandler == null)
+        {
+            return;
+        }
 		// Boost keys: "g" is grenade, "r" rage and "hp" health pack, matching the labels below.
 		if (BoostCombatHelpers.GetNumInGameBoosts(mainPlayerCD, "g") <= 0 || !mainPlayerCD.IsAlive)
         {
