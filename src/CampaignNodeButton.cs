@@ -166,7 +166,7 @@ public class CampaignNodeButton : NodeButton
             // state it had before.
             if (nodeLink != null && nodeLink.gameObject.activeInHierarchy)
             {
-                nodeLink.spriteName = SubwayLineCompleted;
+                nodeLink.spriteName = PathInProgress;
                 if (isSubwayLineComplete)
                 {
                     nodeLink.spriteName = SubwayLineCompleted;
@@ -276,7 +276,7 @@ public class CampaignNodeButton : NodeButton
 
             if (nodeLink != null && nodeLink.gameObject.activeInHierarchy)
             {
-                nodeLink.spriteName = SubwayLineCompleted;
+                nodeLink.spriteName = PathInProgress;
                 nodeLink.type = UIBasicSprite.Type.Filled;
                 if (isSubwayLineComplete)
                 {
@@ -383,7 +383,7 @@ public class CampaignNodeButton : NodeButton
 
             if (nodeLink != null && nodeLink.gameObject.activeInHierarchy)
             {
-                nodeLink.spriteName = SubwayLineCompleted;
+                nodeLink.spriteName = PathInProgress;
                 if (isSubwayLineComplete)
                 {
                     nodeLink.spriteName = SubwayLineCompleted;
