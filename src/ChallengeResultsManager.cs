@@ -60,6 +60,8 @@ public class ChallengeResultsManager : MonoBehaviour
 	public void Refresh()
 	{
 		if(OnlineManager.Instance.ServerConnected()) {
+			m_items.Clear();
+			m_scrollViewModule.RemoveAll();
 			CarnageOnlineManager.FRSInstance.GetLeaderboard(GameManager.Instance.SessionData.currentNode.id, LeaderboardCallback);
 		}
 	}
