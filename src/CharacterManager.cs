@@ -89,12 +89,8 @@ public class CharacterManager : EntityComponent
         {
             BuildBaseCharacterModel();
 
-            // Without mesh combining the base model is the final result, so the equipment step in
-            // Update is skipped.
-            if (CombineMesh == CombineMeshMode.COMPOSITE_NONE)
-            {
-                m_setupComplete = true;
-            }
+            // Without mesh combining, equipment models are attached as separate children by Update
+            // once equipment loads.
         }
     }
 
@@ -426,9 +422,13 @@ public class CharacterManager : EntityComponent
         try
         {
             // Each mesh needs a layout at the same index; on any mismatch nothing is merged and
-            // the instances are left in place.
+            // the instances are destroyed.
             if (smrs.Count != layout.Count)
             {
+                foreach (GameObject o in toBeDeleted)
+                {
+                    Destroy(o);
+                }
                 return;
             }
 
