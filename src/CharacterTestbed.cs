@@ -64,15 +64,15 @@ public class CharacterTestbed : ScreenContext
     }
 
     /// <summary>
-    /// Equips newgear only when it is found and shares its first slot with oldgear; otherwise
-    /// nothing changes and the same mismatch is tried again each frame.
+    /// Equips newgear only when it is found and, if oldgear is found, shares its first slot with it;
+    /// otherwise nothing changes and the same mismatch is tried again each frame.
     /// </summary>
     public void SwapGear(ref string oldgear, string newgear)
     {
         Wargear og = (Wargear)RulesManager.Instance().GetByName(oldgear, typeof(Wargear));
         Wargear ng = (Wargear)RulesManager.Instance().GetByName(newgear, typeof(Wargear));
 
-        if (ng != null && ng.slots[0].slot == og.slots[0].slot)
+        if (ng != null && (og == null || ng.slots[0].slot == og.slots[0].slot))
         {
             m_playerWargearManager.EquipmentModule.Equip(ng.name, 0);
             // Writing through ref updates the caller's "current" field, which ends the repeated
