@@ -31,6 +31,7 @@ public class CompanionPopup : MonoBehaviour
         {
             visuals.SetActive(false);
             this.enabled = false;
+            makeActive = false;
             compainionDescriptionButtonCollider.enabled = false;
             if (buttonEventAdded)
             {
