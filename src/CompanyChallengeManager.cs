@@ -473,7 +473,7 @@ public class CompanyChallengeManager : Singleton<CompanyChallengeManager>
     
                 // An "any" weapon sums melee and ranged. The first lookup used melee, because
                 // isWeaponRanged stayed false, and this one adds ranged.
-                if (ANY_TYPE == weaponType)
+                if (ANY_TYPE == weaponType && ANY_TYPE != cc.target.id)
                 {
                     switch (cc.type.id.ToUpper())
                     {
@@ -499,8 +499,12 @@ public class CompanyChallengeManager : Singleton<CompanyChallengeManager>
         GuildManager.Instance.myDailyContribution = result;
         GuildManager.Instance.CalculateDailyPlaceAndLeaderScore();
 
-        // cc comes from GetDailyChallenge, which is null when no daily challenges were loaded, so
-        // cc.name needs that list to be non-empty. The server key is "name|version".
+        // cc comes from GetDailyChallenge, which is null when no daily challenges were loaded;
+        // nothing is sent then. The server key is "name|version".
+        if (cc == null)
+        {
+            return;
+        }
         CarnageOnlineManager.FRSInstance._UpdateDailyChallenge(guid, totalDays, cc.name + "|" + m_CompanyChallengeList.version, result, UpdateDailyChallengeCallback);
     }
 
@@ -521,6 +525,10 @@ public class CompanyChallengeManager : Singleton<CompanyChallengeManager>
         GuildManager.Instance.myWeeklyContribution = result;
         GuildManager.Instance.CalculateWeeklyPlaceAndLeaderScore();
 
+        if (cc == null)
+        {
+            return;
+        }
         CarnageOnlineManager.FRSInstance._UpdateWeeklyChallenge(guid, totalWeeks, cc.name + "|" + m_CompanyChallengeList.version, result, UpdateWeeklyChallengeCallback);
     }
     
