@@ -98,6 +98,7 @@ public class EasyTouchInputReceiver : Singleton<EasyTouchInputReceiver>
         EasyTouch.On_TouchDown -= On_TouchDown;
         EasyTouch.On_TouchUp -= On_TouchUp;
 
+        EasyTouch.On_TouchStart -= On_TouchStart;
         EasyTouch.On_LongTapEnd -= On_LongTouchUp;
 
         EasyTouch.On_Drag -= On_Drag;
