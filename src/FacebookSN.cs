@@ -216,6 +216,9 @@ public class FacebookSN : MonoBehaviour, SocialWrapper.ISocialNetwork
 		if(!mAccessTokenValid) 
 		{
 			FacebookAndroid.logout();
+			mStatus = SocialWrapper.SocialNetworkStatus.LOGGED_OUT;
+			if (LoggedIn != null)
+				LoggedIn(this, false);
 		} 
 		else 
 		{
