@@ -131,6 +131,7 @@ public class FireteamSceneContext : MonoBehaviour {
             // The goal and start time are copied into the manager so TimeRemainingString and
             // StartFireteamMission work from the joined mission's values.
             FireteamManager.Instance.m_currentGoal = activeMissionData.m_goal;
+            FireteamManager.Instance.m_fmid = activeMissionData.m_fireteamMissionID;
 
 			// Update the mission name
 			m_joinFireteamContext.m_missionName.text = TalviNia.LocManager.Instance.GetLocString(codChallenge.locTitle.id);
