@@ -151,8 +151,8 @@ public class GameplayScreenContext : ScreenContext
 				LargeFadeButtons[i].color = new Color(LargeFadeButtons[i].color.r, LargeFadeButtons[i].color.g, LargeFadeButtons[i].color.b, 255);
 			}
 		}
-        // m_gih is null when the player has no CombatData, and this call would then throw.
-        if (m_gih.IsControllerConnected())
+        // m_gih is null when the player has no CombatData, so it is checked before the call.
+        if (m_gih != null && m_gih.IsControllerConnected())
         {
             // A connected controller forces hidden controls, and it writes the setting to the
             // saved settings.
@@ -390,7 +390,7 @@ public class GameplayScreenContext : ScreenContext
 		}
         // Re-hides the controls when a controller connects mid-level. The toggle runs only while
         // the setting is false, so it turns it on.
-        if (m_gih.IsControllerConnected() && !Singleton<GameManager>.Instance.SavedData.settingsData.hideControls)
+        if (m_gih != null && m_gih.IsControllerConnected() && !Singleton<GameManager>.Instance.SavedData.settingsData.hideControls)
         {
             ToggleHideControls();
             HideControlsButton.SetButtonSpriteState(ButtonSpriteState.ON);
