@@ -31,7 +31,7 @@ public class GraphicsOptionsSlider : MonoBehaviour
 		
 		slider = GetComponent( typeof( UISlider )  ) as UISlider;
 		
-		float sliderPercent = 0.5f;
+		float sliderPercent = QualitySettings.GetQualityLevel() / (float)(slider.numberOfSteps-1);
 		slider.sliderValue = sliderPercent;
 		
 		if (qualityLabel != null)
@@ -84,9 +84,10 @@ public class GraphicsOptionsSlider : MonoBehaviour
 		int qualityLevel = PercentToQualityLevel(sliderPercent);	
 		// Levels beyond the configured quality names are ignored, leaving the pending change
 		// untouched.
-		if ( qualityLabel != null && qualityLevel < QualitySettings.names.Length )
+		if ( qualityLevel < QualitySettings.names.Length )
 		{
-			qualityLabel.text = QualitySettings.names[qualityLevel];	
+			if ( qualityLabel != null )
+				qualityLabel.text = QualitySettings.names[qualityLevel];	
 			newQualitySetting = qualityLevel;
 			doChangeQuality = true;
 		}	
