@@ -47,6 +47,8 @@ public class GuildManagerPopupScript : MonoBehaviour {
 	}
 	
 	public void OnEnable() {
+		Start();
+		
 		if(lockButton != null) {
 			UIEventListener.Get(lockButton.gameObject).onClick += LockButtonClick;
 		}	
@@ -91,12 +93,16 @@ public class GuildManagerPopupScript : MonoBehaviour {
 		if(GuildManager.Instance.currentSelectedGuildRecruitmentStatus == 0) {
 			Rules.RulesManager.instance.GetByName<Rules.Popup>("membershipOpen", true).Execute(null, null, null);
 			
-			lockButtonLabel.text = LocManager.Instance.GetLocString("guild_info_lock_id");
+			if(lockButtonLabel != null) {
+				lockButtonLabel.text = LocManager.Instance.GetLocString("guild_info_lock_id");
+			}
 		}
 		else {
 			Rules.RulesManager.instance.GetByName<Rules.Popup>("membershipLocked", true).Execute(null, null, null);
 			
-			lockButtonLabel.text = LocManager.Instance.GetLocString("guild_info_unlock_id");
+			if(lockButtonLabel != null) {
+				lockButtonLabel.text = LocManager.Instance.GetLocString("guild_info_unlock_id");
+			}
 		}
 		
 		onClose = true;
