@@ -269,6 +269,10 @@ public class GuildScreenContext : ScreenContext
 					int pid = Convert.ToInt32(iDictionary["PID"]);
 					string playerName = Convert.ToString(iDictionary[ "PlayerName" ]);
 					string playerLevel = Convert.ToString(iDictionary[ "Level" ]);
+					if (!string.IsNullOrEmpty(m_playerNameSearch) && !playerName.StartsWith(m_playerNameSearch))
+					{
+						continue;
+					}
 
 					GameObject gameObject = m_guildMemberScrollViewModule.AddItem(m_guildMemberTilePrefab);
 					gameObject.SetActive(true);
@@ -281,8 +285,8 @@ public class GuildScreenContext : ScreenContext
 					string s = "0/0";
 					if (user != null)
 					{
-						// The name search only gates the record and portrait fill-in; tiles are
-						// still added for non-matching names.
+						// The name search also gates the record and portrait fill-in; tiles are
+						// not added for non-matching names.
 						if (string.IsNullOrEmpty(m_playerNameSearch) || playerName.StartsWith(m_playerNameSearch))
 						{
 							CarnageOnlineUser user2 = user as CarnageOnlineUser;
