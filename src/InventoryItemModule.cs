@@ -61,7 +61,7 @@ public class InventoryItemModule : ModuleContext
 		label.gameObject.SetActive(true);
 		if(label != null)
 		{
-			label.text = "DEBUG - " + name;
+			label.text = name;
 		}
 	}
 
