@@ -116,9 +116,12 @@ public class KongregateSN : SocialWrapper.ISocialNetwork
 			if(json.ContainsKey("user_id")) 
 			{
                 PackFriendIntoOnlineUser(mUser, json);                
+			   LoggedIn(this, true);
 			}
-			
-		   LoggedIn(this, true);
+			else
+			{
+			   LoggedIn(this, false);
+			}
         }
 	}
 	#endregion
@@ -139,7 +142,7 @@ public class KongregateSN : SocialWrapper.ISocialNetwork
         if (error == WWWCallHelper.ERR_NONE)
         {
             Dictionary<string, object> result = (Dictionary<string, object>)r;
-            if (result.ContainsKey("data"))
+            if (result.ContainsKey("friend_ids"))
             {
                 Dictionary<string, object>[] data = (Dictionary<string, object>[])result["friend_ids"];
 
