@@ -146,7 +146,7 @@ public class LeaderboardManager : MonoBehaviour {
                             {
                                 CarnageOnlineManager.FRSInstance.WithdrawChallenge(cd.challengeID);
                             }
-                            else if (ci.reject)
+                            else if (ci.reject && cd.otherSocialID == li.identifier)
                             {
                                 CarnageOnlineManager.FRSInstance.RejectChallenge(cd.challengeID, cd.otherSocialID, null);
                             }
@@ -323,8 +323,8 @@ public class LeaderboardManager : MonoBehaviour {
                     if (enable) {
                         ci.SetButtonMode(ChallengerInfo.ButtonModes.Ready);
                     } else {
-                        // Disabling re-applies the current mode, which is already Accept, so no
-                        // Ready row is reverted.
+                        // mode keeps the row's own mode, Accept, so disabling shows it again in
+                        // place of Ready.
                         ci.SetButtonMode(ci.mode);
                     }
                 }
