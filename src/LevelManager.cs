@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -398,9 +399,18 @@ public class LevelManager : Singleton<LevelManager>
     if (prev != null && prev.prefabGroupDef.count < 0)
     {
       prev.prefabGroupDef.Execute(activatedDescriptions, m_sceneDef.Rand, null, null);
-      for (int i = 0, count = activatedDescriptions.Count; i < count; ++i)
+      for (int i = 0; i < activatedDescriptions.Count; )
       {
-        activatedSceneNodes.Add(ReuseSceneNode(activatedDescriptions[i].prefabName));
+        CommonSceneNode reused = ReuseSceneNode(activatedDescriptions[i].prefabName);
+        if (reused != null)
+        {
+          activatedSceneNodes.Add(reused);
+          ++i;
+        }
+        else
+        {
+          activatedDescriptions.RemoveAt(i);
+        }
       }
     }
     else
@@ -419,6 +429,7 @@ public class LevelManager : Singleton<LevelManager>
           activatedSceneNodes.Add(sceneNode);
           break;
         }
+        activatedDescriptions.RemoveAt(0);
       }
     }
 
@@ -427,7 +438,7 @@ public class LevelManager : Singleton<LevelManager>
       return false;
 
     // activatedDescriptions[i] must line up with activatedSceneNodes[i]. In the repeat branch a
-    // failed reuse is added as null and shifts nothing.
+    // failed reuse drops its description, so the two lists stay aligned.
     for (int i = 0; i < sceneNodeCount; ++i)
     {
       CommonSceneNode sceneNode = activatedSceneNodes[i];
@@ -612,10 +623,10 @@ public class LevelManager : Singleton<LevelManager>
       // throw.
       string[] fogColorString = m_sceneDef.fogColor.Split(',');
       Color fogColor = new Color(
-        Convert.ToSingle(fogColorString[0]),
-        Convert.ToSingle(fogColorString[1]),
-        Convert.ToSingle(fogColorString[2]),
-        Convert.ToSingle(fogColorString[3]));
+        Convert.ToSingle(fogColorString[0], CultureInfo.InvariantCulture),
+        Convert.ToSingle(fogColorString[1], CultureInfo.InvariantCulture),
+        Convert.ToSingle(fogColorString[2], CultureInfo.InvariantCulture),
+        Convert.ToSingle(fogColorString[3], CultureInfo.InvariantCulture));
 
       Renderer[] renderers = newLevelNode.GetComponentsInChildren<Renderer>();
       foreach (Renderer renderer in renderers)
