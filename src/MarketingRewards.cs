@@ -75,7 +75,7 @@ public class MarketingRewards : StarRewards
         else if (rltvalid == ProductKeyHelper.ValidationResults.Valid)
         {
             lucyClient = ((CarnageOnlineManager)Singleton<OnlineManager>.Instance).lucyClient;
-            // The flag is static and both handlers clear it, so only one pair of handlers is
+            // The flag is per instance and both handlers clear it, so only one pair of handlers is
             // attached per request; without it a second submit would run the reward twice.
             if (!lucyCallbacksSet)
             {
@@ -92,7 +92,17 @@ public class MarketingRewards : StarRewards
         inputDropDown.SetActive(false);
     }
 
-    static bool lucyCallbacksSet = false;
+    bool lucyCallbacksSet = false;
+
+    void OnDestroy()
+    {
+        if (lucyCallbacksSet && lucyClient != null)
+        {
+            lucyClient.OnRedeemProductKeySucceeded -= OnRedeemProductKeySucceeded;
+            lucyClient.OnRedeemProductKeyFailed -= OnRedeemProductKeyFailed;
+            lucyCallbacksSet = false;
+        }
+    }
 
     /// <summary>
     /// Handlers detach first so a later redemption, possibly from another instance, attaches its
