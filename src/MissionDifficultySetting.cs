@@ -21,7 +21,7 @@ public class MissionDifficultySetting : MonoBehaviour
 	{
 		{"100%", 1},
 		{"150%", 1.5f},
-		{"200%", 3},
+		{"200%", 2},
 		{"400%", 4},
 		{"800%", 8},
 		{"1600%", 16},
