@@ -158,6 +158,7 @@ public class MovementController : CommonMovementController
             m_currentMovementBehaviour.OnEnterBehaviour(this);
         }
 
+		m_splinePath = null;
 		base.entityEvent_OnReuse(data);
 		m_totalDistanceTravelled = 0.0f;
         m_totalPreviousScenesDist = 0.0f;
