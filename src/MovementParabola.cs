@@ -30,7 +30,7 @@ public class MovementParabola : MovementBehaviour
 	public override void UpdateBehaviour()
     {
         durationCurrent += Time.deltaTime;
-        float progress = durationCurrent/durationEnd;
+        float progress = Mathf.Clamp01(durationCurrent/durationEnd);
 
         Vector3 newPosition = goTarget.transform.position;
         // Only x follows the arc; z keeps the transform's current value.
