@@ -1036,9 +1036,9 @@ public class PlayerData : IPersistentDataObject
 			string campaignName = Singleton<GameManager>.Instance.SessionData.selectedCampaign;
 			if (String.IsNullOrEmpty(campaignName))
 			{
-				// Returns before the character is added to characterDataDict. With no selected
-				// campaign, the character is not created and a later SwitchCurrentCharacter leaves
-				// the selection unchanged.
+				// With no selected campaign, the character is added with empty level results and
+				// the campaign lookup below is skipped.
+				characterDataDict.Add(name, tempCD);
 				return;
 			}
 			
