@@ -65,7 +65,7 @@ public class PlayerHUDKillStreak : MonoBehaviour
 		// is not used.
 		string comboText = "Combo Streak!";
 
-		ComboStreakData comboStreakTuningData = m_PlayerCombatData.GetCurrentComboStreakTuningData();
+		ComboStreakData comboStreakTuningData = m_PlayerCombatData != null ? m_PlayerCombatData.GetCurrentComboStreakTuningData() : null;
 		if (comboStreakTuningData != null)
 		{
 			comboText = LocManager.Instance.GetLocString(comboStreakTuningData.locID);
