@@ -41,9 +41,9 @@ public class PrefabReference : MonoBehaviour
 					}
 				}
 			}
-			// Set even when the root is not found, so the pass runs only once, on the first
-			// Update.
-			shadersReset = true;
+			// Set only once the root is found, so the pass runs once, after the scene has
+			// loaded.
+			shadersReset = loadedLevel != null;
 		}
 	}
 }
