@@ -223,7 +223,7 @@ public class RulesGameEvents : GameRulesHandle
 				angle = -angle;
 			}
 		}
-		else
+		else if(data != null)
 		{
 			object angleValue = data[EntityEventData.ENTITY_DATA_ANGLE];
 			angle = angleValue != null ? (float) angleValue : 0;
