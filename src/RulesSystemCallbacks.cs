@@ -1027,21 +1027,14 @@ public class RulesSystemCallbacks : IGameCallbacks
     }
     
     /// <summary>
-    /// This never returns 0, even for two objects with equal health percentages.
+    /// Lower health percentages sort first, and equal health percentages compare as 0.
     /// </summary>
     public static int SortByMostHurt(object a, object b)
     {
         CombatData combatDataA = (a as GameObject).GetComponent<CombatData>();
         CombatData combatDataB = (b as GameObject).GetComponent<CombatData>();
 
-        if (combatDataA.CurrentHealthPercent < combatDataB.CurrentHealthPercent)
-        {
-            return 1;
-        }
-        else
-        {
-            return -1;
-        }
+        return combatDataA.CurrentHealthPercent.CompareTo(combatDataB.CurrentHealthPercent);
     }
 
     public class ConditionCallbacks
@@ -2040,8 +2033,8 @@ public class RulesSystemCallbacks : IGameCallbacks
 				const int distanceToCheck = 10;
 				
 				// This casts forward from the same raised point, 2 units ahead and 3 units up, for
-				// 10 units. Any hit counts as a wall.
-				bool wallCheck = Physics.Raycast(colliderStart + upHeight, go.transform.forward, out hitInfo, distanceToCheck);
+				// 10 units. A hit on the ground, pass-through or breakable layers counts as a wall.
+				bool wallCheck = Physics.Raycast(colliderStart + upHeight, go.transform.forward, out hitInfo, distanceToCheck, layerMask);
 				
 				if(!wallCheck)
 				{
@@ -3193,14 +3186,7 @@ public class RulesSystemCallbacks : IGameCallbacks
         {
 			GameObject first = x as GameObject;
 			GameObject second = y as GameObject;
-			if ((target.transform.position - first.transform.position).sqrMagnitude < (target.transform.position - second.transform.position).sqrMagnitude)
-			{
-				return 1;
-			}
-			else 
-			{
-				return -1;
-			}
+			return (target.transform.position - first.transform.position).sqrMagnitude.CompareTo((target.transform.position - second.transform.position).sqrMagnitude);
         }
 	}
 }
