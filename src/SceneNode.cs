@@ -49,7 +49,7 @@ public class SceneNode : CommonSceneNode
             if (m_prev != null && laneID < m_prev.GetLaneCount())
             {
                 LaneData prevData = m_prev.GetLaneData(laneID);
-                if (prevData != null)
+                if (prevData != null && prevData.splinePath != null)
                 {
                     splines.Add(prevData.splinePath);
                 }
@@ -66,7 +66,7 @@ public class SceneNode : CommonSceneNode
             if (m_next != null && laneID < m_next.GetLaneCount())
             {
                 LaneData nextData = m_next.GetLaneData(laneID);
-                if (nextData != null)
+                if (nextData != null && nextData.splinePath != null)
                 {
                     splines.Add(nextData.splinePath);
                 }
