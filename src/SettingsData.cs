@@ -34,6 +34,7 @@ public class SettingsData : PersistenceManager.IPersistentDataObject
 	}
 	public Dictionary<string, AudioSettingData> audioSettings = new Dictionary<string, AudioSettingData>();
 	public bool hideControls = false;
+	private HashSet<string> capturedCategories = new HashSet<string>();
 	
 	public void Reset()
 	{
@@ -41,7 +42,7 @@ public class SettingsData : PersistenceManager.IPersistentDataObject
 	}
 	
 	/// <summary>
-	/// Takes the category's current volume as the base first, then applies the player's scale only
+	/// Takes the category's volume as the base on the first call only, then applies the player's scale only
 	/// to enabled categories. Disabled ones keep the controller volume.
 	/// </summary>
 	public void UpdateAudioControllerVolume()
@@ -52,7 +53,10 @@ public class SettingsData : PersistenceManager.IPersistentDataObject
 			AudioCategory category = AudioController.GetCategory(pair.Key);
 			if( category != null )
 			{
-				data.controllerVolume = category.Volume;
+				if( capturedCategories.Add(pair.Key) )
+				{
+					data.controllerVolume = category.Volume;
+				}
 				
 				if( data.enabled )
 				{
