@@ -145,15 +145,14 @@ public class SpawnGenerator : MonoBehaviour {
 			{
 				if( !spawnInOrder )
 				{
-					// The upper bound of Next is exclusive, so the last entry of spawnDescriptions
-					// is never picked at random.
-					spawnIndex = Rules.RulesManager.random.Next(0, spawnDescriptions.Count - 1);
+					// The upper bound of Next is exclusive, so any entry of spawnDescriptions
+					// can be picked at random.
+					spawnIndex = Rules.RulesManager.random.Next(0, spawnDescriptions.Count);
 				}
 
-				// The index counts over the filtered spawnDescriptions but is applied to the
-				// characters array, so names only line up while no condition filtered an entry
-				// out.
-				charName = characters[spawnIndex];
+				// The index counts over the filtered spawnDescriptions, so the name is read from
+				// the description it picks.
+				charName = spawnDescriptions[spawnIndex].name;
 				// Wraps to 0 after the last description, so in-order spawning cycles through them.
 				spawnIndex = spawnIndex + 1 < spawnDescriptions.Count ? spawnIndex + 1 : 0;
 			}
