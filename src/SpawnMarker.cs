@@ -148,7 +148,7 @@ public class SpawnMarker : MonoBehaviour
 			}
 			count = randomFrame;
 		}
-		else
+		else if(count > 0)
 			count--;
 	}
 }
