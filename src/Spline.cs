@@ -83,7 +83,9 @@ public class Spline : MonoBehaviour
         if (m_controlPoints.Length <= 0)
             return;
 
-        generatedName = " " + m_controlPoints[0].transform.position.x + m_controlPoints[0].transform.position.y + m_controlPoints[1].transform.position.x + m_controlPoints[1].transform.position.y;
+        generatedName = " " + m_controlPoints[0].transform.position.x + m_controlPoints[0].transform.position.y;
+        if (m_controlPoints.Length >= 2)
+            generatedName += "" + m_controlPoints[1].transform.position.x + m_controlPoints[1].transform.position.y;
         m_splineDirection = m_controlPoints[m_controlPoints.Length - 1].position - m_controlPoints[0].position;
 
         if (m_controlPoints.Length >= 2)
