@@ -181,6 +181,10 @@ public class StrikeRewardPopup : MonoBehaviour
 								rewardWin = false;
 						}
 				}
+				else
+				{
+						Singleton<CompanyChallengeManager>.Instance.m_CheckingChallenge = false;
+				}
 		}
 
 		public void RewardButtonClick(GameObject go)
