@@ -99,7 +99,8 @@ public class SupplyCacheModule : ModuleContext
             ShouldVFXbeActive(vfx_4, 5, cacheTypeTierValue);
         }
 
-        // Added, never removed, so repeated calls stack callbacks and each open fires them all.
+        // Replaces any earlier callback, so each open fires only the latest one.
+        OnCacheOpened = delegate { };
         OnCacheOpened += cacheOpenedCallback;
 
         // Activate the open button 
