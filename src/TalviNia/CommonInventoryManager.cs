@@ -289,12 +289,8 @@ namespace TalviNia
 		{
 			if( !m_inventoryCallbacks.ProcessInventoryHandlerGameSide(ih) )
 			{
-				// Slot matches are collected across every category of the handler, because this
-				// accumulator is declared outside the category loop. Tag matches are reset for
-				// each category.
-				IEnumerable<Wargear> queriedGear = new List<Wargear>();
-				
 				foreach(InventoryCategory invCategory in ih.categories ) {
+					IEnumerable<Wargear> queriedGear = new List<Wargear>();
 					
 					// fetch the wargear of the appropriate tag and slot
 					for(int i=0; i<invCategory.wargearSlotCriteria.Length; i++) {
@@ -393,10 +389,10 @@ namespace TalviNia
 		/// <param name="category"></param>
 		public void SetCategory(int category, InventoryComponentHandler ich)
 		{
-			// SetCurrentItem runs before the category index changes. Item 0 is checked and its
-			// attributes are generated against the category that was current when this was called.
+			// The category index changes before SetCurrentItem runs, so item 0 is checked and its
+			// attributes are generated against the new category.
+			ich.SetCurrentCategoryIndex(category);
 			this.SetCurrentItem(0, ich, false);
-			this.m_activeHandler.SetCurrentCategoryIndex(category);
 			m_activeHandler.PopulateComponent();
 		}
 
