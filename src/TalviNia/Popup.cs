@@ -310,30 +310,24 @@ namespace TalviNia
                 case PopupButtonTypes.OK:
                     if ( Ok != null )
                     {
-                        if ( enable == true )
-                            _setOkActive = true;
-                        else
-                            _setOkInactive = true;
+                        _setOkActive = enable;
+                        _setOkInactive = !enable;
                     }
                 break;
 
                 case PopupButtonTypes.CLOSE:
                     if ( Close != null )
                     {
-                        if ( enable == true )
-                            _setCloseActive = true;
-                        else    
-                            _setCloseInactive = true;
+                        _setCloseActive = enable;
+                        _setCloseInactive = !enable;
                     }
                 break;
 
                 case PopupButtonTypes.CANCEL:
                     if ( Cancel != null )
                     {
-                        if ( enable == true )
-                            _setCancelActive = true;
-                        else    
-                            _setCancelInactive = true;
+                        _setCancelActive = enable;
+                        _setCancelInactive = !enable;
                     }
                 break;
             }
@@ -887,6 +881,10 @@ namespace TalviNia
                         // pages remain.
                         RunRuleEvent( "popup_life_expire" );
                         ClosePopup();
+                        if ( time > allTimes )
+                        {
+                            _currentLifetime = -1f;
+                        }
                     }
 
                     time += deltaTime;
