@@ -58,7 +58,7 @@ public class UIToggleSwitch : MonoBehaviour
 			offObject.SetActive(!_bOn);
 		}
 		
-		barValue = (on) ? 1f : 0f;
+		barValue = (on == (onstyle == OnStyle.Right)) ? 1f : 0f;
 		UpdateVisuals();
 		if(OnSwitch != null) OnSwitch(_bOn);
 	}
