@@ -96,9 +96,10 @@ public class UnityHttpProvider : Singleton<UnityHttpProvider>, IHttpProvider
 		
         // Unlike NewWWW, null headers, formData or fileUploads throw here instead of being
         // skipped.
+        var callerHeaders = new Dictionary<string, string>();
         foreach (string name in headers) 
 		{
-			wwwForm.headers.Add(name, headers[name]);
+			callerHeaders.Add(name, headers[name]);
 		}
 		
         foreach (string name in formData) 
@@ -111,7 +112,10 @@ public class UnityHttpProvider : Singleton<UnityHttpProvider>, IHttpProvider
 		    wwwForm.AddBinaryData(upload.FormDataName, upload.Bytes, upload.Filename);
 		}
 		
-		WWW www = new WWW(url, wwwForm);
+		var formHeaders = wwwForm.headers;
+		foreach (KeyValuePair<string, string> pair in callerHeaders)
+			formHeaders.Add(pair.Key, pair.Value);
+		WWW www = new WWW(url, wwwForm.data, formHeaders);
 				
 		yield return www;
 		HandleWWWResult(www, onSuccess, onFailure);
