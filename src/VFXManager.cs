@@ -175,6 +175,12 @@ public class VFXManager : Singleton<VFXManager>
             // it counts as in use.
             vfxInstance.SetOccupied();
 
+            // A reused handle no longer belongs to any status that owned it before.
+            foreach (List<VFXHandle> ownedHandles in m_vfxByStatuses.Values)
+            {
+                ownedHandles.Remove(vfxInstance);
+            }
+
             if (status != null)
             {
                 // One status may own several effects; StopVFX(StatusInstance) stops them all
