@@ -128,6 +128,8 @@ namespace Carnage.Tests
 					game.Host.Run("pick Difficulty 150%");
 					Assert.Equal(1.5f, GameManager.Instance.SessionData.missionDifficultyMultiplier);
 					Assert.Contains("150%", game.Host.Labels());
+					game.Host.Run("pick Difficulty 200%");
+					Assert.Equal(2f, GameManager.Instance.SessionData.missionDifficultyMultiplier);
 				}
 			}
 			finally

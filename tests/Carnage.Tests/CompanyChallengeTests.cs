@@ -51,7 +51,8 @@ namespace Carnage.Tests
 					challenges.UpdateChallengeStats(results);
 					Assert.True(game.RunUntil(() => company.Stats.ContainsKey("d" + today) && company.Stats.ContainsKey("w" + today / 7)));
 					Assert.Equal(challenges.GetDailyChallenge().name + "|1.0", company.Challenges["d" + today]);
-					Assert.True(company.Stats["w" + today / 7] >= 4);
+					// the week's challenge takes any weapon and any target: the level's kills, counted once
+					Assert.Equal(4, company.Stats["w" + today / 7]);
 
 					// the days still to be checked are saved and read back at the next start
 					game.Launch(server);
