@@ -285,14 +285,9 @@ public class GuildScreenContext : ScreenContext
 					string s = "0/0";
 					if (user != null)
 					{
-						// The name search also gates the record and portrait fill-in; tiles are
-						// not added for non-matching names.
-						if (string.IsNullOrEmpty(m_playerNameSearch) || playerName.StartsWith(m_playerNameSearch))
-						{
-							CarnageOnlineUser user2 = user as CarnageOnlineUser;
-							s = user2.Wins + "/" + user2.Losses;
-							user.GetPicture(guildMemberTile.portrait);
-						}
+						CarnageOnlineUser user2 = user as CarnageOnlineUser;
+						s = user2.Wins + "/" + user2.Losses;
+						user.GetPicture(guildMemberTile.portrait);
 					}
 					
 					guildMemberTile.memberName.text = playerName;
