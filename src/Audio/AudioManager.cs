@@ -232,15 +232,7 @@ namespace Audio
 					if (localAlters != null && localAlters.Count > 0)
 					{
 						List<SoundAlterInstance> lAlters = new List<SoundAlterInstance>();
-						int audioObjectID = p.GetInstanceID();
-						if (m_localAltersByAudioObjectID.ContainsKey(audioObjectID))
-						{
-							foreach (SoundAlterInstance oldAlter in m_localAltersByAudioObjectID[audioObjectID])
-							{
-								StopSoundAlter(oldAlter);
-							}
-							m_localAltersByAudioObjectID.Remove(audioObjectID);
-						}
+						StopLocalAlters(p);
 						
 						foreach (SoundAlter def in localAlters)
 						{
@@ -319,7 +311,12 @@ namespace Audio
 				m_activeSoundAlters[i].RemoveTarget(audioObject);
 			}
 
-			// Clear out any local alters attached to the sound object
+			StopLocalAlters(audioObject);
+		}
+		
+		// Clear out any local alters attached to the sound object
+		private void StopLocalAlters(AudioObject audioObject)
+		{
 			int id = audioObject.GetInstanceID();
 			if (m_localAltersByAudioObjectID.ContainsKey(id))
 			{
