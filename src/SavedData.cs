@@ -375,8 +375,8 @@ public class SavedData
 	enum ResultResolveTypes { OnlineNeedsUpdating, LocalNeedsUpdating }
 
 	/// <summary>
-	/// Challenge scores keep the lower of the two values and stars keep the higher. A level is only
-	/// marked for a save once it differs from the server.
+	/// Challenge scores and stars keep the higher of the two values. A level is only marked for a
+	/// save once it differs from the server.
 	/// </summary>
 	public void ResolveOnlineResultsWithLocalResults() {
 	
@@ -416,6 +416,7 @@ public class SavedData
 				levelStats = IPlayerData.LevelResults[ levelID ];
 			} else {
 				levelStats = new LevelResultsStats();
+				IPlayerData.LevelResults[ levelID ] = levelStats;
 			}
 			
             Dictionary<string,object> results = kv.Value as Dictionary<string,object>;
@@ -435,7 +436,7 @@ public class SavedData
 				} else if ( onlineVal > levelStats.challengeScores[ trackID ] ) {
 					needsResolving[ levelID ] = ResultResolveTypes.LocalNeedsUpdating;
 				}
-				levelStats.challengeScores[ trackID ] = Mathf.Min( onlineVal, levelStats.challengeScores[ trackID ] );
+				levelStats.challengeScores[ trackID ] = Mathf.Max( onlineVal, levelStats.challengeScores[ trackID ] );
 			}
 
 			int stars = System.Convert.ToInt32( results["Stars"] );
@@ -482,8 +483,8 @@ public class SavedData
     }
 	
 	/// <summary>
-	/// Runs for every server reply. On error, or when any step throws, nothing is uploaded, but
-	/// equipping and clearing waitingForServer below still happen.
+	/// Runs for every server reply. On error nothing is uploaded; when a step throws, the local
+	/// copy is uploaded. Equipping and clearing waitingForServer below happen either way.
 	/// </summary>
 	void PlayerDataCallback( object response, int error ) {
 		if( error==0 && response != null )
@@ -537,6 +538,8 @@ public class SavedData
             }
 			catch( Exception )
 			{
+				// no server copy yet, or one that can't be read: the local copy goes up in its place
+				SavePlayerData(true);
 			}					
 		}
 		EquipInventoryPlayerFromPlayerData();

@@ -378,8 +378,8 @@ public class WWWCallHelper : MonoBehaviour
 		                break;
 		            }
 		            m_elapsedTime = 0;
+		            m_prevBytesDownloaded = www.bytesDownloaded;
 		        }
-		        m_prevBytesDownloaded = www.bytesDownloaded;
 		        yield return null;
 		    }
 		    m_bIsDownloading = false;

@@ -73,22 +73,23 @@ namespace Carnage.Tests
 			}
 		}
 
-		// Job 6: a second device signing in to the same account, whose scores on two levels the server holds,
-		// takes the server's newer save with them, and its own, newer still, goes back up LZF-compressed and
-		// base64-encoded.
+		// Job 6: a new account, with no save on the server yet, uploads its own; a second device signing in to
+		// the same account, whose scores on two levels the server holds, takes the server's newer save with them
+		// (and a level's scores again when its local results are missing), and its own, newer still, goes back
+		// up LZF-compressed and base64-encoded.
 		[Fact]
 		public void TheNewerSaveWinsAndIsUploaded()
 		{
 			string server = Server.Start(0);
 			try
 			{
-				Server.Accounts["f:alice"] = new Server.Account { SocialID = "f:alice", PID = "7", DateCreated = "2015-01-01 00:00:00", PlayerName = "Alice" };
+				Server.Accounts["f:alice"] = new Server.Account { SocialID = "f:alice", PID = "7", DateCreated = "2015-01-01 00:00:00", PlayerName = "Alice", Inventory = null };
 				Server.Account account = Server.Accounts["f:alice"];
 				int firstSave;
 				DateTime created;
 				using (GameStart first = new GameStart(server, "alice"))
 				{
-					Assert.True(first.RunUntil(() => Landed() && account.Inventory != ""));
+					Assert.True(first.RunUntil(() => Landed() && account.Inventory != null));
 					foreach (int level in new[] { 251, 252 })
 					{
 						IPlayerData.LevelResults[level].RecordChallengeResult("1-001", 0, true, 1, 500);
@@ -104,6 +105,9 @@ namespace Carnage.Tests
 					Assert.True(second.RunUntil(() => Landed() && GameManager.Instance.SavedData.PersistentPlayerData.saveNumber > firstSave));
 					PlayerData player = GameManager.Instance.SavedData.PersistentPlayerData;
 					Assert.Equal(created, player.accountCreationDate);
+					Assert.Equal(500, IPlayerData.LevelResults[252].challengeScores[0]);
+					IPlayerData.LevelResults.Remove(252);
+					GameManager.Instance.SavedData.ResolveOnlineResultsWithLocalResults();
 					Assert.Equal(500, IPlayerData.LevelResults[252].challengeScores[0]);
 					Assert.True(second.RunUntil(() => Landed() && UploadedSaveNumber(account.Inventory) == player.saveNumber));
 				}
